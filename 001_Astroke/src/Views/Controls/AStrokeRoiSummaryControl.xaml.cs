@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Astroke.Views.Controls
+{
+    public partial class AStrokeRoiSummaryControl : UserControl
+    {
+        /// <summary>
+        /// Region summary view; its layout comes entirely from the XAML.
+        /// </summary>
+        public AStrokeRoiSummaryControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

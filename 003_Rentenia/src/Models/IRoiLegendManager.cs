@@ -1,0 +1,13 @@
+using System.Windows.Media;
+
+namespace Rentenia.Models;
+
+/// <summary>
+/// Each item carries a short name, a fullName and a color.
+/// </summary>
+public interface IRoiLegendManager
+{
+    void Clear();
+
+    void AddItem(int tabKey, string id, string name, string fullName, Color color);
+}

@@ -1,0 +1,9 @@
+namespace Rentenia.Utility
+{
+    /// <summary>
+    /// Carries no data; its arrival alone is the signal.
+    /// </summary>
+    public class ShutdownMessage
+    {
+    }
+}

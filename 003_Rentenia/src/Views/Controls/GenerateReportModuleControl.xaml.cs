@@ -1,0 +1,20 @@
+using Rentenia.Common.Utils;
+using Rentenia.ViewModels;
+using Rentenia.ViewModels.Dicom;
+using System.Windows;
+
+namespace Rentenia.Views.Controls
+{
+    /// Interaction logic for GenerateReportModuleControl.xaml
+    public partial class GenerateReportModuleControl
+    {
+        /// <summary>
+        /// The view model argument is not used here; the data context is left to XAML or the
+        /// caller.
+        /// </summary>
+        public GenerateReportModuleControl(GenerateReportModuleWindowViewModel vm)
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using Rentenia.Common.Utils;
+using Rentenia.Models.Image2D;
+using Rentenia.Utility.DependencyInjection;
+using Rentenia.ViewModels;
+using Rentenia.ViewModels.Dicom;
+using Rentenia.Views.Interfaces;
+using Rentenia.Views.Models;
+using Rentenia.Views.Shapes;
+using Rentenia.Views.Shapes.Base;
+using Microsoft.Extensions.DependencyInjection;
+using System.Windows;
+
+namespace Rentenia.Views.Modules
+{
+    /// Interaction logic for AtlasModuleView.xaml
+    public partial class AtlasModuleView
+    {
+
+        /// <summary>
+        /// The view sets up only its XAML; its state comes from the data context.
+        /// </summary>
+        public AtlasModuleView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

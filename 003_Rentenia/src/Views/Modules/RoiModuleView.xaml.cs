@@ -1,0 +1,22 @@
+using Rentenia.Models.Measurement.Base;
+using Rentenia.Models.Shapes;
+using Rentenia.ViewModels.Dicom;
+using Rentenia.Views.Models;
+using Rentenia.Views.Shapes.Base;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Rentenia.Views.Modules
+{
+    /// Interaction logic for RoiModuleView.xaml
+    public partial class RoiModuleView
+    {
+        /// <summary>
+        /// Loads the XAML; the region-of-interest behaviour is handled through bindings.
+        /// </summary>
+        public RoiModuleView()
+        {
+            InitializeComponent();
+        }
+    }
+}
