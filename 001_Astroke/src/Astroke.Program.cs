@@ -18,7 +18,7 @@ public class Program
             // callback happen first.
             VelopackApp
                 .Build()
-                .WithFirstRun(_ =>
+                .OnFirstRun(_ =>
                 {
                     System.Windows.MessageBox.Show("软件安装成功。后续请使用桌面快捷方式访问本软件。");
                 })

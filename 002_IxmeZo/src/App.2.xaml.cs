@@ -13,7 +13,7 @@ public class Program
         {
             // Run comes before the WPF app is created, and the first-run notice appears only after
             // install.
-            VelopackApp.Build().WithFirstRun(_ =>
+            VelopackApp.Build().OnFirstRun(_ =>
                                {
                                    MessageBox.Show("软件安装成功。后续请使用桌面快捷方式访问本软件。");
                                })

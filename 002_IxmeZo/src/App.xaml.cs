@@ -4,7 +4,6 @@ using Rentenia.Models;
 using Rentenia.Models.Data;
 using Rentenia.Properties;
 using Rentenia.Utility.DependencyInjection;
-using Rentenia.Utility.ErrorHandling;
 using Rentenia.Views;
 using Rentenia.Views.Utility;
 using System.IO;

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using FellowOakDicom.Imaging;
-using Rentenia._3DImages;
 
 namespace Rentenia.Models;
 

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Interop;
-using Rentenia.Services;
 using Rentenia.ViewModels;
 using Microsoft.Extensions.Logging;
 

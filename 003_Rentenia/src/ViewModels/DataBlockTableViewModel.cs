@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using Rentenia.Models.Data;
 using Rentenia.Utility;
 using Rentenia.Utility.DependencyInjection;
-using Rentenia.Utility.Logger;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Rentenia.Properties;

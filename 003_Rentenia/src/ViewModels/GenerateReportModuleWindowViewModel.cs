@@ -12,7 +12,6 @@ using Rentenia.Properties;
 using Rentenia.Utility.DependencyInjection;
 using Rentenia.Views.Utility;
 using Microsoft.Extensions.Logging;
-using Rentenia.Views.Page;
 using Microsoft.Extensions.DependencyInjection;
 using QuestPDF.Drawing;
 using QuestPDF.Fluent;

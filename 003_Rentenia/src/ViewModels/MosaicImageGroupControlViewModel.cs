@@ -7,7 +7,6 @@ using Rentenia.Models;
 using Rentenia.Models.Data;
 using Rentenia.Utility;
 using Rentenia.Utility.DependencyInjection;
-using Rentenia.Utility.SimpleMessage;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Application = System.Windows.Application;

@@ -1,5 +1,4 @@
 using System;
-using Rentenia.ApplicationLogger;
 using Rentenia.Utility.DependencyInjection;
 using System.Windows;
 using System.Windows.Input;

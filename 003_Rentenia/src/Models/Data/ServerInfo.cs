@@ -10,6 +10,3 @@ namespace Rentenia.Models.Data;
 /// </summary>
 public readonly record struct ColorBarInfo([property: JsonPropertyName("range")] List<float> Range, [property: JsonPropertyName("unit")] string Unit, [property: JsonPropertyName("is_gray")] bool IsGray);
 
-public class LogoutMessage
-{
-}

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using Rentenia.Models.Configuration;
 using Rentenia.Models.Data;
 using Rentenia.Utility;
 using Rentenia.Utility.DependencyInjection;

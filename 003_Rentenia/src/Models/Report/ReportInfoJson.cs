@@ -1,4 +1,3 @@
-using Rentenia.Enums;
 using Rentenia.Models.Data;
 using System.ComponentModel.DataAnnotations;
 

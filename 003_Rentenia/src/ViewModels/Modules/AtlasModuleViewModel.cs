@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Rentenia.Models;
 using Rentenia.Models.Data;
-using Rentenia.Models.Inspector;
 using Rentenia.Utility;
 using Rentenia.Utility.DependencyInjection;
 using Microsoft.Extensions.Logging;

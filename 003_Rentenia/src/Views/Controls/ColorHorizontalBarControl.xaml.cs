@@ -1,4 +1,3 @@
-using Rentenia.Domain;
 using Rentenia.Models;
 
 namespace Rentenia.Views.Controls;

@@ -1,6 +1,4 @@
-using Rentenia.Common.Utils;
 using Rentenia.ViewModels;
-using Rentenia.ViewModels.Dicom;
 using System.Windows;
 
 namespace Rentenia.Views.Controls

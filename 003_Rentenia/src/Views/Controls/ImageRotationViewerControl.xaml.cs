@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using Rentenia.Utility.DependencyInjection;
 using Rentenia.ViewModels;
-using Rentenia.Views.Windows;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using WPFRectangle = System.Windows.Shapes.Rectangle;

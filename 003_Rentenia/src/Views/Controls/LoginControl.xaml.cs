@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Input;
 using Rentenia.Properties;
 using Rentenia.ViewModels;
-using Rentenia.Views.Windows;
 using Rentenia.Utility.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Rentenia.ViewModels;
 using GongSolutions.Wpf.DragDrop;
-using Rentenia.Helpers;
-using Rentenia.Services;
 
 namespace Rentenia.Views.Controls;
 

@@ -4,9 +4,6 @@ using Rentenia.Models;
 using Microsoft.Win32;
 using Color = System.Windows.Media.Color;
 using Pen = System.Windows.Media.Pen;
-using Rentenia.Domain;
-using Rentenia.Domain.Image.Imaging;
-using Rentenia.Domain.Image.ROIs;
 
 namespace Rentenia.Views.Controls;
 

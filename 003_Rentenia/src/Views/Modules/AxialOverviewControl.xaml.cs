@@ -1,8 +1,4 @@
 using Rentenia.ViewModels;
-using Rentenia.ViewModels.Dicom;
-using Rentenia.Views.Models;
-using Rentenia.Views.Shapes;
-using Rentenia.Views.Shapes.Base;
 using System.Windows;
 
 namespace Rentenia.Views.Modules

@@ -1,10 +1,5 @@
-using Rentenia.Models.Image2D;
 using Rentenia.Utility.DependencyInjection;
 using Rentenia.ViewModels;
-using Rentenia.ViewModels.Dicom;
-using Rentenia.Views.Interfaces;
-using Rentenia.Views.Shapes;
-using Rentenia.Views.Shapes.Base;
 using Microsoft.Extensions.DependencyInjection;
 using System.Windows;
 

@@ -1,8 +1,3 @@
-using Rentenia.Models.Measurement.Base;
-using Rentenia.Models.Shapes;
-using Rentenia.ViewModels.Dicom;
-using Rentenia.Views.Models;
-using Rentenia.Views.Shapes.Base;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.IO;
 using Rentenia.Models.Data;
-using Rentenia.Resources.Resx;
 using Rentenia.Utility;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;

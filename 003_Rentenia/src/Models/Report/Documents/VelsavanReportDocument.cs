@@ -1,7 +1,6 @@
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
-using Rentenia.Enums;
 using Rentenia.Models.Data;
 using Rentenia.Utility;
 using System.Collections.ObjectModel;
