@@ -43,6 +43,7 @@ public class DataBlock
             // An 18-digit stamp from year down to ten-thousandths of a second, followed by ".zip".
             var tempFileName = DateTime.Now.ToString("yyyyMMddHHmmssffff") + ".zip";
             var zipPath = Path.Combine(ServiceConfigurations.TempFolder, tempFileName);
+            Directory.CreateDirectory(ServiceConfigurations.TempFolder);
             // Zipping runs on the thread pool, and the token is checked both before the task
             // starts and during zipping.
             await Task.Run(() => RenteniaUtility.CreateFromDirectory(SourceDir, zipPath, token), token)

@@ -34,7 +34,7 @@ namespace Rentenia.Models.Data {
         private int _quota;
 
         private readonly ILogger _logger;
-        private bool _updatingPatientList;
+        private readonly SemaphoreSlim _updatingPatientList = new(1, 1);
         private readonly RenteniaHttpClientFactory? _renteniaHttpClientFactory;
         private const int CheckResultRetryCount = 10;
         private const int CheckResultRetryTime = 5000;
@@ -110,6 +110,10 @@ namespace Rentenia.Models.Data {
         /// twice.
         /// </summary>
         public async Task<(bool, string)> DownloadData(DataBlock dataBlock) {
+            if (string.IsNullOrEmpty(dataBlock.Key)) {
+                return (false, "ProcessingError");
+            }
+
             Processing = true;
             var messageIndex = string.Empty;
             try {
@@ -181,7 +185,8 @@ namespace Rentenia.Models.Data {
                 // handler below can send Cancel for this job.
                 dataBlock.Key = processDataResponseJson.Key;
                 var retry = 0;
-                // Only exceptions other than ResultNotReadyException count toward the ten retries.
+                // Only exceptions other than ResultNotReadyException and a 401 count toward the ten
+                // retries; a 401 ends the loop and logs out below.
                 // A result that is not ready just waits 5 seconds and polls again, so a server
                 // that keeps answering "not ready" with Code 0 keeps this loop going until the
                 // token is cancelled.
@@ -210,7 +215,7 @@ namespace Rentenia.Models.Data {
                             return (false, GetErrorMessage(e.ServerResponseJson.ErrorNumber));
                         }
                         await Task.Delay(CheckResultRetryTime, token);
-                    } catch (Exception e) {
+                    } catch (Exception e) when (e is not HttpRequestException { StatusCode: HttpStatusCode.Unauthorized }) {
                         retry++;
                         _logger.LogWarning(e, "Error checking result, try again in 5 seconds");
                         await Task.Delay(CheckResultRetryTime, token);
@@ -466,27 +471,19 @@ namespace Rentenia.Models.Data {
         }
 
         /// <summary>
-        /// Returns an empty list and 0 when logged out, when a refresh is already running, or on
-        /// any error; this method never throws.
+        /// Returns an empty list and 0 when logged out or on any error; this method never throws.
         /// </summary>
         public async Task<(List<ServerJobData>, int)> CheckServerJobList(int limit, int offset) {
             var resultList = new List<ServerJobData>();
             var count = 0;
-
-            // This flag is shared with SearchData, so while either request is in flight the other
-            // returns an empty list with count 0 instead of waiting. Callers cannot tell that
-            // apart from a genuinely empty result.
-            if (_updatingPatientList) {
-                // Avoid calls being too close
-                return (resultList, count);
-            }
 
             // Logged out or quitting or not connected to the server
             if (!IsLoggedIn) {
                 return (resultList, count);
             }
 
-            _updatingPatientList = true;
+            // Shared with the other list request, so calls that come too close wait their turn.
+            await _updatingPatientList.WaitAsync().ConfigureAwait(false);
             try {
                 var renteniaHttpClient = _renteniaHttpClientFactory!.Create();
                 var serverJobListResponse = await renteniaHttpClient.CheckServerJobList(limit, offset).ConfigureAwait(false);
@@ -502,7 +499,7 @@ namespace Rentenia.Models.Data {
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error updating patient list");
             } finally {
-                _updatingPatientList = false;
+                _updatingPatientList.Release();
             }
 
             return (resultList, count);
@@ -515,17 +512,13 @@ namespace Rentenia.Models.Data {
             var resultList = new List<ServerJobData>();
             var count = 0;
 
-            if (_updatingPatientList) {
-                // Avoid calls being too close
-                return (resultList, count);
-            }
-
             // Logged out or quitting or not connected to the server
             if (!IsLoggedIn) {
                 return (resultList, count);
             }
 
-            _updatingPatientList = true;
+            // Shared with the other list request, so calls that come too close wait their turn.
+            await _updatingPatientList.WaitAsync().ConfigureAwait(false);
             try {
                 var renteniaHttpClient = _renteniaHttpClientFactory!.Create();
                 var serverJobListResponse = await renteniaHttpClient.SearchData(json).ConfigureAwait(false);
@@ -538,7 +531,7 @@ namespace Rentenia.Models.Data {
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error SearchData");
             } finally {
-                _updatingPatientList = false;
+                _updatingPatientList.Release();
             }
 
             return (resultList, count);

@@ -16,7 +16,7 @@ internal class SiemensLocalServerHandler : IServerHandler
     public event PropertyChangingEventHandler? PropertyChanging;
 
     #region IServerHandler
-    public bool Processing { get; } = false;
+    public bool Processing { get; set; } = false;
     /// <summary>
     /// Reports as always logged in, since local mode has no login step.
     /// </summary>
@@ -30,15 +30,16 @@ internal class SiemensLocalServerHandler : IServerHandler
         _logger = logger;
     }
 
-    public async Task<(bool Success, string ErrorMsgKey)> ProcessData(DataBlock dataBlock, CancellationToken token)
+    public async Task<(bool, string)> ProcessData(DataBlock dataBlock, CancellationToken token)
     {
-        // Each data block gets its own output folder under the temp folder, named by its key,
-        // which must not be null.
-        var outputPath = Path.Combine(ServiceConfigurations.TempFolder, dataBlock.Key!);
+        // Each data block gets its own output folder under the temp folder, named by its key; a
+        // block without one (nothing is uploaded here) is given a time stamp.
+        if (string.IsNullOrEmpty(dataBlock.Key)) dataBlock.Key = DateTime.Now.ToString("yyyyMMddHHmmssffff");
+        var outputPath = Path.Combine(ServiceConfigurations.TempFolder, dataBlock.Key);
         var prevWorkingDirectory = Environment.CurrentDirectory;
         if (dataBlock.ArgsDict == null)
         {
-            return (false, nameof(Resources.ServerErrorUnknown));
+            return (false, "ServerErrorUnknown");
         }
         try
         {
@@ -50,7 +51,7 @@ internal class SiemensLocalServerHandler : IServerHandler
             var inputDirInfo = new DirectoryInfo(inputDir);
             if (!inputDirInfo.Exists)
             {
-                return (false, nameof(Resources.InvalidInputDirectoryError));
+                return (false, "InvalidInputDirectoryError");
             }
             LogDirInfo(inputDirInfo);
             var solutionDir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
@@ -91,7 +92,7 @@ internal class SiemensLocalServerHandler : IServerHandler
        catch(Exception ex)
        {
            _logger.LogError(ex, "Error in ProcessData:");
-           return (false, nameof(Resources.ServerErrorUnknown));
+           return (false, "ServerErrorUnknown");
         }
         finally
         {
@@ -133,30 +134,30 @@ internal class SiemensLocalServerHandler : IServerHandler
 
 
 
-    public Task<(bool Success, string ErrorMsgKey)> DownloadData(DataBlock dataBlock)
+    public Task<(bool, string)> DownloadData(DataBlock dataBlock)
     {
-        return Task.FromResult((false, nameof(Resources.ServerErrorUnknown)));
+        return Task.FromResult((false, "ServerErrorUnknown"));
     }
 
-    public Task<(bool Success, string ErrorMsgKey)> DownloadReport(string key, int id, string savePath, CancellationToken token)
+    public Task<(bool, string)> DownloadReport(string key, int id, string savePath, CancellationToken token)
     {
-        return Task.FromResult((false, nameof(Resources.ServerErrorUnknown)));
+        return Task.FromResult((false, "ServerErrorUnknown"));
     }
 
-    public Task<(bool success, string errorMsgKey)> EditPassword(string oldPassword, string newPassword)
+    public Task<(bool, string)> EditPassword(string oldPassword, string newPassword)
     {
-        return Task.FromResult((false, nameof(Resources.ServerErrorUnknown)));
+        return Task.FromResult((false, "ServerErrorUnknown"));
     }
 
     /// <summary>
     /// Returns an empty list and a count of zero, so job lists show nothing in local mode.
     /// </summary>
-    public Task<(List<ServerJobData> dataList, int dataCount)> CheckServerJobList(int limit, int offset)
+    public Task<(List<ServerJobData>, int)> CheckServerJobList(int limit, int offset)
     {
         return Task.FromResult((new List<ServerJobData>(), 0));
     }
 
-    public Task<(List<ServerJobData> dataList, int dataCount)> SearchData(SearchQueryJson json)
+    public Task<(List<ServerJobData>, int)> SearchData(SearchQueryJson json)
     {
         return Task.FromResult((new List<ServerJobData>(), 0));
     }
@@ -168,7 +169,7 @@ internal class SiemensLocalServerHandler : IServerHandler
 
     public Task<string> Login(string username, string password)
     {
-        return Task.FromResult(nameof(Resources.ServerErrorUnknown));
+        return Task.FromResult("ServerErrorUnknown");
     }
 
     public Task Cancel(string key)
@@ -181,14 +182,24 @@ internal class SiemensLocalServerHandler : IServerHandler
         return Task.CompletedTask;
     }
 
-    public Task<(bool Success, string ErrorMsgKey)> DownloadArchive(string key, string savePath, CancellationToken token)
+    public Task<(bool, string)> DownloadArchive(string key, string savePath, CancellationToken token)
     {
-        return Task.FromResult((false, nameof(Resources.ServerErrorUnknown)));
+        return Task.FromResult((false, "ServerErrorUnknown"));
     }
 
-    public Task<(bool success, string errorMsgKey)> DownloadSorted(string key, string savePath, CancellationToken none)
+    public Task<(bool, string)> DownloadSorted(string key, string savePath, CancellationToken none)
     {
-        return Task.FromResult((false, nameof(Resources.ServerErrorUnknown)));
+        return Task.FromResult((false, "ServerErrorUnknown"));
+    }
+
+    public Task<(bool, string)> DeleteData(int? id, CancellationToken cancellationToken)
+    {
+        return Task.FromResult((false, "ServerErrorUnknown"));
+    }
+
+    public Task<(bool, string)> DeleteHistory(string key, CancellationToken cancellationToken)
+    {
+        return Task.FromResult((false, "ServerErrorUnknown"));
     }
 
     public Task UpdateDongleInfo()
@@ -206,19 +217,19 @@ internal class SiemensLocalServerHandler : IServerHandler
         return Task.FromResult(new List<SeriesGroup>());
     }
 
-    public Task<(bool success, string errorMsgKey)> SelectSeries(string key, List<string> series)
+    public Task<(bool, string)> SelectSeries(string key, List<string> series)
     {
-        return Task.FromResult((false, nameof(Resources.ServerErrorUnknown)));
+        return Task.FromResult((false, "ServerErrorUnknown"));
     }
 
-    public Task<(bool success, string errorMsgKey)> SelectReportModule(string fileName, SelectReportModuleJson json)
+    public Task<(bool, string)> SelectReportModule(string fileName, SelectReportModuleJson json, CancellationToken token)
     {
-        return Task.FromResult((false, nameof(Resources.ServerErrorUnknown)));
+        return Task.FromResult((false, "ServerErrorUnknown"));
     }
 
-    public Task<(bool success, string errorMsgKey)> PushToPacs(string key, int id)
+    public Task<(bool, string)> PushToPacs(string key, int id)
     {
-        return Task.FromResult((false, nameof(Resources.ServerErrorUnknown)));
+        return Task.FromResult((false, "ServerErrorUnknown"));
     }
 
     public Task<DicomNodeInfo?> GetDicomNodeInfo()
