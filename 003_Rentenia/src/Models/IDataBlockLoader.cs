@@ -20,4 +20,5 @@ public interface IDataBlockLoader
     void SaveSharedData(string key, object data);
     bool SharedDataContainsKey(string key);
     bool PlaceholderVisible { get; }
+    void UpdatePlaceholderVisible(bool visible);
 }

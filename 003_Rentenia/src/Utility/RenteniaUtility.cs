@@ -96,6 +96,37 @@ namespace Rentenia.Utility
             return result;
         }
 
+        /// <summary>
+        /// The string resource named key from the application resources (the table AppHelper.LoadStrings
+        /// loads), or the key itself when there is none.
+        /// </summary>
+        public static string GetResourceByResourceKey(string key)
+        {
+            return System.Windows.Application.Current?.TryFindResource(key) as string ?? key;
+        }
+
+        /// <summary>
+        /// Replaces each {{name}} placeholder with value, or with the string resource named name when
+        /// no value is given.
+        /// </summary>
+        public static string ReplaceServerString(this string text, string? value = null)
+        {
+            return Regex.Replace(text, "{{(.*?)}}", match => value ?? GetResourceByResourceKey(match.Groups[1].Value));
+        }
+
+        /// <summary>
+        /// A server string without its prefix, localised, with its placeholders replaced.
+        /// </summary>
+        public static string ParseServerString(this string text, string prefix)
+        {
+            return GetResourceByResourceKey(text.TrimPrefix(prefix)).ReplaceServerString();
+        }
+
+        public static string TrimPrefix(this string text, string prefix)
+        {
+            return text.StartsWith(prefix, StringComparison.Ordinal) ? text[prefix.Length..] : text;
+        }
+
         public static IEnumerable<string> ReadFilesFromDir(string dir)
         {
             string[] files = Directory.GetFiles(dir);

@@ -207,9 +207,9 @@ public sealed class DataBlockTableViewModel : ObservableRecipient, IRecipient<Lo
     {
         if (_isSearchResult)
         {
-            // Only valid after at least one search has been received; before that the condition is
-            // null.
-            return await SearchData(_currentSearch!).ConfigureAwait(false);
+            // Before the first search there are no conditions, so there is nothing to list.
+            if (_currentSearch is not { } search) return false;
+            return await SearchData(search).ConfigureAwait(false);
         }
 
         return await UpdateServerJobList().ConfigureAwait(false);

@@ -84,7 +84,6 @@ public partial class RoiPieControlViewModel : ControlViewModelBase
                     value
                 ],
                 Fill = new SolidColorPaint(SKColor.Parse(color)),
-                ShowDataLabels = true,
                 DataLabelsPosition = PolarLabelsPosition.Outer,
                 DataLabelsPaint = new SolidColorPaint(SKColors.White),
                 DataLabelsSize = 12
@@ -120,10 +119,10 @@ public partial class RoiPieControlViewModel : ControlViewModelBase
         // Change can be invoked before any data is loaded.
         if (SeriesArray == null) return;
 
-        var labelFormatter = mode == RoiLocationDisplayMode.RoiVolume
+        var labelFormatter = mode == RoiLocationDisplayMode.Volume
             ? (System.Func<ChartPoint, string>)FormatVolumeLabel
             : FormatShareLabel;
-        var toolTipFormatter = mode == RoiLocationDisplayMode.RoiVolume
+        var toolTipFormatter = mode == RoiLocationDisplayMode.Volume
             ? (System.Func<ChartPoint, string>)FormatVolumeTooltip
             : FormatShareTooltip;
 

@@ -67,7 +67,15 @@ public class ConfigService : IConfigService
 
     public IReadOnlyDictionary<string, string> GetScanInfoDictionary()
     {
-        return new Dictionary<string, string>(_currentConfig.ScanInfo);
+        var scanInfo = _currentConfig.ScanInfo;
+        return new Dictionary<string, string>
+        {
+            [nameof(scanInfo.PatientName)] = scanInfo.PatientName,
+            ["PatientID"] = scanInfo.PatientId,
+            [nameof(scanInfo.PatientSex)] = scanInfo.PatientSex,
+            [nameof(scanInfo.PatientAge)] = scanInfo.PatientAge,
+            [nameof(scanInfo.StudyDate)] = scanInfo.StudyDate,
+        };
     }
     
 }

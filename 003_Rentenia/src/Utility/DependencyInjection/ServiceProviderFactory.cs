@@ -3,6 +3,7 @@ using Rentenia.Models;
 using Rentenia.Models.Data;
 using Rentenia.Views.Utility;
 using Rentenia.ViewModels;
+using Rentenia.ViewModels.Modules;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Http;
 using Microsoft.Extensions.Logging;
@@ -45,9 +46,18 @@ namespace Rentenia.Utility.DependencyInjection
             _serviceProvider = ConfigureDependencyInjection(injectionActions);
         }
 
+        /// <summary>
+        /// The registered service, else a new instance; only registered singletons are shared.
+        /// </summary>
+        public static T GetOrCreate<T>() => ServiceProvider.GetServiceOrCreateInstance<T>();
+
+        public static T Create<T>(params object[] parameters) => ServiceProvider.CreateInstance<T>(parameters);
+
         private static IServiceProvider ConfigureDependencyInjection(Action<ServiceCollection> addRenteniaControlViewModel)
         {
             var services = new ServiceCollection();
+
+            QuestPDF.Settings.License = QuestPDF.Infrastructure.LicenseType.Community;
             
             // Register services and configurations
             new DicomSetupBuilder()
@@ -85,6 +95,9 @@ namespace Rentenia.Utility.DependencyInjection
             services.AddSingleton<IAesOperation, AesOperation>();
             services.AddSingleton<IProcessManager, ProcessManager>();
             services.AddSingleton<IServerHandler, ServerHandler>();
+            services.AddSingleton<IConfigService, ConfigService>();
+            services.AddSingleton<IModuleManager, ModuleManager>();
+            services.AddSingleton<IRemovableDriveEventListener, RemovableDriveEventListener>();
             
             // Add HTTP client services
             services.AddHttpClient<IRenteniaHttpClient, RenteniaHttpClient>(x =>
