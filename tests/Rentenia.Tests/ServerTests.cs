@@ -1,0 +1,215 @@
+using System.IO.Compression;
+using System.Net;
+using System.Text;
+using System.Text.Json;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
+using Rentenia.Models;
+using Rentenia.Models.Data;
+
+namespace Rentenia.Tests;
+
+/// <summary>
+/// Each test starts the backend stand-in on a free loopback port and logs in through the client,
+/// built as ServiceProviderFactory builds it.
+/// </summary>
+public class ServerTests : IAsyncLifetime
+{
+    private readonly string _folder = Directory.CreateTempSubdirectory("rentenia-server").FullName;
+    private WebApplication _backend = null!;
+    private IRenteniaHttpClient _client = null!;
+
+    public async Task InitializeAsync()
+    {
+        _backend = Backend.BackendApp.Build(["--urls", "http://127.0.0.1:0", "--data", Path.Combine(_folder, "data"),
+            "--users", "tester:secret", "--delay", "1", "--Logging:LogLevel:Default", "Warning"]);
+        await _backend.StartAsync();
+        var services = new ServiceCollection();
+        services.AddSingleton<ILogger>(NullLogger.Instance);
+        services.AddHttpClient<IRenteniaHttpClient, RenteniaHttpClient>(x => x.BaseAddress = new Uri(_backend.Urls.First()));
+        services.AddSingleton<RenteniaHttpClientFactory>();
+        _client = services.BuildServiceProvider().GetRequiredService<RenteniaHttpClientFactory>().Create();
+        ServiceConfigurations.AppName = "astroke";
+        await _client.Login("tester", "secret");
+    }
+
+    public async Task DisposeAsync()
+    {
+        await _backend.DisposeAsync();
+        Directory.Delete(_folder, true);
+    }
+
+    private string Package(string name, string id, string sex = "F", string age = "060Y", params string[] series)
+    {
+        var path = Path.Combine(_folder, Guid.NewGuid() + ".zip");
+        using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
+        void Write(string entry, string text) { using var s = new StreamWriter(zip.CreateEntry(entry).Open()); s.Write(text); }
+        Write("additional_info.json", JsonSerializer.Serialize(new { ScanInfo = new ScanInfo(name, id, sex, age, "20240301") }));
+        Write("data/1.dcm", "scan");
+        foreach (var uid in series)
+            Write(uid + "/1.dcm", uid);
+        if (series.Length > 0)
+            Write("series.json", JsonSerializer.Serialize(new[] { new SeriesGroup { Name = "MR", Series = series.Select(u => new Series { Uid = u, SeriesDescription = u }).ToList() } }));
+        return path;
+    }
+
+    private async Task<string> Upload(string package) => (await _client.ProcessData(package, CancellationToken.None)).Key;
+
+    private async Task<List<ServerJobData>> List() => (await _client.CheckServerJobList(8, 0)).DataList;
+
+    /// <summary>Polls as ServerHandler does, until the result is saved.</summary>
+    private async Task<string> Result(string key)
+    {
+        var path = Path.Combine(_folder, "results", key + ".zip");
+        for (var i = 0; ; i++)
+        {
+            try
+            {
+                await _client.CheckResult(key, path, CancellationToken.None);
+                return path;
+            }
+            catch (ResultNotReadyException e) when (e.ServerResponseJson.Code == 0 && i < 50)
+            {
+                await Task.Delay(100);
+            }
+        }
+    }
+
+    [Fact]
+    public async Task UploadedPackageComesBackAsResult()
+    {
+        var key = await Upload(Package("Doe^Jane", "P1"));
+        using (var result = ZipFile.OpenRead(await Result(key)))
+            Assert.NotNull(result.GetEntry("data/1.dcm"));
+        var row = Assert.Single(await List());
+        Assert.Equal(("Doe^Jane", "P1", 60, "2024-03-01", 4), (row.PatientName, row.PatientId, row.PatientAge, row.StudyDateString, row.Status));
+        Assert.Equal(99, (await _client.UpdateDongleInfo()).Quota);
+    }
+
+    [Fact]
+    public async Task ListPagesNewestFirst()
+    {
+        foreach (var name in new[] { "A", "B", "C" })
+            await Upload(Package(name, "ID" + name));
+        var first = await _client.CheckServerJobList(2, 0);
+        var second = await _client.CheckServerJobList(2, 2);
+        Assert.Equal(3, first.Count);
+        Assert.Equal(["C", "B", "A"], first.DataList.Concat(second.DataList).Select(r => r.PatientName));
+    }
+
+    [Fact]
+    public async Task SearchAppliesEveryCondition()
+    {
+        await Upload(Package("Smith^Ann", "S1", "F", "030Y"));
+        await Upload(Package("Smith^Bob", "S2", "M", "070Y"));
+        await Upload(Package("Lee^Cy", "S3", "M", "040Y"));
+        SearchQueryJson Query(string name, string sex, List<int> age, string studyFrom) => new()
+        {
+            Conditions = new SearchQueryCondition
+            {
+                ImportTime = [DateTime.Today.ToString("yyyy-MM-dd"), ""], StudyDate = [studyFrom, "2024-03-01"],
+                PatientId = "S", PatientName = name, PatientAge = age, PatientSex = sex
+            },
+            Limit = 8, Offset = 0
+        };
+        Assert.Equal(2, (await _client.SearchData(Query("smith", "", [], ""))).Count);
+        Assert.Equal("Smith^Bob", Assert.Single((await _client.SearchData(Query("smith", "M", [60, 80], ""))).DataList).PatientName);
+        Assert.Empty((await _client.SearchData(Query("", "", [], "2024-03-02"))).DataList);
+    }
+
+    [Fact]
+    public async Task CanceledJobEndsWithAnError()
+    {
+        var key = await Upload(Package("Doe^Cancel", "C1"));
+        Assert.Equal(0, (await _client.Cancel(key)).Code);
+        var e = await Assert.ThrowsAsync<ResultNotReadyException>(() => Result(key));
+        Assert.NotEqual(0, e.ServerResponseJson.Code);
+        Assert.Equal(5, Assert.Single(await List()).Status);
+    }
+
+    [Fact]
+    public async Task DeleteHistoryThenPatient()
+    {
+        var first = await Upload(Package("Doe^Del", "D1"));
+        await Upload(Package("Doe^Del", "D1"));
+        var row = Assert.Single(await List());
+        Assert.Equal(2, row.HistoryList.Count);
+        Assert.Equal(0, (await _client.DeleteHistory(first, CancellationToken.None)).Code);
+        Assert.Single(Assert.Single(await List()).HistoryList);
+        Assert.Equal(0, (await _client.DeleteData(row.Id.ToString()!, CancellationToken.None)).Code);
+        Assert.Empty(await List());
+    }
+
+    [Fact]
+    public async Task DownloadsReportArchiveAndSorted()
+    {
+        var key = await Upload(Package("Doe^Rep", "R1"));
+        await Result(key);
+        var json = new SelectReportModuleJson
+        {
+            Key = key, Title = "First", DisplayModules = new ReportModules
+            {
+                BrainRoi = true, ReportModuleAal = false, ShowRoiLocation = false, RegionalPerfusion = [], ParamColorImg = [],
+                Cbf = ["cbf_l"], Att = [], Acbv = [], AnteriorAspects = [], PosteriorAspects = [], RestrictedDiffusion = []
+            }
+        };
+        var id = (await _client.SelectReportModule(json)).ReportId;
+        await Assert.ThrowsAsync<SelectReportModuleFailedException>(() => _client.SelectReportModule(json));
+        Assert.Equal("First", Assert.Single(await _client.GetReportList(key)).Title);
+        var pdf = Path.Combine(_folder, "report.pdf");
+        await _client.DownloadReport(key, id, pdf, CancellationToken.None);
+        var text = File.ReadAllText(pdf, Encoding.Latin1);
+        Assert.StartsWith("%PDF", text);
+        Assert.Contains("cbf: cbf_l", text);
+
+        var archive = Path.Combine(_folder, "archive.zip");
+        await _client.DownloadArchive(key, archive, CancellationToken.None);
+        using (var zip = ZipFile.OpenRead(archive))
+            Assert.Equal(["reports/1_First.pdf", "study/additional_info.json", "study/data/1.dcm"], zip.Entries.Select(e => e.FullName).Order());
+        var sorted = Path.Combine(_folder, "sorted.zip");
+        await _client.DownloadSorted(key, sorted, CancellationToken.None);
+        using (var zip = ZipFile.OpenRead(sorted))
+            Assert.Equal("data/1.dcm", Assert.Single(zip.Entries).FullName);
+    }
+
+    [Fact]
+    public async Task SelectedSeriesStartTheWaitingJob()
+    {
+        var key = await Upload(Package("Doe^Ser", "S1", series: ["1.2.1", "1.2.2"]));
+        Assert.Equal(6, Assert.Single(await List()).Status);
+        Assert.Equal(2, Assert.Single((await _client.GetSeriesGroupList(key)).SeriesGroupList).Series.Count);
+        Assert.NotEqual(0, (await _client.SelectSeries(key, ["9.9"])).Code);
+        Assert.Equal(0, (await _client.SelectSeries(key, ["1.2.2"])).Code);
+        Assert.Equal(0, (await _client.Start(key)).Code);
+        await Result(key);
+    }
+
+    [Fact]
+    public async Task ChangedPasswordReplacesTheOld()
+    {
+        Assert.NotEqual(0, (await _client.EditPassword("wrong", "changed")).Code);
+        Assert.Equal(0, (await _client.EditPassword("secret", "changed")).Code);
+        var e = await Assert.ThrowsAsync<HttpRequestException>(() => _client.Login("tester", "secret"));
+        Assert.Equal(HttpStatusCode.Unauthorized, e.StatusCode);
+        await _client.Login("tester", "changed");
+    }
+
+    [Fact]
+    public async Task ClearedTokenGets401()
+    {
+        RenteniaHttpClient.ClearToken();
+        var e = await Assert.ThrowsAsync<HttpRequestException>(() => _client.CheckServerJobList(8, 0));
+        Assert.Equal(HttpStatusCode.Unauthorized, e.StatusCode);
+    }
+
+    [Fact]
+    public async Task RepeatedWrongPasswordsLockTheUser()
+    {
+        for (var i = 0; i < 5; i++)
+            await Assert.ThrowsAsync<HttpRequestException>(() => _client.Login("tester", "bad"));
+        var e = await Assert.ThrowsAsync<LoginErrorException>(() => _client.Login("tester", "secret"));
+        Assert.Equal(10021, e.ServerResponseJson.ErrorNumber);
+    }
+}
