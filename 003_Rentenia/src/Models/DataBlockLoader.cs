@@ -111,7 +111,8 @@ public class DataBlockLoader : ObservableObject, IDataBlockLoader
             SaveSharedData("additionalInfo", additionalInfo);
             _configService.SetConfig(additionalInfo);
             _patientInfoManager.Init(additionalInfo);
-            _roiLegendManager.Clear();
+            // Before the first result there are no legends to drop.
+            if (CurrentDisplayingDataBlock is not null) _roiLegendManager.Clear();
             CurrentDisplayingDataBlock = dataBlock;
 
             await Task.WhenAll(_modules.Select(module => module.LoadData(dataBlock)));

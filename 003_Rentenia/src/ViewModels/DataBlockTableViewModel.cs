@@ -132,20 +132,39 @@ public sealed class DataBlockTableViewModel : ObservableRecipient, IRecipient<Lo
         return _dataBlockLoader.LoadServerData(dataContext);
     }
 
+    /// <summary>
+    /// Uploads the folder and waits for its result, then shows the result and refreshes the list.
+    /// A cancelled token cancels the job on the server and shows no warning.
+    /// </summary>
+    public async Task ProcessData(string folder, CancellationToken cancellationToken)
+    {
+        _logger.LogInformation("Processing {folder}", folder);
+        var dataBlock = new DataBlock(folder);
+        var (success, errorKey) = await ServerHandler.ProcessData(dataBlock, cancellationToken);
+        if (success)
+            await _dataBlockLoader.LoadData(dataBlock);
+        else if (!cancellationToken.IsCancellationRequested)
+            _warningSystem.ShowDialog(WarningWindowKind.Warning, true, errorKey);
+
+        await Refresh();
+    }
+
     public Task CancelData(ServerJobData dataContext)
     {
-        if (dataContext.Key is not null)
-            return ServerHandler.Cancel(dataContext.Key);
+        // The running job is the newest history entry; Key would prefer a finished one.
+        var key = dataContext.HistoryList?.FirstOrDefault()?.Key;
+        if (key is not null)
+            return ServerHandler.Cancel(key);
         return Task.CompletedTask;
     }
 
     public async Task DownloadArchive(ServerJobData data, string savePath, CancellationToken cancellationToken)
     {
         _logger.LogInformation("Downloading archive to {path}", savePath);
-        // Only shows a warning; the download is still attempted with the missing key.
         if (string.IsNullOrEmpty(data.Key))
         {
             _warningSystem.ShowDialog(WarningWindowKind.Warning, true, "ProcessingError");
+            return;
         }
 
         // A failure after cancellation is silent; other failures show the server's error key.
@@ -168,6 +187,7 @@ public sealed class DataBlockTableViewModel : ObservableRecipient, IRecipient<Lo
         if (string.IsNullOrEmpty(data.Key))
         {
             _warningSystem.ShowDialog(WarningWindowKind.Warning, true, "ProcessingError");
+            return;
         }
 
         var (success, errorKey) = await ServerHandler.DownloadSorted(data.Key, savePath, cancellationToken);

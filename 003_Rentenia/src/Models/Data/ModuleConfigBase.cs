@@ -11,7 +11,7 @@ namespace Rentenia.Models.Data;
 [JsonDerivedType(typeof(RoiModuleConfig), "roi")]
 public abstract record ModuleConfigBase
 {
-    [JsonPropertyName("type")]
+    [JsonIgnore]
     public string Type { get; init; }
     
     public string ModuleKey { get; set; } = string.Empty;
