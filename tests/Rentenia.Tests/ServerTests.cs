@@ -15,6 +15,7 @@ namespace Rentenia.Tests;
 /// Each test starts the backend stand-in on a free loopback port and logs in through the client,
 /// built as ServiceProviderFactory builds it.
 /// </summary>
+[Collection("Server")]
 public class ServerTests : IAsyncLifetime
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("rentenia-server").FullName;
