@@ -25,9 +25,6 @@ namespace Astroke
         public App()
         {
             ServiceConfigurations.AppName = "astroke";
-            // Runs first so Velopack can handle install or update hooks, which may exit the
-            // process before any services start.
-            VelopackApp.Build().Run();
 
             // Registers the stroke view model as the control view model resolved in OnStartup.
             ServiceProviderFactory.Init(sc =>
@@ -62,6 +59,21 @@ namespace Astroke
                 // Shutdown does not end this method, so return skips opening the window.
                 Current.Shutdown();
                 return;
+            }
+
+            // The licence gate: nothing else starts without a valid serial key. While the dialog is
+            // the only window, closing it must not end the program by itself.
+            if (!ActivatorUtilities.GetServiceOrCreateInstance<ISerialKeyManager>(_serviceProvider).Validate())
+            {
+                ShutdownMode = ShutdownMode.OnExplicitShutdown;
+                if (new Rentenia.Views.ValidateSerialKeyDialog().ShowDialog() != true)
+                {
+                    Current.Shutdown();
+                    return;
+                }
+
+                ShutdownMode = ShutdownMode.OnLastWindowClose;
+                Settings.Default.Save();
             }
 
             var mainWindow = ActivatorUtilities.CreateInstance<Rentenia.Views.MainWindow>(_serviceProvider);

@@ -24,7 +24,6 @@ public class Program
                 })
                 .Run();
             var app = new App();
-            app.InitializeComponent();
             app.Run();
         }
         catch (Exception e)

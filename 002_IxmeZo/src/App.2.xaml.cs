@@ -20,7 +20,6 @@ public class Program
                        .Run();
 
             App app = new App();
-            app.InitializeComponent();
             app.Run();
         }
         catch (Exception ex)

@@ -30,7 +30,6 @@ namespace IxmeZo
         public App()
         {
             ServiceConfigurations.AppName = "ixmezo";
-            VelopackApp.Build().Run();
             
             // Init DI Service Configurations
             ServiceProviderFactory.Init(_ => { });
@@ -65,9 +64,24 @@ namespace IxmeZo
             _mutex = new Mutex(true, "Rentenia", out var createdNew);
             if (!createdNew)
             {
-                _warningSystem.ShowDialog(WarningWindowKind.Warning, withCancelButton: true, "InstanceIsRunningError");
+                _warningSystem.ShowDialog(WarningWindowKind.Warning, waitForResponse: true, "InstanceIsRunningError");
                 Current.Shutdown();
                 return;
+            }
+
+            // The licence gate: nothing else starts without a valid serial key. While the dialog is
+            // the only window, closing it must not end the program by itself.
+            if (!ActivatorUtilities.GetServiceOrCreateInstance<ISerialKeyManager>(ServiceProviderFactory.ServiceProvider).Validate())
+            {
+                ShutdownMode = ShutdownMode.OnExplicitShutdown;
+                if (new ValidateSerialKeyDialog().ShowDialog() != true)
+                {
+                    Current.Shutdown();
+                    return;
+                }
+
+                ShutdownMode = ShutdownMode.OnLastWindowClose;
+                Settings.Default.Save();
             }
 
             // Bundled services start only when this executable exists under the current working
@@ -88,7 +102,7 @@ namespace IxmeZo
                 {
                     // If either process fails to start, the app shuts down and the main window
                     // never opens.
-                    _warningSystem.ShowDialog(WarningWindowKind.Error, withCancelButton: true, "SystemCrashing");
+                    _warningSystem.ShowDialog(WarningWindowKind.Error, waitForResponse: true, "SystemCrashing");
                     _logger.LogError($"Cannot start process");
                     Current.Shutdown();
                     return;

@@ -1,8 +1,6 @@
-using Astroke.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using Rentenia.Models;
-using Rentenia.Sink;
 using Rentenia.Utility;
 using Rentenia.Utility.DependencyInjection;
 using Rentenia.ViewModels;
