@@ -17,9 +17,25 @@ public partial class MaterialTitleBar
     public static readonly DependencyProperty WindowIsMaximizedProperty = DependencyProperty.Register(nameof(WindowIsMaximized),
         typeof(bool), typeof(MaterialTitleBar));
 
-    public Visibility MinimizeButtonVisibility { get; set; }
+    // Dependency properties, so a value the parent's XAML sets after construction reaches the
+    // buttons' bindings.
+    public static readonly DependencyProperty MinimizeButtonVisibilityProperty = DependencyProperty.Register(
+        nameof(MinimizeButtonVisibility), typeof(Visibility), typeof(MaterialTitleBar));
 
-    public Visibility MaximizeButtonVisibility { get; set; }
+    public static readonly DependencyProperty MaximizeButtonVisibilityProperty = DependencyProperty.Register(
+        nameof(MaximizeButtonVisibility), typeof(Visibility), typeof(MaterialTitleBar));
+
+    public Visibility MinimizeButtonVisibility
+    {
+        get => (Visibility)GetValue(MinimizeButtonVisibilityProperty);
+        set => SetValue(MinimizeButtonVisibilityProperty, value);
+    }
+
+    public Visibility MaximizeButtonVisibility
+    {
+        get => (Visibility)GetValue(MaximizeButtonVisibilityProperty);
+        set => SetValue(MaximizeButtonVisibilityProperty, value);
+    }
 
     public bool WindowIsMaximized
     {
