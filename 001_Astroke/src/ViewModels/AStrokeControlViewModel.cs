@@ -1,8 +1,6 @@
-using Astroke.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using Rentenia.Models;
-using Rentenia.Sink;
 using Rentenia.Utility;
 using Rentenia.Utility.DependencyInjection;
 using Rentenia.ViewModels;
@@ -92,13 +90,13 @@ namespace Astroke.ViewModels
             DataBlockLoader = dataBlockLoader;
 
             // The two rotation viewers differ only in display name, atlas mask path and AtlasId.
-            // Both read the same "structure" data as Uint8 and share "structure" as their
+            // Both read the same "structure" data as PlainImage and share "structure" as their
             // ImageIndexSyncKey, so their slice indices stay in step.
             ArterialTerritoriesImageRotationViewerControlViewModel = ActivatorUtilities.CreateInstance<ImageRotationViewerControlViewModel>(ServiceProviderFactory.ServiceProvider);
             ArterialTerritoriesImageRotationViewerControlViewModel.DisplayName = (string)Application.Current.TryFindResource("ArterialTerritoriesRotationViewerName");
             ArterialTerritoriesImageRotationViewerControlViewModel.AtlasMaskLoadPath = @"atlas\AnImage_ArterialTerritories\mask";
             ArterialTerritoriesImageRotationViewerControlViewModel.StructLoadPath = @"structure";
-            ArterialTerritoriesImageRotationViewerControlViewModel.StructDataType = ImageRotationViewerDataType.Uint8;
+            ArterialTerritoriesImageRotationViewerControlViewModel.StructDataType = ImageRotationViewerDataType.PlainImage;
             // This AtlasId matches the key used for the same viewer in GenerateReportModuleGroups.
             // Change both together.
             ArterialTerritoriesImageRotationViewerControlViewModel.AtlasId = @"AnImage_ArterialTerritories";
@@ -109,7 +107,7 @@ namespace Astroke.ViewModels
             AspectsImageRotationViewerControlViewModel.DisplayName = (string)Application.Current.TryFindResource("AspectsRotationViewerName");
             AspectsImageRotationViewerControlViewModel.AtlasMaskLoadPath = @"atlas\AnImage_ASPECTS\mask";
             AspectsImageRotationViewerControlViewModel.StructLoadPath = @"structure";
-            AspectsImageRotationViewerControlViewModel.StructDataType = ImageRotationViewerDataType.Uint8;
+            AspectsImageRotationViewerControlViewModel.StructDataType = ImageRotationViewerDataType.PlainImage;
             AspectsImageRotationViewerControlViewModel.AtlasId = @"AnImage_ASPECTS";
             AspectsImageRotationViewerControlViewModel.ImageIndexSyncKey = @"structure";
             dataBlockLoader.AddViewModel(AspectsImageRotationViewerControlViewModel);

@@ -30,7 +30,7 @@ public class IxmeZoControlViewModel : ObservableRecipient, IRenteniaControlViewM
         this.BrainLobesImageRotationViewerControlViewModel.DisplayName = (string?)Application.Current.TryFindResource("BrainLobesRotationViewerName");
         this.BrainLobesImageRotationViewerControlViewModel.AtlasMaskLoadPath = "atlas\\AnImage_BrainLobes\\mask";
         this.BrainLobesImageRotationViewerControlViewModel.StructLoadPath = "structure";
-        this.BrainLobesImageRotationViewerControlViewModel.StructDataType = ImageRotationViewerDataType.Structure;
+        this.BrainLobesImageRotationViewerControlViewModel.StructDataType = ImageRotationViewerDataType.PlainImage;
         this.BrainLobesImageRotationViewerControlViewModel.AtlasId = "AnImage_BrainLobes";
         this.BrainLobesImageRotationViewerControlViewModel.ImageIndexSyncKey = "structure";
 
@@ -42,7 +42,7 @@ public class IxmeZoControlViewModel : ObservableRecipient, IRenteniaControlViewM
         this.LimbicSystemImageRotationViewerControlViewModel.DisplayName = (string?)Application.Current.TryFindResource("LimbicSystemRotationViewerName");
         this.LimbicSystemImageRotationViewerControlViewModel.AtlasMaskLoadPath = "atlas\\LimbicSystem\\mask";
         this.LimbicSystemImageRotationViewerControlViewModel.StructLoadPath = "structure";
-        this.LimbicSystemImageRotationViewerControlViewModel.StructDataType = ImageRotationViewerDataType.Structure;
+        this.LimbicSystemImageRotationViewerControlViewModel.StructDataType = ImageRotationViewerDataType.PlainImage;
         this.LimbicSystemImageRotationViewerControlViewModel.AtlasId = "LimbicSystem";
         this.LimbicSystemImageRotationViewerControlViewModel.ImageIndexSyncKey = "structure";
 

@@ -13,6 +13,7 @@ namespace Rentenia.Models;
 public class RoiLegendManager : ObservableObject, IRoiLegendManager, IRecipient<RoiTabChangedMessage>
 {
     private Dictionary<string, List<LegendItem>>? _itemsByTab;
+    private HashSet<(int, string)>? _ids;
     private string? _currentTab;
 
     public RoiLegendManager()
@@ -28,12 +29,15 @@ public class RoiLegendManager : ObservableObject, IRoiLegendManager, IRecipient<
     {
         // Dropped rather than emptied, so a result without legends never builds them.
         _itemsByTab = null;
+        _ids = null;
         _items = null;
         OnPropertyChanged(nameof(Items));
     }
 
     public void AddItem(int tabKey, string id, string name, string fullName, Color color)
     {
+        // A tab's left and right summaries add the same groups; the first one counts.
+        if (!(_ids ??= []).Add((tabKey, id))) return;
         AddItem(tabKey.ToString(), new LegendItem { ItemName = name, ItemFullName = fullName, ItemColor = color });
     }
 

@@ -57,4 +57,15 @@ public class ColorBarControlViewModel : ObservableObject
     public ColorBarControlViewModel()
     {
     }
+
+    /// <summary>
+    /// Shows the gray or the perfusion gradient for range [min, max] with the given unit.
+    /// </summary>
+    public void LoadData(bool isGray, float[] range, string? unit)
+    {
+        ImagePath = isGray ? BlackWhiteColorBarImage : PerfusionColorBarImage;
+        ColorBarRangeMin = range[0];
+        ColorBarRangeMax = range[1];
+        ColorBarUnit = unit ?? string.Empty;
+    }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -18,6 +19,8 @@ namespace Rentenia.ViewModels;
 public class ImageRotationViewerControlViewModel : ObservableRecipient,
   IRecipient<ImageRotationViewerIndexChangeMessage>,
   IRecipient<RoiTabChangedMessage>,
+  IRecipient<MaskChangedMessage>,
+  IRecipient<LocateRoiMessage>,
   IRenteniaModuleViewModel
 {
   private ColorBarControlViewModel _colorBarControlViewModel;
@@ -123,6 +126,10 @@ public class ImageRotationViewerControlViewModel : ObservableRecipient,
 
   public async Task LoadData(DataBlock dataBlock)
   {
+    // ROI lists are dropped when a load starts; the summaries' lists arrive while it runs, through
+    // MaskChangedMessage.
+    _roiDictionary.Clear();
+
     // load info json and build color bar control view model
     if (!string.IsNullOrEmpty(AtlasId))
     {
@@ -152,9 +159,6 @@ public class ImageRotationViewerControlViewModel : ObservableRecipient,
     {
       await StructureImageSeries.LoadData(System.IO.Path.Combine(dataBlock.ResultPath, StructLoadPath));
     }
-
-    // ROI lists are dropped on each load, so AddRoiListToDictionary must be called after LoadData.
-    _roiDictionary.Clear();
 
     MaxIndex = StructureImageSeries.Count;
     // Starts at the middle slice through the sync message; with 9 slices that is 4, with 0 slices
@@ -219,13 +223,13 @@ public class ImageRotationViewerControlViewModel : ObservableRecipient,
     {
       // Sorting by ZIndex sets the draw order of the overlays.
       CurrentRoiCollection.AddRange(roiList.OrderBy(item => item.ZIndex));
-      DisplayName = (string) App.Current.TryFindResource($"RoiTabHeader{message.Value}") ?? string.Empty;
+      DisplayName = (string) System.Windows.Application.Current.TryFindResource($"RoiTabHeader{message.Value}") ?? string.Empty;
     }
     else if (CurrentRoiCollection.Count == 0 && _roiDictionary.Count > 0)
     {
       var keyValuePair = _roiDictionary.First();
       CurrentRoiCollection.AddRange(keyValuePair.Value.OrderBy(item => item.ZIndex));
-      DisplayName = (string) App.Current.TryFindResource($"RoiTabHeader{keyValuePair.Key}") ?? string.Empty;
+      DisplayName = (string) System.Windows.Application.Current.TryFindResource($"RoiTabHeader{keyValuePair.Key}") ?? string.Empty;
     }
     else
     {
@@ -233,6 +237,33 @@ public class ImageRotationViewerControlViewModel : ObservableRecipient,
     }
     // Re-assigning the same index moves the newly shown ROI masks to the current slice.
     CurrentIndex = _currentIndex;
+  }
+
+  /// <summary>
+  /// Takes the ROI lists of the tabs with an index from the shared "roiCollection".
+  /// </summary>
+  public void Receive(MaskChangedMessage message)
+  {
+    if (RoiSummaryControlViewModel.RoiTabIdToTabIndexDictionary is not { } tabIndices) return;
+    lock (RoiSummaryControlViewModel.RoiCollectionLock)
+    {
+      if (!_dataBlockLoader.SharedDataContainsKey(RoiSummaryControlViewModel.RoiCollectionKey)) return;
+      var roiCollection = _dataBlockLoader.GetSharedData<Dictionary<string, ConcurrentBag<RoiExpanderControlViewModel>>>(RoiSummaryControlViewModel.RoiCollectionKey);
+      foreach (var (roiTabId, roiList) in roiCollection)
+      {
+        if (tabIndices.TryGetValue(roiTabId, out var tabIndex))
+          AddRoiListToDictionary(tabIndex, roiList);
+      }
+    }
+  }
+
+  /// <summary>
+  /// Goes to the slice where the located ROI's mask is largest, when it is shown here.
+  /// </summary>
+  public void Receive(LocateRoiMessage message)
+  {
+    if (!CurrentRoiCollection.Contains(message.Value) || message.Value.MaskImageSeries.MaskJumpToIndex is not { } index) return;
+    WeakReferenceMessenger.Default.Send(new ImageRotationViewerIndexChangeMessage(ImageIndexSyncKey, index + 1));
   }
 
   public void ClearData()

@@ -38,6 +38,9 @@ public class PerfusionDataGridGroupControlViewModel : ObservableRecipient, IRent
        
         this.Parameters.Clear();        
         var additionalInfo = _dataBlockLoader.GetSharedData<AdditionalInfoJson>("additionalInfo");
+        // Until a parameter is chosen, or when this result lacks it, the first one is shown.
+        if (!additionalInfo.AtlasInfoListDict.ContainsKey(PerfusionDataGridControlViewModel.LoadAtlasName))
+            PerfusionDataGridControlViewModel.LoadAtlasName = additionalInfo.AtlasInfoListDict.Keys.FirstOrDefault() ?? string.Empty;
         foreach (var kvp in additionalInfo.AtlasInfoListDict)
         {
             // Only the atlas matching the shared static LoadAtlasName starts checked; other

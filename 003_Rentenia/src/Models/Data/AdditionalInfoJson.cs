@@ -16,4 +16,5 @@ public record AdditionalInfoJson
     public Dictionary<string, AtlasInfo> AtlasInfoListDict { get; init; } = [];
     public List<MosaicImageInfo> MosaicImageInfoList { get; init; } = [];
     public List<RoiOverlayInfo> MosaicRoiOverlayInfoList { get; init; } = [];
+    public List<AxialOverviewImageInfo> AxialOverviewImageInfoList { get; init; } = [];
 }

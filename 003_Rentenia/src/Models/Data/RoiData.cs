@@ -28,4 +28,18 @@ namespace Rentenia.Models.Data
         [System.Text.Json.Serialization.JsonPropertyName("Z-Index")]
         public int? ZIndex { get; init; }
     }
+
+    /// <summary>
+    /// One region of interest in a group. The paths are relative to the result folder: MaskFilePath
+    /// is a multi-frame DICOM mask on the structure's slices, MosaicMaskFilePath the same mask laid
+    /// out as the mosaic images are (a PNG, black where empty).
+    /// </summary>
+    public readonly record struct RoiData
+    {
+        public string? Name { get; init; }
+        public float Volume { get; init; }
+        public string? MaskFilePath { get; init; }
+        public string? MosaicMaskFilePath { get; init; }
+        public List<LocationData>? Locations { get; init; }
+    }
 }
