@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using Rentenia.Models;
-using LineSegment = Rentenia.Models.LineSegment;
 
 namespace Rentenia.Views.Controls;
 
@@ -14,11 +13,11 @@ public partial class CornerBorderOverlay : System.Windows.Controls.UserControl
     /// Hides FrameworkElement.IsVisible with a settable property that only drives the corner view
     /// models, not the control's own visibility.
     /// </summary>
-    public static readonly System.Windows.DependencyProperty IsVisibleProperty = System.Windows.DependencyProperty.Register(
+    public static new readonly System.Windows.DependencyProperty IsVisibleProperty = System.Windows.DependencyProperty.Register(
         "IsVisible", typeof(bool), typeof(Rentenia.Views.Controls.CornerBorderOverlay),
         new System.Windows.PropertyMetadata(false, OnIsVisibleChanged));
 
-    public bool IsVisible
+    public new bool IsVisible
     {
         get => (bool)GetValue(IsVisibleProperty);
         set => SetValue(IsVisibleProperty, value);

@@ -8,7 +8,7 @@ namespace Rentenia.Views.Controls;
 public partial class MosaicImageControl
 {
     /// <summary>
-    /// Hosts an empty grid and has no behaviour of its own.
+    /// Shows the mosaic with its overlays; it has no behaviour of its own.
     /// </summary>
     public MosaicImageControl()
     {
