@@ -43,8 +43,8 @@ public class ResultScreenTests : IDisposable
 
     private static object Roi(string name, float volume, params object[] locations) => new { Name = name, Volume = volume, Locations = locations };
 
-    private static object Location(string name, float regionPercentage, int weight = 1) =>
-        new { Name = name, Percentage = 50, Volume = 1, RegionPercentage = regionPercentage, Weight = weight };
+    private static object Location(string name, float regionPercentage) =>
+        new { Name = name, Percentage = 50, Volume = 1, RegionPercentage = regionPercentage, Weight = 1 };
 
     private static T Summary<T>(string file, string roiTabId) where T : RoiSummaryControlViewModel
     {
