@@ -146,5 +146,53 @@ namespace Rentenia.Properties {
                 this["FontWeight"] = value;
             }
         }
+        
+        [UserScopedSetting()]
+        [DebuggerNonUserCode()]
+        [DefaultSettingValue("0")]
+        public double MainWindowWidthDelta {
+            get {
+                return ((double)(this["MainWindowWidthDelta"]));
+            }
+            set {
+                this["MainWindowWidthDelta"] = value;
+            }
+        }
+        
+        [UserScopedSetting()]
+        [DebuggerNonUserCode()]
+        [DefaultSettingValue("0")]
+        public double MainWindowHeightDelta {
+            get {
+                return ((double)(this["MainWindowHeightDelta"]));
+            }
+            set {
+                this["MainWindowHeightDelta"] = value;
+            }
+        }
+        
+        [UserScopedSetting()]
+        [DebuggerNonUserCode()]
+        [DefaultSettingValue("0")]
+        public double MainWindowLeftDelta {
+            get {
+                return ((double)(this["MainWindowLeftDelta"]));
+            }
+            set {
+                this["MainWindowLeftDelta"] = value;
+            }
+        }
+        
+        [UserScopedSetting()]
+        [DebuggerNonUserCode()]
+        [DefaultSettingValue("0")]
+        public double MainWindowTopDelta {
+            get {
+                return ((double)(this["MainWindowTopDelta"]));
+            }
+            set {
+                this["MainWindowTopDelta"] = value;
+            }
+        }
     }
 }

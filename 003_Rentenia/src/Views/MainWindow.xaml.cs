@@ -4,6 +4,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.Logging;
+using Microsoft.Win32;
+using Rentenia.Models;
 using Rentenia.Properties;
 using Rentenia.Utility;
 using Rentenia.ViewModels;
@@ -19,13 +21,23 @@ public partial class MainWindow
 {
     private readonly ILogger _logger;
     private readonly IWarningSystem _warningSystem;
+    private readonly IIdleTimer _idleTimer;
+    private readonly MainWindowViewModel _viewModel;
 
-    public MainWindow(MainWindowViewModel viewModel, IWarningSystem warningSystem, ILogger logger)
+    /// <summary>
+    /// Resolving the idle timer here starts it for the whole run.
+    /// </summary>
+    public MainWindow(MainWindowViewModel viewModel, IWarningSystem warningSystem, IIdleTimer idleTimer, ILogger logger)
     {
         _logger = logger;
         _warningSystem = warningSystem;
+        _idleTimer = idleTimer;
+        _viewModel = viewModel;
         DataContext = viewModel;
         InitializeComponent();
+        // Registered with a handler: a window implementing IRecipient would make the messenger's
+        // generated registration code load WPF for every recipient.
+        WeakReferenceMessenger.Default.Register<MainWindow, WindowAdjustmentChangedMessage>(this, (window, message) => window.WindowAdjustmentChanged(message));
     }
 
     public void AddMainControl(UserControl control)
@@ -38,6 +50,7 @@ public partial class MainWindow
         // The size is already the stored one; the title bar only needs to know it was maximized.
         TitleBar.WindowIsMaximized = ViewSettings.Default.MainWindowIsMaximized;
         _warningSystem.SetSnackbar(MainSnackbar);
+        LoginControl.UpdateCapsLockOnState();
     }
 
     private void MainWindowSizeChanged(object sender, SizeChangedEventArgs e)
@@ -55,6 +68,72 @@ public partial class MainWindow
         {
             _logger.LogError(exception, "Error dragging window, sender = {sender},  event = {event}", sender, e);
         }
+    }
+
+    private async void ImportButtonClick(object sender, RoutedEventArgs e)
+    {
+        var dialog = new OpenFolderDialog();
+        if (dialog.ShowDialog(this) == true)
+        {
+            await _viewModel.Import(dialog.FolderName);
+        }
+    }
+
+    private void SettingsButtonClick(object sender, RoutedEventArgs e)
+    {
+        new SettingsWindow { Owner = this }.ShowDialog();
+    }
+
+    private void WindowAdjustmentButtonClick(object sender, RoutedEventArgs e)
+    {
+        WeakReferenceMessenger.Default.Send(new WindowAdjustmentChangedMessage(true));
+        new WindowsAdjustment { Owner = this }.ShowDialog();
+    }
+
+    private void LogoutButtonClick(object sender, RoutedEventArgs e)
+    {
+        _viewModel.Logout();
+    }
+
+    /// <summary>
+    /// Adjusting starts from the screen size plus the stored deltas, out of the maximized mode;
+    /// the size bindings then follow each slider.
+    /// </summary>
+    private void WindowAdjustmentChanged(WindowAdjustmentChangedMessage message)
+    {
+        if (!message.Value) return;
+        TitleBar.WindowIsMaximized = false;
+        ViewSettings.Default.MainWindowIsMaximized = false;
+        WindowsAdjustment.RefreshWindowPosition();
+    }
+
+    /// <summary>
+    /// Any input in the window resets the idle timer, as in the settings window.
+    /// </summary>
+    private void MainWindowOnPreviewMouseDown(object sender, MouseButtonEventArgs e)
+    {
+        _idleTimer.ResetTimer();
+    }
+
+    private void MainWindowOnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
+    {
+        _idleTimer.ResetTimer();
+    }
+
+    private void MainWindowOnPreviewMouseMove(object sender, MouseEventArgs e)
+    {
+        _idleTimer.ResetTimer();
+    }
+
+    private void MainWindowOnPreviewKeyDown(object sender, KeyEventArgs e)
+    {
+        _idleTimer.ResetTimer();
+        LoginControl.UpdateCapsLockOnState();
+    }
+
+    private void MainWindowOnPreviewKeyUp(object sender, KeyEventArgs e)
+    {
+        LoginControl.UpdateCapsLockOnState();
     }
 
     /// <summary>

@@ -34,7 +34,7 @@ namespace Rentenia.Views
         /// Size is the primary screen size plus the deltas, with the caption height added to the
         /// height; e.g. width 1920 and delta -40 give 1880. Top and left are the deltas alone.
         /// </summary>
-        private static void RefreshWindowPosition()
+        internal static void RefreshWindowPosition()
         {
             ViewSettings.Default.MainWindowWidth = SystemParameters.FullPrimaryScreenWidth + ViewSettings.Default.MainWindowWidthDelta;
             ViewSettings.Default.MainWindowHeight = SystemParameters.FullPrimaryScreenHeight + SystemParameters.WindowCaptionHeight + ViewSettings.Default.MainWindowHeightDelta;
