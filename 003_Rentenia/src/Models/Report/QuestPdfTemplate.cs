@@ -41,12 +41,11 @@ namespace Rentenia.Models.Report
         /// </summary>
         public static Image LoadImageFromUri(string uri)
         {
-            Uri uriImage = new(uri, UriKind.Absolute);
             try
             {
                 // A missing resource stream is turned into an exception so it ends up in the same
                 // logging and placeholder path.
-                return Image.FromStream(System.Windows.Application.GetResourceStream(uriImage)?.Stream ?? throw new NullReferenceException());
+                return Image.FromStream(GetResourceStream(uri) ?? throw new NullReferenceException());
             }
             catch (Exception ex)
             {
@@ -54,6 +53,13 @@ namespace Rentenia.Models.Report
                 return Image.FromBinaryData(Placeholders.Image(1, 1));
             }
         }
+
+        /// <summary>
+        /// Kept apart so that, without WPF (no pack scheme, no PresentationFramework), the failure
+        /// happens inside LoadImageFromUri's try.
+        /// </summary>
+        private static Stream? GetResourceStream(string uri) =>
+            System.Windows.Application.GetResourceStream(new Uri(uri, UriKind.Absolute))?.Stream;
 
         /// <summary>
         /// The value text is clamped to the given number of lines, and any overflow ends in "...".
@@ -90,7 +96,7 @@ namespace Rentenia.Models.Report
         /// The image is rotated, and below it min and max sit on either side of a fixed-width
         /// centre column of the given width that holds the unit.
         /// </summary>
-        public static IContainer ComposeOrangeGreenColorBar(this IContainer container, string min, string max, string unit, float width)
+        public static IContainer ComposeOrangeGreenColorBar(this IContainer container, string min, string max, string unit, float width = 200)
         {
             container.Column(column =>
             {
@@ -120,6 +126,7 @@ namespace Rentenia.Models.Report
             // The file must exist and hold valid JSON. Unlike the scoring files, there is no
             // fallback here.
             PerfusionDataJson dataJson = JsonSerializer.Deserialize<PerfusionDataJson>(File.ReadAllText(jsonPath), UtilityExtensions.JsonSerializerOptions);
+            container = container.DefaultTextStyle(x => x.FontFamily("Source Han Sans"));
 
             container.PaddingVertical(2).Column(col =>
             {
@@ -190,6 +197,7 @@ namespace Rentenia.Models.Report
             var posterior = GetDeductScoreRegion(jsonPaths[2]);
             Color scoreBackground = new(4293256677u);
             Color posteriorBackground = new(4284124073u);
+            container = container.DefaultTextStyle(x => x.FontFamily("Source Han Sans"));
 
             // PreventPageBreak keeps the title, the table and both scoring notes on one page.
             container.PreventPageBreak().PaddingVertical(2).Column(col =>
@@ -312,6 +320,7 @@ namespace Rentenia.Models.Report
 
         public static IContainer ComposeSummaryTable(this IContainer container, string title, Dictionary<string, ReportContentItem> reportContentItems)
         {
+            container = container.DefaultTextStyle(x => x.FontFamily("Source Han Sans"));
             container.PreventPageBreak().PaddingVertical(2).Column(col =>
             {
                 col.Item().PaddingVertical(5).Text(title).FontSize(13.5f).SemiBold().FontFamily("Source Han Sans");
@@ -390,7 +399,7 @@ namespace Rentenia.Models.Report
             foreach (var groupId in TargetGroupIds)
             {
                 var group = roiSummary.Groups.FirstOrDefault((n) => n.Id == groupId);
-                if (group != null)
+                if (group.Regions != null)
                 {
                     // Locations from all regions of the group are pooled and grouped by their
                     // parsed name, so each key appears only once and ToDictionary cannot meet a
