@@ -155,7 +155,7 @@ public class SelectReportModuleWindowViewModel : ObservableObject, IRecipient<Lo
     private List<object> Checked(string sectionKey, bool roi)
     {
         return ModuleGroups.Where(group => group.Key == sectionKey)
-            .SelectMany(group => group.Items)
+            .SelectMany(group => group.Items.Items)
             .Where(item => item.IsChecked)
             .Select(item => roi ? new ReportModulesRoiData { Name = item.Key, Unfold = [] } : (object)item.Key)
             .ToList();
