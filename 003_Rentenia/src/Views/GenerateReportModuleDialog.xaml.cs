@@ -16,7 +16,9 @@ using System.Windows;
 namespace Rentenia.Views
 {
     /// Interaction logic for GenerateReportModuleDialog.xaml
-    public partial class GenerateReportModuleDialog : IRecipient<LogoutMessage>
+    /// The logout handler is registered as a delegate: an IRecipient window would join the
+    /// messenger's generated registrations, whose lookup then loads WPF for every recipient.
+    public partial class GenerateReportModuleDialog
     {
         private readonly ILogger _logger;
 
@@ -31,7 +33,7 @@ namespace Rentenia.Views
         /// </summary>
         public GenerateReportModuleDialog(DataBlock dataBlock)
         {
-            WeakReferenceMessenger.Default.RegisterAll(this);
+            WeakReferenceMessenger.Default.Register<GenerateReportModuleDialog, LogoutMessage>(this, static (dialog, message) => dialog.Receive(message));
             _logger = ServiceProviderFactory.ServiceProvider.GetServiceOrCreateInstance<ILogger>();
             _viewModel = ServiceProviderFactory.ServiceProvider.CreateInstance<GenerateReportModuleWindowViewModel>();
             DataContext = this._viewModel;
