@@ -74,7 +74,7 @@ namespace Rentenia.Views
             var dialog = new VistaSaveFileDialog
             {
                 OverwritePrompt = true,
-                CheckFileExists = true,
+                CheckFileExists = false,
                 CheckPathExists = true,
                 AddExtension = true,
                 FileName = $"{patientName}_{data.Title}",

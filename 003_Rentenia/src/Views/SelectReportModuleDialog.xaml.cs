@@ -85,7 +85,7 @@ public partial class SelectReportModuleDialog
         var dialog = new VistaSaveFileDialog
         {
             OverwritePrompt = true,
-            CheckFileExists = true,
+            CheckFileExists = false,
             CheckPathExists = true,
             AddExtension = true,
             FileName = (name + "_" + _viewModel.ReportName).Trim(Path.GetInvalidFileNameChars()),
