@@ -5,6 +5,7 @@ using Astroke.ViewModels;
 using Astroke.Views.Controls;
 using Rentenia.Models;
 using Rentenia.Models.Data;
+using Rentenia.Models.Report.Documents;
 using Rentenia.Properties;
 using Rentenia.Utility.DependencyInjection;
 using Rentenia.ViewModels;
@@ -30,6 +31,7 @@ namespace Astroke
             ServiceProviderFactory.Init(sc =>
             {
                 sc.AddSingleton<IRenteniaControlViewModel, AStrokeControlViewModel>();
+                sc.AddSingleton<IReportDocument, ZalveniaReportDocument>();
             });
 
             InitializeComponent();

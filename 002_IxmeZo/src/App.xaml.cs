@@ -2,6 +2,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Rentenia.Models;
 using Rentenia.Models.Data;
+using Rentenia.Models.Report.Documents;
 using Rentenia.Properties;
 using Rentenia.Utility.DependencyInjection;
 using Rentenia.Views;
@@ -32,7 +33,7 @@ namespace IxmeZo
             ServiceConfigurations.AppName = "ixmezo";
             
             // Init DI Service Configurations
-            ServiceProviderFactory.Init(_ => { });
+            ServiceProviderFactory.Init(sc => sc.AddSingleton<IReportDocument, DefaultReportDocument>());
             
             InitializeComponent();
 
