@@ -13,7 +13,7 @@ namespace Rentenia.Models;
 public class RoiLegendManager : ObservableObject, IRoiLegendManager, IRecipient<RoiTabChangedMessage>
 {
     private Dictionary<string, List<LegendItem>>? _itemsByTab;
-    private HashSet<(int, string)>? _ids;
+    private HashSet<(string, string)>? _ids;
     private string? _currentTab;
 
     public RoiLegendManager()
@@ -36,9 +36,19 @@ public class RoiLegendManager : ObservableObject, IRoiLegendManager, IRecipient<
 
     public void AddItem(int tabKey, string id, string name, string fullName, Color color)
     {
+        AddItem(tabKey.ToString(), id, name, fullName, color);
+    }
+
+    public void AddItem(string tabKey, string id, string name, string? fullName, string color)
+    {
+        AddItem(tabKey, id, name, fullName ?? string.Empty, (Color)ColorConverter.ConvertFromString(color));
+    }
+
+    private void AddItem(string tabKey, string id, string name, string fullName, Color color)
+    {
         // A tab's left and right summaries add the same groups; the first one counts.
         if (!(_ids ??= []).Add((tabKey, id))) return;
-        AddItem(tabKey.ToString(), new LegendItem { ItemName = name, ItemFullName = fullName, ItemColor = color });
+        AddItem(tabKey, new LegendItem { ItemName = name, ItemFullName = fullName, ItemColor = color });
     }
 
     private void AddItem(string tabKey, LegendItem item)
@@ -65,6 +75,6 @@ public class RoiLegendManager : ObservableObject, IRoiLegendManager, IRecipient<
 
     public void Receive(RoiTabChangedMessage message)
     {
-        ShowTab(message.Value.ToString());
+        ShowTab(message.TabKey);
     }
 }

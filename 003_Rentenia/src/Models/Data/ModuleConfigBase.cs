@@ -9,6 +9,7 @@ namespace Rentenia.Models.Data;
 [JsonDerivedType(typeof(AtlasModuleConfig), "atlas")]
 [JsonDerivedType(typeof(TileModuleConfig), "tile")]
 [JsonDerivedType(typeof(RoiModuleConfig), "roi")]
+[JsonDerivedType(typeof(AtlasVolumeModuleConfig), "atlas_volume")]
 public abstract record ModuleConfigBase
 {
     [JsonIgnore]

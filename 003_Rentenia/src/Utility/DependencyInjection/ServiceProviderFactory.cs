@@ -97,6 +97,7 @@ namespace Rentenia.Utility.DependencyInjection
             services.AddSingleton<IServerHandler, ServerHandler>();
             services.AddSingleton<IConfigService, ConfigService>();
             services.AddSingleton<IModuleManager, ModuleManager>();
+            services.AddSingleton<IModuleFactory, ModuleFactory>();
             services.AddSingleton<IRemovableDriveEventListener, RemovableDriveEventListener>();
             
             // Add HTTP client services
@@ -115,6 +116,8 @@ namespace Rentenia.Utility.DependencyInjection
             
             // Add ViewModels
             services.AddSingleton<MainWindowViewModel>();
+            // One axial overview for every selection of its menu item (ContentViewModel).
+            services.AddSingleton<AxialOverviewControlViewModel>();
             
             addRenteniaControlViewModel.Invoke(services);
 

@@ -136,7 +136,7 @@ namespace Rentenia.ViewModels.Modules
                 AxialMenuItem.IsSelected = AxialMenuItem == selectedMenuItem;
                 // Every path, including errors, sends the matching `false` from the finally block,
                 // so the loading indicator always clears.
-                WeakReferenceMessenger.Default.Send(new LoadingStatusMessage(true));
+                WeakReferenceMessenger.Default.Send(new LoadingStatusMessage(true, "DataLoading"));
                 if (!AxialMenuItem.IsSelected)
                 {
                     // GetOrLoadModuleAsync disposes whichever module was loaded before, so the
@@ -159,7 +159,7 @@ namespace Rentenia.ViewModels.Modules
             }
             finally
             {
-                WeakReferenceMessenger.Default.Send(new LoadingStatusMessage(false));
+                WeakReferenceMessenger.Default.Send(new LoadingStatusMessage(false, string.Empty));
             }
         }
 

@@ -29,6 +29,9 @@ namespace Rentenia.ViewModels.Modules
                 case RoiModuleConfig:
                     return ActivatorUtilities.CreateInstance<RoiModuleViewModel>(_serviceProvider);
 
+                case AtlasVolumeModuleConfig:
+                    return ActivatorUtilities.CreateInstance<AtlasVolumeModuleViewModel>(_serviceProvider);
+
                 default:
                     // An unmapped config type fails loudly instead of returning null.
                     throw new NotSupportedException("未知模块配置类型: " + parameters.GetType().Name);

@@ -10,6 +10,8 @@ namespace Rentenia.ViewModels.Modules
 
         private ModuleViewModelBase? _currentModule;
 
+        private ModuleConfigBase? _currentParameters;
+
         public ModuleManager(IConfigService configService, IModuleFactory moduleFactory)
         {
             _configService = configService;
@@ -17,13 +19,19 @@ namespace Rentenia.ViewModels.Modules
         }
 
         /// <summary>
-        /// At most one module is alive at a time. The previous module is disposed before the new
-        /// one is built, even if building or loading then fails.
+        /// At most one module is alive at a time. The current module is returned again while its
+        /// config is the current one (a newly loaded result brings new configs); otherwise it is
+        /// disposed before the new one is built, even if building or loading then fails.
         /// </summary>
         public async Task<ModuleViewModelBase> GetOrLoadModuleAsync(string moduleRef, CancellationToken cancellationToken = default)
         {
-            UnloadCurrentModule();
             var parameters = _configService.GetModuleConfig(moduleRef);
+            if (_currentModule != null && ReferenceEquals(parameters, _currentParameters))
+            {
+                return _currentModule;
+            }
+
+            UnloadCurrentModule();
             var module = _moduleFactory.CreateModule(parameters);
             // The module reference string is used as the module's ImageId.
             module.ImageId = moduleRef;
@@ -32,6 +40,7 @@ namespace Rentenia.ViewModels.Modules
             // The module is recorded only after a successful load. A module that fails to load is
             // never disposed by UnloadCurrentModule.
             _currentModule = module;
+            _currentParameters = parameters;
             return module;
         }
 

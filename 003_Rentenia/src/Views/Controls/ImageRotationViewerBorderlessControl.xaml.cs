@@ -29,7 +29,7 @@ public partial class ImageRotationViewerBorderlessControl
     private void OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
     {
         // 拿到 ViewModel（DataContext）
-        if (DataContext is not ImageRotationViewerControlViewModel vm)
+        if (DataContext is not ImageRotationViewerBorderlessControlViewModel vm)
         {
             return;
         }
@@ -48,12 +48,12 @@ public partial class ImageRotationViewerBorderlessControl
     
     private void DefaultWindowLevelButtonClick(object sender, RoutedEventArgs e)
     {
-        if (DataContext is not ImageRotationViewerControlViewModel viewModel)
+        if (DataContext is not ImageRotationViewerBorderlessControlViewModel viewModel)
         {
             return;
         }
         
-        viewModel.SetDefaultWindowLevel();
+        viewModel.SetDefaultWindowLevelCommand.Execute(null);
     }
 
     /// <summary>
@@ -68,7 +68,7 @@ public partial class ImageRotationViewerBorderlessControl
             return;
         }
         
-        if (DataContext is not ImageRotationViewerControlViewModel viewModel)
+        if (DataContext is not ImageRotationViewerBorderlessControlViewModel viewModel)
         {
             return;
         }
@@ -101,7 +101,7 @@ public partial class ImageRotationViewerBorderlessControl
     private void OnMouseMove(object sender, MouseEventArgs e)
     {
         // 拿到 ViewModel（DataContext）
-        if (DataContext is not ImageRotationViewerControlViewModel viewModel)
+        if (DataContext is not ImageRotationViewerBorderlessControlViewModel viewModel)
         {
             return;
         }
@@ -131,7 +131,7 @@ public partial class ImageRotationViewerBorderlessControl
     private void OnPreviewKeyDown(object sender, KeyEventArgs e)
     {
         // 拿到 ViewModel（DataContext）
-        if (DataContext is not ImageRotationViewerControlViewModel viewModel)
+        if (DataContext is not ImageRotationViewerBorderlessControlViewModel viewModel)
         {
             return;
         }

@@ -184,6 +184,55 @@ public partial class GuideLineAssist
             QueueMeasure(owner);
     }
 
+    /// <summary>
+    /// Unhooks everything Attach and the Ensure* calls hooked, then drops the state.
+    /// </summary>
+    private static void Detach(FrameworkElement owner)
+    {
+        GuideState? st = GetState(owner);
+        if (st == null)
+            return;
+
+        owner.Loaded -= OnReload;
+        owner.Unloaded -= OnUnloaded;
+        owner.SizeChanged -= OnSizeChanged;
+
+        if (st is { Generator: not null, GeneratorStatusHandler: not null })
+            st.Generator.StatusChanged -= st.GeneratorStatusHandler;
+
+        SetScroller(owner, st, null);
+        st.IsActive = false;
+        SetState(owner, null);
+    }
+
+    /// <summary>
+    /// Follows the ScrollViewer around Source (or the owner), so scrolling the chips re-measures.
+    /// </summary>
+    private static void EnsureScroller(FrameworkElement owner, GuideState st)
+    {
+        DependencyObject start = (DependencyObject?)GetSource(owner) ?? owner;
+        SetScroller(owner, st, FindAncestor<ScrollViewer>(start));
+    }
+
+    private static void SetScroller(FrameworkElement owner, GuideState st, ScrollViewer? scroller)
+    {
+        if (ReferenceEquals(scroller, st.Scroller)) return;
+
+        if (st.Scroller != null)
+        {
+            st.Scroller.ScrollChanged -= OnScrollChanged;
+            st.Scroller.ClearValue(OwnerOnScrollerProperty);
+        }
+
+        st.Scroller = scroller;
+
+        if (scroller != null)
+        {
+            scroller.SetValue(OwnerOnScrollerProperty, owner);
+            scroller.ScrollChanged += OnScrollChanged;
+        }
+    }
+
     private static void OnInputChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         if (d is not FrameworkElement owner)
