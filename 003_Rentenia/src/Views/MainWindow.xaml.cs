@@ -8,7 +8,10 @@ using Microsoft.Win32;
 using Rentenia.Models;
 using Rentenia.Properties;
 using Rentenia.Utility;
+using Rentenia.Utility.DependencyInjection;
 using Rentenia.ViewModels;
+using Rentenia.ViewModels.Modules;
+using Rentenia.Views.Modules;
 using Rentenia.Views.Utility;
 
 namespace Rentenia.Views;
@@ -43,6 +46,17 @@ public partial class MainWindow
     public void AddMainControl(UserControl control)
     {
         MainContentHost.Content = control;
+    }
+
+    /// <summary>
+    /// IxmeZo's main control: the module-based ContentView, showing the placeholder image until
+    /// data is loaded.
+    /// </summary>
+    public void InitControl(string placeholderImageUri)
+    {
+        var contentViewModel = ServiceProviderFactory.GetOrCreate<ContentViewModel>();
+        contentViewModel.LoadImage(placeholderImageUri);
+        AddMainControl(new ContentView { DataContext = contentViewModel });
     }
 
     private void MainWindowLoaded(object sender, RoutedEventArgs e)
