@@ -17,13 +17,14 @@ namespace Rentenia.ViewModels;
 /// uploads of the import button and of a data drive, and the loading layer.
 /// </summary>
 public class MainWindowViewModel : ObservableObject, IRecipient<LoadingStatusMessage>, IRecipient<LogoutMessage>,
-    IRecipient<RemovableDriveDetectedMessage>
+    IRecipient<RemovableDriveDetectedMessage>, IRecipient<DataLoadedMessage>
 {
     private readonly ILogger _logger;
     private readonly IWarningSystem _warningSystem;
     private readonly IRemovableDriveEventListener _removableDriveEventListener;
     private bool _isLoading;
     private bool _isLoggedIn;
+    private bool _isResultDisplayed;
     private string _loadingText = string.Empty;
     // Uploads belong to the session: a logout cancels them.
     private CancellationTokenSource _sessionTokenSource = new();
@@ -56,6 +57,15 @@ public class MainWindowViewModel : ObservableObject, IRecipient<LoadingStatusMes
         private set => SetProperty(ref _isLoggedIn, value);
     }
 
+    /// <summary>
+    /// A result is shown for this session: the report buttons work on it.
+    /// </summary>
+    public bool IsResultDisplayed
+    {
+        get => _isResultDisplayed;
+        private set => SetProperty(ref _isResultDisplayed, value);
+    }
+
     public bool IsLoading
     {
         get => _isLoading;
@@ -72,6 +82,11 @@ public class MainWindowViewModel : ObservableObject, IRecipient<LoadingStatusMes
     {
         IsLoading = message.Value.IsLoading;
         LoadingText = RenteniaUtility.GetResourceByResourceKey(message.Value.Message);
+    }
+
+    public void Receive(DataLoadedMessage message)
+    {
+        IsResultDisplayed = true;
     }
 
     /// <summary>
@@ -120,6 +135,7 @@ public class MainWindowViewModel : ObservableObject, IRecipient<LoadingStatusMes
         {
             _logger.LogInformation("Logged out");
             IsLoggedIn = false;
+            IsResultDisplayed = false;
             _sessionTokenSource.Cancel();
             _removableDriveEventListener.Stop();
         });

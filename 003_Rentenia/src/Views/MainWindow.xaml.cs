@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Messaging;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using Rentenia.Models;
@@ -25,19 +26,28 @@ public partial class MainWindow
     private readonly ILogger _logger;
     private readonly IWarningSystem _warningSystem;
     private readonly IIdleTimer _idleTimer;
+    private readonly IDataBlockLoader _dataBlockLoader;
     private readonly MainWindowViewModel _viewModel;
 
     /// <summary>
     /// Resolving the idle timer here starts it for the whole run.
     /// </summary>
-    public MainWindow(MainWindowViewModel viewModel, IWarningSystem warningSystem, IIdleTimer idleTimer, ILogger logger)
+    public MainWindow(MainWindowViewModel viewModel, IWarningSystem warningSystem, IIdleTimer idleTimer, ILogger logger,
+        IDataBlockLoader dataBlockLoader, IServiceProviderIsService serviceProviderIsService)
     {
         _logger = logger;
         _warningSystem = warningSystem;
         _idleTimer = idleTimer;
+        _dataBlockLoader = dataBlockLoader;
         _viewModel = viewModel;
         DataContext = viewModel;
         InitializeComponent();
+        // The server report's sections come from the program's IRenteniaControlViewModel, which
+        // IxmeZo doesn't register.
+        if (!serviceProviderIsService.IsService(typeof(IRenteniaControlViewModel)))
+        {
+            ToolBarPanel.Children.Remove(SelectReportModuleButton);
+        }
         // Registered with a handler: a window implementing IRecipient would make the messenger's
         // generated registration code load WPF for every recipient.
         WeakReferenceMessenger.Default.Register<MainWindow, WindowAdjustmentChangedMessage>(this, (window, message) => window.WindowAdjustmentChanged(message));
@@ -91,6 +101,24 @@ public partial class MainWindow
         {
             await _viewModel.Import(dialog.FolderName);
         }
+    }
+
+    private void GenerateReportButtonClick(object sender, RoutedEventArgs e)
+    {
+        if (_dataBlockLoader.CurrentDisplayingDataBlock is { } dataBlock)
+        {
+            new GenerateReportModuleDialog(dataBlock) { Owner = this }.ShowDialog();
+        }
+    }
+
+    private void SelectReportModuleButtonClick(object sender, RoutedEventArgs e)
+    {
+        new SelectReportModuleDialog { Owner = this }.ShowDialog();
+    }
+
+    private void CheckReportButtonClick(object sender, RoutedEventArgs e)
+    {
+        new CheckReportDialog { Owner = this }.ShowDialog();
     }
 
     private void SettingsButtonClick(object sender, RoutedEventArgs e)
