@@ -29,7 +29,7 @@ namespace Rentenia.Views
         {
             _viewModel = ActivatorUtilities.CreateInstance<CheckReportWindowViewModel>(ServiceProviderFactory.ServiceProvider);
             DataContext = _viewModel;
-            _viewModel.OnRequestClose += (_, _) => Close();
+            _viewModel.OnRequestClose += (_, _) => Dispatcher.Invoke(Close);
 
             InitializeComponent();
             _logger = ActivatorUtilities.GetServiceOrCreateInstance<ILogger>(ServiceProviderFactory.ServiceProvider);

@@ -129,8 +129,12 @@ namespace Rentenia.Views
         /// </summary>
         public void Receive(LogoutMessage message)
         {
-            this._showCloseConfirmation = false;
-            this.Close();
+            // A logout may arrive on a pool thread (a 401, a password change).
+            this.Dispatcher.Invoke(() =>
+            {
+                this._showCloseConfirmation = false;
+                this.Close();
+            });
         }
 
         /// <summary>

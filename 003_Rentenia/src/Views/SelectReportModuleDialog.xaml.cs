@@ -39,7 +39,8 @@ public partial class SelectReportModuleDialog
         // Lets the view model close the dialog without referencing the view.
         _viewModel.OnRequestClose += (_, _) =>
         {
-            Close();
+            // The logout that asks for this may arrive on a pool thread.
+            Dispatcher.Invoke(Close);
         };
 
         InitializeComponent();
