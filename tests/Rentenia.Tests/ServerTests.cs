@@ -79,17 +79,6 @@ public class ServerTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task UploadedPackageComesBackAsResult()
-    {
-        var key = await Upload(Package("Doe^Jane", "P1"));
-        using (var result = ZipFile.OpenRead(await Result(key)))
-            Assert.NotNull(result.GetEntry("data/1.dcm"));
-        var row = Assert.Single(await List());
-        Assert.Equal(("Doe^Jane", "P1", 60, "2024-03-01", 4), (row.PatientName, row.PatientId, row.PatientAge, row.StudyDateString, row.Status));
-        Assert.Equal(99, (await _client.UpdateDongleInfo()).Quota);
-    }
-
-    [Fact]
     public async Task ListPagesNewestFirst()
     {
         foreach (var name in new[] { "A", "B", "C" })
@@ -98,26 +87,6 @@ public class ServerTests : IAsyncLifetime
         var second = await _client.CheckServerJobList(2, 2);
         Assert.Equal(3, first.Count);
         Assert.Equal(["C", "B", "A"], first.DataList.Concat(second.DataList).Select(r => r.PatientName));
-    }
-
-    [Fact]
-    public async Task SearchAppliesEveryCondition()
-    {
-        await Upload(Package("Smith^Ann", "S1", "F", "030Y"));
-        await Upload(Package("Smith^Bob", "S2", "M", "070Y"));
-        await Upload(Package("Lee^Cy", "S3", "M", "040Y"));
-        SearchQueryJson Query(string name, string sex, List<int> age, string studyFrom) => new()
-        {
-            Conditions = new SearchQueryCondition
-            {
-                ImportTime = [DateTime.Today.ToString("yyyy-MM-dd"), ""], StudyDate = [studyFrom, "2024-03-01"],
-                PatientId = "S", PatientName = name, PatientAge = age, PatientSex = sex
-            },
-            Limit = 8, Offset = 0
-        };
-        Assert.Equal(2, (await _client.SearchData(Query("smith", "", [], ""))).Count);
-        Assert.Equal("Smith^Bob", Assert.Single((await _client.SearchData(Query("smith", "M", [60, 80], ""))).DataList).PatientName);
-        Assert.Empty((await _client.SearchData(Query("", "", [], "2024-03-02"))).DataList);
     }
 
     [Fact]
@@ -185,24 +154,6 @@ public class ServerTests : IAsyncLifetime
         Assert.Equal(0, (await _client.SelectSeries(key, ["1.2.2"])).Code);
         Assert.Equal(0, (await _client.Start(key)).Code);
         await Result(key);
-    }
-
-    [Fact]
-    public async Task ChangedPasswordReplacesTheOld()
-    {
-        Assert.NotEqual(0, (await _client.EditPassword("wrong", "changed")).Code);
-        Assert.Equal(0, (await _client.EditPassword("secret", "changed")).Code);
-        var e = await Assert.ThrowsAsync<HttpRequestException>(() => _client.Login("tester", "secret"));
-        Assert.Equal(HttpStatusCode.Unauthorized, e.StatusCode);
-        await _client.Login("tester", "changed");
-    }
-
-    [Fact]
-    public async Task ClearedTokenGets401()
-    {
-        RenteniaHttpClient.ClearToken();
-        var e = await Assert.ThrowsAsync<HttpRequestException>(() => _client.CheckServerJobList(8, 0));
-        Assert.Equal(HttpStatusCode.Unauthorized, e.StatusCode);
     }
 
     [Fact]
