@@ -58,6 +58,8 @@ namespace Rentenia.Utility.DependencyInjection
             var services = new ServiceCollection();
 
             QuestPDF.Settings.License = QuestPDF.Infrastructure.LicenseType.Community;
+            // The reports name fonts installed on the machine ("Source Han Sans").
+            QuestPDF.Settings.UseSystemFonts = true;
             
             // Register services and configurations
             new DicomSetupBuilder()
