@@ -20,57 +20,30 @@ namespace Rentenia.Tests;
 [Collection("Server")]
 public class JobTests : IAsyncLifetime
 {
-    private readonly string _folder = Directory.CreateTempSubdirectory("rentenia-jobs").FullName;
-    private WebApplication _backend = null!;
+    private LoopbackServer _server = null!;
 
-    public async Task InitializeAsync()
-    {
-        _backend = await StartBackend();
-        ServiceConfigurations.AppName = "astroke";
-        ServiceConfigurations.TempFolder = Path.Combine(_folder, "temp") + Path.DirectorySeparatorChar;
-        ServiceProviderFactory.LogFolder = Path.Combine(_folder, "log");
-        Settings.Default.ServerAddress = "127.0.0.1";
-        Settings.Default.ServerPort = new Uri(_backend.Urls.First()).Port;
-        ServiceProviderFactory.Init(_ => { });
-        await Client().Login("tester", "secret");
-    }
+    public async Task InitializeAsync() => _server = await LoopbackServer.Start();
 
     public async Task DisposeAsync()
     {
         WeakReferenceMessenger.Default.UnregisterAll(this);
-        await _backend.DisposeAsync();
-        Directory.Delete(_folder, true);
+        await _server.DisposeAsync();
     }
 
-    private async Task<WebApplication> StartBackend()
-    {
-        var backend = Backend.BackendApp.Build(["--urls", "http://127.0.0.1:0", "--data", Path.Combine(_folder, Guid.NewGuid().ToString()),
-            "--users", "tester:secret", "--delay", "0", "--Logging:LogLevel:Default", "Warning"]);
-        await backend.StartAsync();
-        return backend;
-    }
+    private static T Get<T>() where T : notnull => LoopbackServer.Get<T>();
 
-    private static T Get<T>() where T : notnull => ServiceProviderFactory.ServiceProvider.GetRequiredService<T>();
-
-    private static IRenteniaHttpClient Client() => Get<RenteniaHttpClientFactory>().Create();
+    private static IRenteniaHttpClient Client() => LoopbackServer.Client();
 
     /// <summary>A study folder as the import button would pick it.</summary>
-    private string Study(string name, string id, string age = "060Y")
+    private string Study(string name, string id)
     {
-        var folder = Directory.CreateDirectory(Path.Combine(_folder, Guid.NewGuid().ToString())).FullName;
-        File.WriteAllText(Path.Combine(folder, "additional_info.json"),
-            JsonSerializer.Serialize(new { ScanInfo = new ScanInfo(name, id, "F", age, "20240301") }));
-        Directory.CreateDirectory(Path.Combine(folder, "data"));
-        File.WriteAllText(Path.Combine(folder, "data", "1.dcm"), "scan");
+        var folder = Path.Combine(_server.Folder, Guid.NewGuid().ToString());
+        ZipFile.ExtractToDirectory(_server.Package(name, id), folder);
         return folder;
     }
 
-    private async Task Upload(string name, string id, string age = "060Y")
-    {
-        var zip = Path.Combine(_folder, Guid.NewGuid() + ".zip");
-        ZipFile.CreateFromDirectory(Study(name, id, age), zip);
-        await Client().ProcessData(zip, CancellationToken.None);
-    }
+    private Task Upload(string name, string id, string age = "060Y") =>
+        Client().ProcessData(_server.Package(name, id, age: age), CancellationToken.None);
 
     [Fact]
     public async Task ProcessedFolderLandsInItsResultFolder()
@@ -151,11 +124,11 @@ public class JobTests : IAsyncLifetime
     public async Task UnauthorizedAnswerLogsOut()
     {
         // A restarted server knows no token that was given out before.
-        await using var restarted = await StartBackend();
-        Settings.Default.ServerPort = new Uri(restarted.Urls.First()).Port;
+        await using var restarted = await _server.StartBackend();
+        LoopbackServer.PointAt(restarted);
         var serverHandler = Get<IServerHandler>();
         var result = await serverHandler.DownloadData(new DataBlock("") { Key = "gone" });
-        Settings.Default.ServerPort = new Uri(_backend.Urls.First()).Port;
+        LoopbackServer.PointAt(_server.Backend);
         Assert.Equal((false, "ServerUnauthorizedError"), result);
         Assert.False(serverHandler.IsLoggedIn);
         // The token is gone too, so the server that gave it out refuses now.

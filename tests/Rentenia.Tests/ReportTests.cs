@@ -133,23 +133,10 @@ public class ReportTests : IAsyncLifetime
     [Fact]
     public async Task ServerReportOfChosenModulesIsListedDownloadedPushedAndDeleted()
     {
-        var data = Path.Combine(_folder, "data");
-        await using var backend = Backend.BackendApp.Build(["--urls", "http://127.0.0.1:0", "--data", data, "--users", "tester:secret",
-            "--delay", "0", "--Logging:LogLevel:Default", "Warning"]);
-        await backend.StartAsync();
-        ServiceConfigurations.AppName = "astroke";
-        Settings.Default.ServerAddress = "127.0.0.1";
-        Settings.Default.ServerPort = new Uri(backend.Urls.First()).Port;
-        ServiceProviderFactory.Init(_ => { });
-        var client = ServiceProviderFactory.ServiceProvider.GetRequiredService<RenteniaHttpClientFactory>().Create();
-        await client.Login("tester", "secret");
-        var server = ServiceProviderFactory.ServiceProvider.GetRequiredService<IServerHandler>();
-
-        var package = Path.Combine(_folder, "study.zip");
-        using (var zip = ZipFile.Open(package, ZipArchiveMode.Create))
-        using (var writer = new StreamWriter(zip.CreateEntry("additional_info.json").Open()))
-            writer.Write(JsonSerializer.Serialize(new { ScanInfo = new ScanInfo("Doe^Rep", "R1", "F", "060Y", "20240301") }));
-        var key = (await client.ProcessData(package, CancellationToken.None)).Key;
+        await using var loopback = await LoopbackServer.Start();
+        var client = LoopbackServer.Client();
+        var server = LoopbackServer.Get<IServerHandler>();
+        var key = (await client.ProcessData(loopback.Package("Doe^Rep", "R1"), CancellationToken.None)).Key;
         for (var i = 0; (await client.CheckServerJobList(8, 0)).DataList.Single().Status != 4 && i < 50; i++)
             await Task.Delay(100);
 
@@ -175,7 +162,7 @@ public class ReportTests : IAsyncLifetime
         Assert.Equal((true, "DownloadReportSuccess"), await server.DownloadReport(key, item.Id, copy, CancellationToken.None));
         Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(copy));
         Assert.Equal((true, "PushToPacsSuccess"), await server.PushToPacs(key, item.Id));
-        Assert.Single(Directory.GetFiles(Path.Combine(data, "pacs")));
+        Assert.Single(Directory.GetDirectories(loopback.Folder, "pacs", SearchOption.AllDirectories).SelectMany(Directory.GetFiles));
         await server.DeleteReport(key, item.Id);
         Assert.Empty(await server.GetReportList(key));
         Assert.Equal((false, "ExportFailed"), await server.DownloadReport(key, item.Id, copy, CancellationToken.None));

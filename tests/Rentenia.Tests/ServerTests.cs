@@ -12,49 +12,27 @@ using Rentenia.Models.Data;
 namespace Rentenia.Tests;
 
 /// <summary>
-/// Each test starts the backend stand-in on a free loopback port and logs in through the client,
-/// built as ServiceProviderFactory builds it.
+/// The client's jobs against the backend stand-in, the client built as ServiceProviderFactory
+/// builds it.
 /// </summary>
 [Collection("Server")]
 public class ServerTests : IAsyncLifetime
 {
-    private readonly string _folder = Directory.CreateTempSubdirectory("rentenia-server").FullName;
-    private WebApplication _backend = null!;
+    private LoopbackServer _server = null!;
     private IRenteniaHttpClient _client = null!;
+    private string _folder = null!;
 
     public async Task InitializeAsync()
     {
-        _backend = Backend.BackendApp.Build(["--urls", "http://127.0.0.1:0", "--data", Path.Combine(_folder, "data"),
-            "--users", "tester:secret", "--delay", "1", "--Logging:LogLevel:Default", "Warning"]);
-        await _backend.StartAsync();
-        var services = new ServiceCollection();
-        services.AddSingleton<ILogger>(NullLogger.Instance);
-        services.AddHttpClient<IRenteniaHttpClient, RenteniaHttpClient>(x => x.BaseAddress = new Uri(_backend.Urls.First()));
-        services.AddSingleton<RenteniaHttpClientFactory>();
-        _client = services.BuildServiceProvider().GetRequiredService<RenteniaHttpClientFactory>().Create();
-        ServiceConfigurations.AppName = "astroke";
-        await _client.Login("tester", "secret");
+        _server = await LoopbackServer.Start(delay: "1");
+        _client = LoopbackServer.Client();
+        _folder = _server.Folder;
     }
 
-    public async Task DisposeAsync()
-    {
-        await _backend.DisposeAsync();
-        Directory.Delete(_folder, true);
-    }
+    public async Task DisposeAsync() => await _server.DisposeAsync();
 
-    private string Package(string name, string id, string sex = "F", string age = "060Y", params string[] series)
-    {
-        var path = Path.Combine(_folder, Guid.NewGuid() + ".zip");
-        using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
-        void Write(string entry, string text) { using var s = new StreamWriter(zip.CreateEntry(entry).Open()); s.Write(text); }
-        Write("additional_info.json", JsonSerializer.Serialize(new { ScanInfo = new ScanInfo(name, id, sex, age, "20240301") }));
-        Write("data/1.dcm", "scan");
-        foreach (var uid in series)
-            Write(uid + "/1.dcm", uid);
-        if (series.Length > 0)
-            Write("series.json", JsonSerializer.Serialize(new[] { new SeriesGroup { Name = "MR", Series = series.Select(u => new Series { Uid = u, SeriesDescription = u }).ToList() } }));
-        return path;
-    }
+    private string Package(string name, string id, string sex = "F", string age = "060Y", params string[] series) =>
+        _server.Package(name, id, sex, age, series);
 
     private async Task<string> Upload(string package) => (await _client.ProcessData(package, CancellationToken.None)).Key;
 

@@ -18,32 +18,15 @@ namespace Rentenia.Tests;
 [Collection("Server")]
 public class SessionTests : IAsyncLifetime
 {
-    private readonly string _folder = Directory.CreateTempSubdirectory("rentenia-session").FullName;
-    private WebApplication _backend = null!;
+    private LoopbackServer _server = null!;
 
-    public async Task InitializeAsync()
-    {
-        _backend = Backend.BackendApp.Build(["--urls", "http://127.0.0.1:0", "--data", Path.Combine(_folder, "data"),
-            "--users", "tester:secret", "--Logging:LogLevel:Default", "Warning"]);
-        await _backend.StartAsync();
-        ServiceConfigurations.AppName = "astroke";
-        ServiceProviderFactory.LogFolder = Path.Combine(_folder, "log");
-        Settings.Default.ServerAddress = "127.0.0.1";
-        Settings.Default.ServerPort = new Uri(_backend.Urls.First()).Port;
-        ServiceProviderFactory.Init(_ => { });
-        await Client().Login("tester", "secret");
-    }
+    public async Task InitializeAsync() => _server = await LoopbackServer.Start();
 
-    public async Task DisposeAsync()
-    {
-        await _backend.DisposeAsync();
-        Directory.Delete(_folder, true);
-    }
+    public async Task DisposeAsync() => await _server.DisposeAsync();
 
-    private static IServerHandler ServerHandler() => ServiceProviderFactory.ServiceProvider.GetRequiredService<IServerHandler>();
+    private static IServerHandler ServerHandler() => LoopbackServer.Get<IServerHandler>();
 
-    private static IRenteniaHttpClient Client() =>
-        ServiceProviderFactory.ServiceProvider.GetRequiredService<RenteniaHttpClientFactory>().Create();
+    private static IRenteniaHttpClient Client() => LoopbackServer.Client();
 
     /// <summary>The token is gone: the stand-in refuses the next call.</summary>
     private static async Task AssertLoggedOut()
