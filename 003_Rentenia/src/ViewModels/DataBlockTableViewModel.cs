@@ -67,7 +67,8 @@ public sealed class DataBlockTableViewModel : ObservableRecipient, IRecipient<Lo
     {
         // The fetch runs off the UI thread; ticks do not wait for each other, so a slow server can
         // have several fetches running at once.
-        _ = Task.Run(UpdateServerJobList);
+        // Refresh, so a search result view repeats its search instead of showing the job list.
+        _ = Task.Run(Refresh);
     }
 
     public void SetSearchResult()

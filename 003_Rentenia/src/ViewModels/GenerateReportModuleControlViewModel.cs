@@ -48,7 +48,8 @@ public partial class GenerateReportModuleControlViewModel(
     /// </summary>
     public Task LoadData(DataBlock dataBlock)
     {
-        ReportContentItemsCollection.Clear();
+        // The dialog loads inside Task.Run, and the bound collection may only change on the UI thread.
+        Application.Current.Dispatcher.Invoke(ReportContentItemsCollection.Clear);
         _reportContentItemDictionary.Clear();
         _resultPath = dataBlock.ResultPath;
         _logger.LogInformation("loading report data");
