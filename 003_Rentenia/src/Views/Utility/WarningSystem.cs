@@ -33,7 +33,7 @@ public class WarningSystem : IWarningSystem
 
     public bool? ShowDialog(WarningWindowKind kind, bool waitForResponse, string index, params object[] args)
     {
-        return ShowDialogString(kind, waitForResponse, Format(index, args));
+        return Application.Current.Dispatcher.Invoke(() => ShowDialogString(kind, waitForResponse, Format(index, args)));
     }
 
     public void AddSnackbarMessage(string index, params object[] args)
@@ -53,11 +53,11 @@ public class WarningSystem : IWarningSystem
 
     /// <summary>
     /// The string resource named index, filled with args; the index itself when there is no such
-    /// resource.
+    /// resource. Called on the UI thread.
     /// </summary>
     private static string Format(string index, object[] args)
     {
-        var text = Application.Current.Dispatcher.Invoke(() => Application.Current.TryFindResource(index) as string) ?? index;
+        var text = Application.Current.TryFindResource(index) as string ?? index;
         return args.Length == 0 ? text : string.Format(text, args);
     }
 }
