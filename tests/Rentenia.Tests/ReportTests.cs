@@ -1,12 +1,11 @@
-using System.Diagnostics;
 using System.IO.Compression;
 using System.Text;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
-using QuestPDF.Drawing;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
+using Rentenia.Models;
 using Rentenia.Models.Data;
 using Rentenia.Models.Report;
 using Rentenia.Models.Report.Documents;
@@ -33,20 +32,6 @@ public class ReportTests : IAsyncLifetime
         MosaicFilePath = "atlas/mosaic.png", ValueJson = "atlas/{{table}}.json", PerfusionTables = ["AnImage_BrainLobes"],
         Unit = "ml/100g/min", Range = [0, 80]
     };
-
-    static ReportTests()
-    {
-        // QuestPDF 2026.9 takes fonts only from its own folder or by registration, by the family name
-        // inside the file; the family the reports name is registered from the file fontconfig
-        // resolves it to (.ci/run installs the CJK font and the alias).
-        foreach (var style in new[] { "Regular", "Bold" })
-        {
-            using var fcMatch = Process.Start(new ProcessStartInfo("fc-match", ["-f", "%{file}", "Source Han Sans:style=" + style])
-                { RedirectStandardOutput = true })!;
-            using var font = File.OpenRead(fcMatch.StandardOutput.ReadToEnd());
-            FontManager.RegisterFontWithCustomName("Source Han Sans", font);
-        }
-    }
 
     public Task InitializeAsync()
     {
@@ -87,15 +72,23 @@ public class ReportTests : IAsyncLifetime
     [InlineData(typeof(DefaultReportDocument))]
     [InlineData(typeof(TormeviaReportDocument))]
     [InlineData(typeof(VelsavanReportDocument))]
-    public void AslReportShowsPatientMosaicAndCbfUnit(Type type)
+    public async Task AslReportShowsTheResultsScanInfoMosaicAndCbfUnit(Type type)
     {
+        // The result's scan info as the program reads it: the loader, then the config service.
+        File.WriteAllText(Path.Combine(_folder, "additional_info.json"), """
+            { "ScanInfo": { "PatientName": "张三", "PatientID": "P1", "PatientSex": "F", "PatientAge": "060Y", "StudyDate": "20240301",
+              "PatientBirthDate": "19640229", "ManufacturerModelName": "Scanner X", "ASLType": "3D", "PLD": 1525 } }
+            """);
+        await LoopbackServer.Get<IDataBlockLoader>().LoadData(new DataBlock(_folder) { ResultPath = _folder });
         var document = (IReportDocument)Activator.CreateInstance(type)!;
-        document.SetReportContent(Content(document, new() { ["PatientName"] = "张三", ["ASLType"] = "3D", ["PLD"] = "1525" }));
+        document.SetReportContent(Content(document, new(LoopbackServer.Get<IConfigService>().GetScanInfoDictionary())));
 
         var pages = Pdf(document);
 
         Assert.Equal(2, pages.Length);
         Assert.Contains("张三", pages[0]);
+        Assert.Contains("19640229", pages[0]);
+        Assert.Contains("ScannerX", pages[0].Replace(" ", ""));
         Assert.Contains("[ASL,3D,[1525]ms]", pages[0].Replace(" ", ""));
         Assert.Contains("CBF(ml/100g/min)", pages[0]);
         Assert.Contains("脑血流量", pages[1]);

@@ -68,7 +68,7 @@ public class ConfigService : IConfigService
     public IReadOnlyDictionary<string, string> GetScanInfoDictionary()
     {
         var scanInfo = _currentConfig.ScanInfo;
-        return new Dictionary<string, string>
+        var dictionary = new Dictionary<string, string>
         {
             [nameof(scanInfo.PatientName)] = scanInfo.PatientName,
             ["PatientID"] = scanInfo.PatientId,
@@ -76,6 +76,9 @@ public class ConfigService : IConfigService
             [nameof(scanInfo.PatientAge)] = scanInfo.PatientAge,
             [nameof(scanInfo.StudyDate)] = scanInfo.StudyDate,
         };
+        foreach (var (key, value) in scanInfo.OtherFields ?? [])
+            dictionary[key] = value.ToString();
+        return dictionary;
     }
     
 }
