@@ -18,7 +18,7 @@ public class VersionUpdateManager : ObservableObject, IVersionUpdateManager
 {
     private readonly ILogger _logger;
     private readonly IWarningSystem _warningSystem;
-    private readonly UpdateManager _updateManager;
+    private UpdateManager _updateManager;
     private UpdateInfo? _updateInfo;
     private bool _updateAvailable;
     private bool _updating;
@@ -48,6 +48,10 @@ public class VersionUpdateManager : ObservableObject, IVersionUpdateManager
 
     public async Task CheckForUpdate(bool showResult)
     {
+        // Velopack fixes the channel when the manager is built, so each check builds one for the
+        // channel chosen now; UpdateApp then downloads with the manager of the last check.
+        _updateManager = new UpdateManager(ServiceConfigurations.UpdateServerAddress,
+            new UpdateOptions { ExplicitChannel = Settings.Default.UpdateChannel });
         if (!_updateManager.IsInstalled)
         {
             _logger.LogInformation("Not an installed copy, update check skipped");

@@ -30,9 +30,10 @@ public class MainWindowViewModel : ObservableObject, IRecipient<LoadingStatusMes
     private CancellationTokenSource _sessionTokenSource = new();
 
     public MainWindowViewModel(IServerHandler serverHandler, IRemovableDriveEventListener removableDriveEventListener,
-        IVersionUpdateManager versionUpdateManager, IWarningSystem warningSystem, ILogger logger)
+        IVersionUpdateManager versionUpdateManager, IWarningSystem warningSystem, ILogger logger, IPatientInfoManager patientInfoManager)
     {
         ServerHandler = serverHandler;
+        PatientInfoManager = patientInfoManager;
         _removableDriveEventListener = removableDriveEventListener;
         _warningSystem = warningSystem;
         _logger = logger;
@@ -44,6 +45,8 @@ public class MainWindowViewModel : ObservableObject, IRecipient<LoadingStatusMes
     }
 
     public IServerHandler ServerHandler { get; }
+
+    public IPatientInfoManager PatientInfoManager { get; }
 
     public DataBlockTableViewModel OwnList { get; } = ServiceProviderFactory.Create<DataBlockTableViewModel>();
 

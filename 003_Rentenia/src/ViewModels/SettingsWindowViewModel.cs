@@ -28,6 +28,7 @@ namespace Rentenia.ViewModels
 
         public IVersionUpdateManager VersionUpdateManager { get; }
         public ObservableCollection<LanguageComboBoxItemViewModel> Languages { get; } = new ObservableCollection<LanguageComboBoxItemViewModel>();
+        public ObservableCollection<FontFamilyComboBoxItemViewModel> FontFamilies { get; } = new ObservableCollection<FontFamilyComboBoxItemViewModel>();
         public Models.Data.IServerHandler ServerHandler { get; }
         public static bool LanguageSelectionEnabled { get; set; }
         public ObservableCollection<string> UpdateChannels { get; }
@@ -36,7 +37,11 @@ namespace Rentenia.ViewModels
         public int SelectedFontIndex
         {
             get => _selectedFontIndex;
-            set => SetProperty(ref _selectedFontIndex, value);
+            set
+            {
+                // A choice is stored and applied at once, as a language's font is.
+                if (SetProperty(ref _selectedFontIndex, value)) ViewUtility.SetFontFamily(FontFamilies[value].FontFamily);
+            }
         }
 
         /// <summary>
@@ -95,6 +100,13 @@ namespace Rentenia.ViewModels
             {
                 Languages.Add(item);
             }
+
+            foreach (var fontFamily in ViewUtility.FontFamilyDictionary.Keys)
+            {
+                FontFamilies.Add(new FontFamilyComboBoxItemViewModel(logger, fontFamily));
+            }
+            // The stored family is shown as chosen; one that is not installed leaves none chosen.
+            _selectedFontIndex = FontFamilies.ToList().FindIndex(f => f.FontFamily == ViewSettings.Default.FontFamily);
 
             UpdateChannels = new ObservableCollection<string>(new[]
             {

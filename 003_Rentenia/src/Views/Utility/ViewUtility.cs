@@ -28,10 +28,18 @@ public static class ViewUtility
     {
         if (!Languages.TryGetValue(language, out var entry)) return;
 
-        ViewSettings.Default.FontFamily = entry.Font;
+        SetFontFamily(entry.Font);
+    }
+
+    /// <summary>
+    /// Stores the font family as the default one and applies it to the open windows.
+    /// </summary>
+    public static void SetFontFamily(string fontFamily)
+    {
+        ViewSettings.Default.FontFamily = fontFamily;
         foreach (Window window in Application.Current.Windows)
         {
-            window.FontFamily = new FontFamily(entry.Font);
+            window.FontFamily = new FontFamily(fontFamily);
         }
     }
 
