@@ -5,11 +5,11 @@
 //   dotnet run --project stubs/Backend -- --urls http://127.0.0.1:8080 --data <folder> --users <file or list>
 //
 //   --urls   where to listen; default http://127.0.0.1:8080
-//   --data   folder for state.json, uploaded packages, reports and pushed reports (pacs/);
+//   --data   folder for uploaded packages, reports and pushed reports (pacs/);
 //            default <temp>/rentenia-backend
 //   --users  a users file, or "user:password" pairs separated by commas; default users.txt beside
 //            the program (admin:admin). Users file: one "user:password" a line; empty lines and
-//            lines starting with # are skipped. A changed password is kept in state.json.
+//            lines starting with # are skipped. Jobs, the quota and a changed password stay in memory.
 //   --quota  jobs the dongle allows at first, one used per job done (default 100)
 //   --delay  seconds from upload (or series start) to done (default 3)
 //

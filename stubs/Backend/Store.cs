@@ -1,6 +1,6 @@
 // Stand-in for the backend services astroke_back-sqlite and data-storage-sqlite: users, tokens and
-// jobs. Jobs, the quota and changed passwords are kept in <data>/state.json; packages, reports and
-// pushed reports are files under <data>.
+// jobs. Jobs, the quota and changed passwords stay in memory; packages, reports and pushed reports
+// are files under <data>.
 using System.Globalization;
 using System.IO.Compression;
 using System.Security.Cryptography;
@@ -50,7 +50,6 @@ public sealed class Store
     {
         public int Quota { get; set; }
         public int LastId { get; set; }
-        public Dictionary<string, string> Passwords { get; set; } = [];
         public List<Job> Jobs { get; set; } = [];
     }
 
@@ -72,13 +71,8 @@ public sealed class Store
         foreach (var sub in new[] { "packages", "reports", "pacs" })
             Directory.CreateDirectory(Path.Combine(Folder, sub));
         Delay = delay;
-        var file = Path.Combine(Folder, "state.json");
-        _state = File.Exists(file)
-            ? JsonSerializer.Deserialize<State>(File.ReadAllText(file), Options)!
-            : new State { Quota = quota };
+        _state = new State { Quota = quota };
         _users = users;
-        foreach (var (user, password) in _state.Passwords)
-            _users[user] = password;
     }
 
     /// <summary>
@@ -132,8 +126,7 @@ public sealed class Store
         {
             if (string.IsNullOrEmpty(newPassword)) return ErrBadRequest;
             if (_users[user] != oldPassword) return ErrPassword;
-            _users[user] = _state.Passwords[user] = newPassword;
-            Save();
+            _users[user] = newPassword;
             return 0;
         }
     }
@@ -175,7 +168,6 @@ public sealed class Store
             job.ImportTime = DateTime.Now;
             job.ReadyAt = job.ImportTime + Delay;
             _state.Jobs.Add(job);
-            Save();
         }
         return (0, key);
     }
@@ -225,7 +217,6 @@ public sealed class Store
         if (job.Status != Running || DateTime.Now < job.ReadyAt) return;
         job.Status = Done;
         _state.Quota = Math.Max(0, _state.Quota - 1);
-        Save();
     }
 
     /// <summary>Reads a job (null when there is none) under the lock; app null matches any app.</summary>
@@ -254,7 +245,7 @@ public sealed class Store
         }
     }
 
-    /// <summary>Runs a change on a job of the app under the lock and saves it; errno.</summary>
+    /// <summary>Runs a change on a job of the app under the lock; errno.</summary>
     public int Change(string app, string? key, Func<Job, int> change)
     {
         lock (_lock)
@@ -263,7 +254,6 @@ public sealed class Store
             if (job == null) return ErrNotFound;
             Advance(job);
             var errno = change(job);
-            Save();
             return errno;
         }
     }
@@ -276,7 +266,6 @@ public sealed class Store
         {
             gone = _state.Jobs.Where(match).ToList();
             _state.Jobs.RemoveAll(gone.Contains);
-            Save();
         }
         foreach (var job in gone)
         {
@@ -285,9 +274,6 @@ public sealed class Store
         }
         return gone.Count > 0 ? 0 : ErrNotFound;
     }
-
-    private void Save() =>
-        File.WriteAllText(Path.Combine(Folder, "state.json"), JsonSerializer.Serialize(_state));
 
     public static JsonElement Prop(JsonElement element, string name) =>
         element.ValueKind == JsonValueKind.Object

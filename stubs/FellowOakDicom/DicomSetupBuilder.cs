@@ -4,22 +4,13 @@ using Microsoft.Extensions.DependencyInjection;
 namespace FellowOakDicom;
 
 /// <summary>
-/// Collects service registrations and applies them to its own service collection on <see cref="Build"/>.
+/// The setup chain the project calls at start; the stand-in's classes need no services, so it keeps none.
 /// </summary>
 public class DicomSetupBuilder
 {
-    private readonly ServiceCollection _services = new();
-    private readonly List<Action<IServiceCollection>> _registrations = new();
-
-    public DicomSetupBuilder RegisterServices(Action<IServiceCollection> registration)
-    {
-        _registrations.Add(registration);
-        return this;
-    }
+    public DicomSetupBuilder RegisterServices(Action<IServiceCollection> registration) => this;
 
     public void Build()
     {
-        foreach (Action<IServiceCollection> registration in _registrations)
-            registration(_services);
     }
 }

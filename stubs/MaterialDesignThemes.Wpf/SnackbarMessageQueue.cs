@@ -10,20 +10,11 @@ public class SnackbarMessageQueue
     private readonly Queue<(object Content, TimeSpan Duration)> _messages = new();
     private Snackbar? _snackbar;
 
-    public SnackbarMessageQueue(TimeSpan? messageDuration = null)
-    {
-        MessageDuration = messageDuration ?? TimeSpan.FromSeconds(3);
-    }
-
-    /// <summary>How long a message queued without a duration stays on screen.</summary>
-    public TimeSpan MessageDuration { get; }
-
-    public void Enqueue(object content) => Enqueue(content, MessageDuration);
+    /// <summary>A message queued without a duration stays on screen for three seconds.</summary>
+    public void Enqueue(object content) => Enqueue(content, TimeSpan.FromSeconds(3));
 
     public void Enqueue(object content, TimeSpan duration)
     {
-        ArgumentNullException.ThrowIfNull(content);
-        ArgumentOutOfRangeException.ThrowIfLessThan(duration, TimeSpan.Zero);
         Snackbar? snackbar;
         lock (_messages)
         {

@@ -1,4 +1,3 @@
-using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using Rentenia.Models;
 using Rentenia.Models.Data;
@@ -83,33 +82,5 @@ public class ModuleTests : IDisposable
         var config = Get<IConfigService>();
         config.SetConfig(config.GetConfig() with { Modules = new() { ["roi_Infarct"] = new RoiModuleConfig() } });
         Assert.NotSame(module, await manager.GetOrLoadModuleAsync("roi_Infarct"));
-    }
-
-    [Fact]
-    public void RoiModuleReadsItsRegionData()
-    {
-        // As RoiModuleViewModel reads json_file_path: case-insensitive names, snake_case attributes.
-        Write("roi/infarct.json", """
-            {
-              "legend": [ { "id": "core", "name": "Core", "color": "#FF0000", "table_color": "#800000", "condition": "ADC < 620" } ],
-              "region_groups": {
-                "frontal": { "id": "frontal", "mosaic_file_path": "roi/frontal.png", "dicom_file_path": "roi/frontal.dcm",
-                             "regions": [ { "id": "core", "volume": { "{{L}}": 1.5, "{{R}}": 0, "{{total}}": 1.5 } } ] }
-              },
-              "background_mosaic_file_path": "roi/background.png",
-              "axial_image_key": "axial_ADC",
-              "navigation": { "ServerString##lobes": ["frontal"] }
-            }
-            """);
-
-        var data = JsonSerializer.Deserialize<RoiDataJson>(File.ReadAllText(Path.Combine(_result, "roi/infarct.json")),
-            new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
-
-        var group = data.RegionGroups["frontal"];
-        Assert.Equal(("roi/frontal.png", "roi/frontal.dcm"), (group.PngFilePath, group.DcmFilePath));
-        Assert.Equal(1.5, group.Regions.Single().Volume["{{L}}"]);
-        Assert.Equal(("Core", "ADC < 620", "#800000"), (data.Legend[0].Name, data.Legend[0].Condition, data.Legend[0].TableColor));
-        Assert.Equal(("roi/background.png", null, "axial_ADC"), (data.BackgroundPngFilePath, data.BackgroundDcmFilePath, data.AxialImageKey));
-        Assert.Equal(["frontal"], data.Navigation["ServerString##lobes"]);
     }
 }

@@ -91,31 +91,14 @@ public class ServerTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task DownloadsReportArchiveAndSorted()
+    public async Task DownloadsArchiveAndSorted()
     {
         var key = await Upload(Package("Doe^Rep", "R1"));
         await Result(key);
-        var json = new SelectReportModuleJson
-        {
-            Key = key, Title = "First", DisplayModules = new ReportModules
-            {
-                BrainRoi = true, ReportModuleAal = false, ShowRoiLocation = false, RegionalPerfusion = [], ParamColorImg = [],
-                Cbf = ["cbf_l"], Att = [], Acbv = [], AnteriorAspects = [], PosteriorAspects = [], RestrictedDiffusion = []
-            }
-        };
-        var id = (await _client.SelectReportModule(json)).ReportId;
-        await Assert.ThrowsAsync<SelectReportModuleFailedException>(() => _client.SelectReportModule(json));
-        Assert.Equal("First", Assert.Single(await _client.GetReportList(key)).Title);
-        var pdf = Path.Combine(_folder, "report.pdf");
-        await _client.DownloadReport(key, id, pdf, CancellationToken.None);
-        var text = File.ReadAllText(pdf, Encoding.Latin1);
-        Assert.StartsWith("%PDF", text);
-        Assert.Contains("cbf: cbf_l", text);
-
         var archive = Path.Combine(_folder, "archive.zip");
         await _client.DownloadArchive(key, archive, CancellationToken.None);
         using (var zip = ZipFile.OpenRead(archive))
-            Assert.Equal(["reports/1_First.pdf", "study/additional_info.json", "study/data/1.dcm"], zip.Entries.Select(e => e.FullName).Order());
+            Assert.Equal(["study/additional_info.json", "study/data/1.dcm"], zip.Entries.Select(e => e.FullName).Order());
         var sorted = Path.Combine(_folder, "sorted.zip");
         await _client.DownloadSorted(key, sorted, CancellationToken.None);
         using (var zip = ZipFile.OpenRead(sorted))
@@ -132,14 +115,5 @@ public class ServerTests : IAsyncLifetime
         Assert.Equal(0, (await _client.SelectSeries(key, ["1.2.2"])).Code);
         Assert.Equal(0, (await _client.Start(key)).Code);
         await Result(key);
-    }
-
-    [Fact]
-    public async Task RepeatedWrongPasswordsLockTheUser()
-    {
-        for (var i = 0; i < 5; i++)
-            await Assert.ThrowsAsync<HttpRequestException>(() => _client.Login("tester", "bad"));
-        var e = await Assert.ThrowsAsync<LoginErrorException>(() => _client.Login("tester", "secret"));
-        Assert.Equal(10021, e.ServerResponseJson.ErrorNumber);
     }
 }

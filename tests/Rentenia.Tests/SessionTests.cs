@@ -28,13 +28,6 @@ public class SessionTests : IAsyncLifetime
 
     private static IRenteniaHttpClient Client() => LoopbackServer.Client();
 
-    /// <summary>The token is gone: the stand-in refuses the next call.</summary>
-    private static async Task AssertLoggedOut()
-    {
-        var e = await Assert.ThrowsAsync<HttpRequestException>(() => Client().CheckServerJobList(8, 0));
-        Assert.Equal(HttpStatusCode.Unauthorized, e.StatusCode);
-    }
-
     private sealed class CountingIdleTimer : IIdleTimer
     {
         public int Resets { get; private set; }
@@ -43,23 +36,19 @@ public class SessionTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task IdleLogoutClearsTheToken()
+    public void IdleTickWaitsWhileAnUploadRuns()
     {
         var serverHandler = ServerHandler();
         var idleTimer = new CountingIdleTimer();
-        // A tick during an upload holds the idle timer; otherwise the idle time runs on.
         serverHandler.Processing = true;
         WeakReferenceMessenger.Default.Send(new IdleTimerTickMessage(idleTimer));
         serverHandler.Processing = false;
         WeakReferenceMessenger.Default.Send(new IdleTimerTickMessage(idleTimer));
         Assert.Equal(1, idleTimer.Resets);
-        // What IdleTimer's tick sends at the limit (its DispatcherTimer can't run here).
-        WeakReferenceMessenger.Default.Send(new LogoutMessage());
-        await AssertLoggedOut();
     }
 
     [Fact]
-    public async Task ChangedPasswordLogsOut()
+    public async Task LogoutAfterAPasswordChangeEndsTheSessionAndAWrongOldPasswordIsRefused()
     {
         var serverHandler = ServerHandler();
         // A wrong old password is refused and the session stays (the refusal's text needs the WPF
@@ -67,9 +56,11 @@ public class SessionTests : IAsyncLifetime
         Assert.False((await serverHandler.EditPassword("wrong", "changed")).Item1);
         await Client().CheckServerJobList(8, 0);
         Assert.Equal((true, "EditPasswordSuccess"), await serverHandler.EditPassword("secret", "changed"));
-        // What SettingsWindowViewModel.EditPassword sends on success.
+        // What SettingsWindowViewModel.EditPassword sends on success, as IdleTimer's tick does at its limit.
         WeakReferenceMessenger.Default.Send(new LogoutMessage());
-        await AssertLoggedOut();
+        // The token is gone: the stand-in refuses the next call.
+        var e = await Assert.ThrowsAsync<HttpRequestException>(() => Client().CheckServerJobList(8, 0));
+        Assert.Equal(HttpStatusCode.Unauthorized, e.StatusCode);
         await Client().Login("tester", "changed");
     }
 }
