@@ -6,6 +6,7 @@ using Rentenia.Models;
 using Rentenia.Models.Data;
 using Rentenia.Utility.DependencyInjection;
 using Rentenia.ViewModels;
+using Rentenia.ViewModels.Modules;
 
 namespace Rentenia.Tests;
 
@@ -122,6 +123,19 @@ public class ResultScreenTests : IDisposable
 
         Assert.Equal(8, summary.CbfIscScore);
         Assert.Equal(10, summary.AdcIscScore);
+    }
+
+    [Fact]
+    public async Task ANewResultStartsTheAxialOverviewEmpty()
+    {
+        var overview = ServiceProviderFactory.ServiceProvider.GetRequiredService<AxialOverviewControlViewModel>();
+        overview.AxialOverviewImgIdList.Add(new AxialImage { ImgId = "CBF" });
+        (overview.ShowSwitch, overview.ShowTip) = (true, false);
+
+        await Load();
+
+        Assert.Empty(overview.AxialOverviewImgIdList);
+        Assert.Equal((false, true), (overview.ShowSwitch, overview.ShowTip));
     }
 
     [Fact]

@@ -15,7 +15,11 @@ namespace Rentenia.ViewModels;
 /// </summary>
 public class ImageRotationViewerGroupControlViewModel(IDataBlockLoader dataBlockLoader) : ObservableObject
 {
-    public const string ImageIndexSyncKey = "AxialOverview";
+    /// <summary>
+    /// The key of the viewers above it: every viewer moves the ROI masks they share to its own
+    /// slice, so all of them must stay on one slice.
+    /// </summary>
+    public const string ImageIndexSyncKey = "structure";
 
     public ObservableCollection<ImageRotationViewerControlViewModel> ImageRotationViewerCollection { get; } = [];
 

@@ -12,7 +12,7 @@ using System.Windows;
 
 namespace Rentenia.ViewModels.Modules
 {
-    public partial class AxialOverviewControlViewModel : ModuleViewModelBase, IRecipient<AxialOverLayMessage>
+    public partial class AxialOverviewControlViewModel : ModuleViewModelBase, IRecipient<AxialOverLayMessage>, IRecipient<DataLoadedMessage>
     {
         /// <summary>
         /// Grid cells in display order. Each entry is keyed by its ImageIndexSyncKey, which is
@@ -51,7 +51,7 @@ namespace Rentenia.ViewModels.Modules
         {
             _dataBlockLoader = dataBlockLoader;
             _logger = logger;
-            WeakReferenceMessenger.Default.Register(this);
+            WeakReferenceMessenger.Default.RegisterAll(this);
         }
 
         /// <summary>
@@ -197,6 +197,18 @@ namespace Rentenia.ViewModels.Modules
             {
                 _logger.LogError(exception, "Error AxialOverLayMessage load data");
             }
+        }
+
+        /// <summary>
+        /// A newly loaded result starts the overview empty: the cells and the swap list showed the
+        /// previous result's images.
+        /// </summary>
+        public void Receive(DataLoadedMessage message)
+        {
+            Items.Clear();
+            AxialOverviewImgIdList.Clear();
+            ShowSwitch = false;
+            ShowTip = true;
         }
 
         /// <summary>
