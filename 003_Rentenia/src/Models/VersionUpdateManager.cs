@@ -27,9 +27,12 @@ public class VersionUpdateManager : ObservableObject, IVersionUpdateManager
     {
         _logger = logger;
         _warningSystem = warningSystem;
-        _updateManager = new UpdateManager(ServiceConfigurations.UpdateServerAddress,
-            new UpdateOptions { ExplicitChannel = Settings.Default.UpdateChannel });
+        _updateManager = ForChosenChannel();
     }
+
+    /// <summary>Velopack fixes the channel when the manager is built.</summary>
+    private static UpdateManager ForChosenChannel() =>
+        new(ServiceConfigurations.UpdateServerAddress, new UpdateOptions { ExplicitChannel = Settings.Default.UpdateChannel });
 
     public bool UpdateAvailable
     {
@@ -48,10 +51,8 @@ public class VersionUpdateManager : ObservableObject, IVersionUpdateManager
 
     public async Task CheckForUpdate(bool showResult)
     {
-        // Velopack fixes the channel when the manager is built, so each check builds one for the
-        // channel chosen now; UpdateApp then downloads with the manager of the last check.
-        _updateManager = new UpdateManager(ServiceConfigurations.UpdateServerAddress,
-            new UpdateOptions { ExplicitChannel = Settings.Default.UpdateChannel });
+        // Each check asks on the channel chosen now; UpdateApp then downloads with the manager of the last check.
+        _updateManager = ForChosenChannel();
         if (!_updateManager.IsInstalled)
         {
             _logger.LogInformation("Not an installed copy, update check skipped");
