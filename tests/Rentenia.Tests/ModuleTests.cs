@@ -26,8 +26,6 @@ public class ModuleTests : IDisposable
 
     public void Dispose() => Directory.Delete(_result, true);
 
-    private static T Get<T>() where T : notnull => ServiceProviderFactory.ServiceProvider.GetRequiredService<T>();
-
     private void Write(string path, string json)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(_result, path))!);
@@ -49,14 +47,14 @@ public class ModuleTests : IDisposable
               "AxialImages": [ { "id": "axial_ADC", "is_gray": true, "image_file_path": "adc.dcm" } ]
             }
             """);
-        return Get<IDataBlockLoader>().LoadData(new DataBlock(_result) { ResultPath = _result });
+        return LoopbackServer.Get<IDataBlockLoader>().LoadData(new DataBlock(_result) { ResultPath = _result });
     }
 
     [Fact]
     public async Task ConfigServiceReadsEveryModuleKindOfTheResult()
     {
         await LoadResult();
-        var config = Get<IConfigService>();
+        var config = LoopbackServer.Get<IConfigService>();
 
         var atlas = Assert.IsType<AtlasModuleConfig>(config.GetModuleConfig("atlas_CBF"));
         Assert.Equal(("CBF", "cbf.png", 80f, "ml/100g/min"), (atlas.ModuleKey, atlas.MosaicFilePath, atlas.Range[1], atlas.Unit));
@@ -72,14 +70,14 @@ public class ModuleTests : IDisposable
     public async Task ManagerKeepsTheLoadedModuleUntilANewResultLoads()
     {
         await LoadResult();
-        var manager = Get<IModuleManager>();
+        var manager = LoopbackServer.Get<IModuleManager>();
 
         var module = await manager.GetOrLoadModuleAsync("roi_Infarct");
         Assert.IsType<RoiModuleViewModel>(module);
         Assert.Same(module, await manager.GetOrLoadModuleAsync("roi_Infarct"));
 
         // The next result's config (a second load through the loader would clear the legend, in WPF).
-        var config = Get<IConfigService>();
+        var config = LoopbackServer.Get<IConfigService>();
         config.SetConfig(config.GetConfig() with { Modules = new() { ["roi_Infarct"] = new RoiModuleConfig() } });
         Assert.NotSame(module, await manager.GetOrLoadModuleAsync("roi_Infarct"));
     }

@@ -57,7 +57,7 @@ public class ResultScreenTests : IDisposable
 
     private async Task Load(params IRenteniaModuleViewModel[] modules)
     {
-        var loader = ServiceProviderFactory.ServiceProvider.GetRequiredService<IDataBlockLoader>();
+        var loader = LoopbackServer.Get<IDataBlockLoader>();
         foreach (var module in modules)
             loader.AddViewModel(module);
         loader.Init();
@@ -83,7 +83,7 @@ public class ResultScreenTests : IDisposable
         Assert.Equal(["A", "背景", "B"], summary.GenerateReportModuleList().Select(item => item.Key));
         Assert.True(summary.Visible);
         Assert.False(missing.Visible);
-        var shared = ServiceProviderFactory.ServiceProvider.GetRequiredService<IDataBlockLoader>()
+        var shared = LoopbackServer.Get<IDataBlockLoader>()
             .GetSharedData<Dictionary<string, ConcurrentBag<RoiExpanderControlViewModel>>>("roiCollection");
         Assert.Equal(3, shared["restricted_diffusion"].Count);
         Assert.Empty(shared["att"]);
@@ -128,7 +128,7 @@ public class ResultScreenTests : IDisposable
     [Fact]
     public async Task ANewResultStartsTheAxialOverviewEmpty()
     {
-        var overview = ServiceProviderFactory.ServiceProvider.GetRequiredService<AxialOverviewControlViewModel>();
+        var overview = LoopbackServer.Get<AxialOverviewControlViewModel>();
         overview.AxialOverviewImgIdList.Add(new AxialImage { ImgId = "CBF" });
         (overview.ShowSwitch, overview.ShowTip) = (true, false);
 
