@@ -15,7 +15,7 @@ public static class ServiceConfigurations
     /// <summary>
     /// These are built on every read, so they use AppName as set at that moment.
     /// </summary>
-    public static string UpdateServerAddress => "http://update.vendor.example/" + AppName;
+    public static string UpdateServerAddress => "https://update.vendor.example/" + AppName;
     public static string PostProcessDataPath => "/" + AppName + "/handle/packet";
     public static string PostCancelPath => "/" + AppName + "/cancel";
     public static string DeleteReportPath => "/" + AppName + "/report";
