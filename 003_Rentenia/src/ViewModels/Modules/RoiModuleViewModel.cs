@@ -22,6 +22,7 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
     private Dictionary<string, LegendData> _legendDictionary;
     private string _backgroundDcmFilePath;
     private string _backgroundPngFilePath;
+    private Task _regionLoad = Task.CompletedTask;
 
     public RoiModuleViewModel(ILogger logger, IDataBlockLoader dataBlock, IRoiLegendManager roiLegendViewModel,
         IConfigService configService)
@@ -128,9 +129,21 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
 
         if (selectedItemObj is NavigationBarData selectedRegion)
         {
-            // Runs off the UI thread and nothing awaits it, so exceptions from the region load are
-            // never observed here.
-            Task.Run(async () => { await InitDataBySelectRegion(selectedRegion); });
+            // Runs off the UI thread after the previous region's load, so the last region selected
+            // is the one shown; a failed load is logged.
+            var previousLoad = _regionLoad;
+            _regionLoad = Task.Run(async () =>
+            {
+                await previousLoad;
+                try
+                {
+                    await InitDataBySelectRegion(selectedRegion);
+                }
+                catch (Exception e)
+                {
+                    _logger.LogError(e, "failed to load roi module " + selectedRegion.Id);
+                }
+            });
         }
     }
 
