@@ -65,12 +65,13 @@ public partial class RoiPieControlViewModel : ControlViewModelBase
 
         foreach (var data in regionData)
         {
-            // The indexer throws if a region Id has no legend entry. The colour string must be
-            // parseable by SKColor.Parse.
-            var color = legendDictionary[data.Id].Color;
-            var value = data.Volume[regionDirection];
-            // Zero or negative volumes are skipped, so the pie never shows empty or invalid
-            // slices.
+            // Regions with no legend entry are skipped, as the list skips them. The colour string
+            // must be parseable by SKColor.Parse.
+            if (!legendDictionary.TryGetValue(data.Id, out var legendData)) continue;
+            var color = legendData.Color;
+            // A missing side counts as 0. Zero or negative volumes are skipped, so the pie never
+            // shows empty or invalid slices.
+            data.Volume.TryGetValue(regionDirection, out var value);
             if (value <= 0)
             {
                 continue;
