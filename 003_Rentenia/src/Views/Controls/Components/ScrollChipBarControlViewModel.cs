@@ -71,10 +71,11 @@ public partial class ScrollChipBarControlViewModel : ObservableObject
         // Throws KeyNotFoundException if the item's Id is not a key of the dictionary passed to
         // InitData.
         var list = _itemDictionary[navigationBarData.Id];
-        // With no regions, SecondItems stays empty and RegionCountText and SelectedItem keep their
-        // previous values.
+        // With no regions, SecondItems stays empty, the count shows 0 and no region is selected.
         if (list.Count <= 0)
         {
+            RegionCountText = "0";
+            SelectedItem = null;
             return;
         }
 
