@@ -182,12 +182,11 @@ namespace Rentenia.ViewModels.Modules
                 }
 
                 ShowMenuView = true;
-                await Application.Current.Dispatcher.InvokeAsync(() =>
+                await await Application.Current.Dispatcher.InvokeAsync(() =>
                 {
-                    // LoadDataAsync is not awaited inside the lambda. The completion dialog below
-                    // can show before the menu has loaded, and errors from it do not reach this
-                    // catch.
-                    LoadDataAsync(value);
+                    // The returned load is awaited too, so the completion dialog below shows after
+                    // the menu has loaded, and errors from it reach this catch.
+                    return LoadDataAsync(value);
                 });
 
                 DataBlockLoader.UpdatePlaceholderVisible(false);
