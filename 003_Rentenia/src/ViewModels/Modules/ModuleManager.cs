@@ -36,9 +36,18 @@ namespace Rentenia.ViewModels.Modules
             // The module reference string is used as the module's ImageId.
             module.ImageId = moduleRef;
 
-            await module.LoadDataAsync(parameters, cancellationToken);
-            // The module is recorded only after a successful load. A module that fails to load is
-            // never disposed by UnloadCurrentModule.
+            try
+            {
+                await module.LoadDataAsync(parameters, cancellationToken);
+            }
+            catch
+            {
+                // A module that fails to load is never recorded, so it is disposed here.
+                module.Dispose();
+                throw;
+            }
+
+            // The module is recorded only after a successful load.
             _currentModule = module;
             _currentParameters = parameters;
             return module;
