@@ -75,10 +75,17 @@ public class PerfusionDataGridGroupControlViewModel : ObservableRecipient, IRent
         foreach (var perfusionDataGridControlViewModel in PerfusionDataGridViewModelCollection)
         {
             // Invoke returns once the returned task starts, so reloads are not awaited and may
-            // overlap.
-            Application.Current.Dispatcher.Invoke(() =>
+            // overlap; a failed reload is logged.
+            Application.Current.Dispatcher.Invoke(async () =>
            {
-               return perfusionDataGridControlViewModel.LoadData(_currentDataBlock);
+               try
+               {
+                   await perfusionDataGridControlViewModel.LoadData(_currentDataBlock);
+               }
+               catch (Exception e)
+               {
+                   _logger.LogError(e, $"PerfusionDataGrid failed to load {message.Value}");
+               }
            });
         } 
         foreach (var parameter in  this.Parameters) 
