@@ -46,7 +46,9 @@ public partial class AtlasModuleViewModel : ModuleViewModelBase
         // not dispose it.
         this.ColorBarControlViewModel = ServiceProviderFactory.GetOrCreate<ColorBarControlViewModel>();
         // The grid and mosaic are recreated for each load, using the result path of the current
-        // data block.
+        // data block; those of an earlier load are disposed first.
+        DataGridControlViewModel?.Dispose();
+        MosaicImageControlViewModel?.Dispose();
         DataGridControlViewModel = ServiceProviderFactory.Create<PerfusionDataGridControlViewModel>(dataBlockDirectory,ImageId);
         this.MosaicImageControlViewModel = ServiceProviderFactory.Create<MosaicImageControlViewModel>(dataBlockDirectory);
 
