@@ -161,9 +161,9 @@ public class ImageRotationViewerControlViewModel : ObservableRecipient,
     }
 
     MaxIndex = StructureImageSeries.Count;
-    // Starts at the middle slice through the sync message; with 9 slices that is 4, with 0 slices
-    // it is 0.
-    WeakReferenceMessenger.Default.Send(new ImageRotationViewerIndexChangeMessage(ImageIndexSyncKey, MaxIndex / 2));
+    // Starts at the middle slice through the sync message; the index is 1-based, so with 9 slices
+    // that is 5, with 1 slice 1, and with 0 slices it is 0.
+    WeakReferenceMessenger.Default.Send(new ImageRotationViewerIndexChangeMessage(ImageIndexSyncKey, (MaxIndex + 1) / 2));
   }
 
   public void Init()
