@@ -41,6 +41,7 @@ namespace Rentenia.ViewModels.Modules
         /// </summary>
         private readonly List<ImageRotationViewerBorderlessControlViewModel> _list = [];
 
+        private readonly SemaphoreSlim _loading = new(1, 1);
 
         private readonly IDataBlockLoader _dataBlockLoader;
         
@@ -106,35 +107,51 @@ namespace Rentenia.ViewModels.Modules
             // throws KeyNotFoundException.
             var selectedList = axialParametersDic["R"].ToList();
 
-            var tasks = new List<Task>();
-
-            foreach (var axial in selectedList)
+            // One load at a time stages and adds viewers, so a load that starts while another is
+            // loading finds that one's viewers in Items and does not create them again.
+            await _loading.WaitAsync();
+            try
             {
-                if (!Items.Any(n => n.ImageIndexSyncKey.Equals(axial.ImgId)))
-                {
-                    var viewModel = CreateAxialViewModel(axial.ImgId);
-                    tasks.Add(viewModel.LoadDataAsync(axial));
-                    _list.Add(viewModel);
-                }
-            }
+                var tasks = new List<Task>();
 
-            // Items is only changed on the UI thread, and only after every new viewer has finished
-            // loading. This keeps the grid from showing half-loaded cells.
-            await Task.WhenAll(tasks).ContinueWith(_ =>
-            {
-                Application.Current.Dispatcher.Invoke(() =>
+                foreach (var axial in selectedList)
                 {
-                    Items.AddRange(_list);
-                    if (_list.Count > 0)
+                    if (!Items.Any(n => n.ImageIndexSyncKey.Equals(axial.ImgId)))
                     {
-                        // When something new was added, all viewers are set to the middle slice of
-                        // the first item. For example, a MaxIndex of 40 gives slice 20.
-                        WeakReferenceMessenger.Default.Send(new ImageRotationViewerIndexChangeMessage("All", Items[0].MaxIndex / 2));
+                        var viewModel = CreateAxialViewModel(axial.ImgId);
+                        tasks.Add(viewModel.LoadDataAsync(axial));
+                        _list.Add(viewModel);
                     }
-                    UpdateItemsRows();
-                    _list.Clear();
+                }
+
+                // Items is only changed on the UI thread, and only after every new viewer has
+                // finished loading. This keeps the grid from showing half-loaded cells. A viewer
+                // whose data failed to load is left out, and the failure is logged.
+                await Task.WhenAll(tasks).ContinueWith(loading =>
+                {
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        var loaded = _list.Where((_, i) => !tasks[i].IsFaulted).ToList();
+                        Items.AddRange(loaded);
+                        if (loaded.Count > 0)
+                        {
+                            // When something new was added, all viewers are set to the middle
+                            // slice of the first item. For example, a MaxIndex of 40 gives slice 20.
+                            WeakReferenceMessenger.Default.Send(new ImageRotationViewerIndexChangeMessage("All", (Items[0].MaxIndex + 1) / 2));
+                        }
+                        UpdateItemsRows();
+                        _list.Clear();
+                    });
+                    if (loading.IsFaulted)
+                    {
+                        _logger.LogError(loading.Exception, "Error loading axial overview images");
+                    }
                 });
-            });
+            }
+            finally
+            {
+                _loading.Release();
+            }
 
             if (Items.Count <= 0)
             {
