@@ -7,7 +7,9 @@ using System.Windows.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using FellowOakDicom;
 using FellowOakDicom.Imaging;
+using Microsoft.Extensions.Logging;
 using Rentenia.Utility;
+using Rentenia.Utility.DependencyInjection;
 
 namespace Rentenia.Models;
 
@@ -99,19 +101,26 @@ internal class Dicom3DImageSeries : ObservableObject, IImageSeries, IDisposable
         _defaultWindowCenter = dicomFile.Dataset.GetSingleValueOrDefault(DicomTag.WindowCenter, default(int?)) ?? 0;
         _defaultWindowWidth = dicomFile.Dataset.GetSingleValueOrDefault(DicomTag.WindowWidth, default(int?)) ?? 0;
 
+        // The scan runs in the background; when it fails, the failure is logged and the jump index
+        // stays unset.
         if (IsMask)
-            Task.Run(UpdateMaskJumpToIndex);
+            Task.Run(() => UpdateMaskJumpToIndex(dicomFile.Dataset)).ContinueWith(scan =>
+                ServiceProviderFactory.GetOrCreate<ILogger>().LogError(scan.Exception, "Error scanning mask {path}", loadPath),
+                TaskContinuationOptions.OnlyOnFaulted);
     }
 
-    private void UpdateMaskJumpToIndex()
+    private void UpdateMaskJumpToIndex(DicomDataset dataset)
     {
         if (_dicomImage is null)
             return;
+        // The scan renders its own image of the file, since SetImageIndex changes the window of
+        // _dicomImage on the UI thread meanwhile.
+        var scanImage = new DicomImage(dataset);
         int[] whiteCount = new int[Count];
 
         Parallel.For(0, Count, i =>
         {
-            BitmapImage frame = _dicomImage.RenderImage(i).AsClonedBitmap().ToBitmapImage();
+            BitmapImage frame = scanImage.RenderImage(i).AsClonedBitmap().ToBitmapImage();
             frame.Freeze();
             
             const int bytesPerPixel = 4;  // bgra = 4
