@@ -49,9 +49,15 @@ public class ImageDataService: IMageDataService {
                     IsMask = true,
                 }
             };
-            // Files load one after another; an exception here leaves the module uncached, so the
-            // next call tries again.
-            await maskImage.MaskImageSeries.LoadData(file);
+            // Files load one after another; an exception here disposes the series loaded so far
+            // and leaves the module uncached, so the next call tries again.
+            try {
+                await maskImage.MaskImageSeries.LoadData(file);
+            } catch {
+                foreach (var loaded in newImages.Values.Append(maskImage))
+                    loaded.MaskImageSeries.Dispose();
+                throw;
+            }
             newImages[fileNameWithoutExtension] = maskImage;
         }
         
