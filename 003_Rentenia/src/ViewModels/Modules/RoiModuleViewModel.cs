@@ -162,12 +162,12 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
         {
             RoiAnalysisControlViewModel.LoadData(region.Regions, _legendDictionary);
         });
-        // With a mask jump index the viewer is sent one past it, otherwise to the middle slice,
-        // e.g. MaxIndex 40 gives 20.
+        // With a mask jump index the viewer is sent one past it, otherwise to the middle of the
+        // 1-based slices, e.g. MaxIndex 40 gives 20 and 1 gives 1.
         WeakReferenceMessenger.Default.Send(ImageRotationViewerBorderless.RegionImageSeries.MaskJumpToIndex.HasValue
             ? new ImageRotationViewerIndexChangeMessage(ImageId,
                 ImageRotationViewerBorderless.RegionImageSeries.MaskJumpToIndex.Value + 1)
-            : new ImageRotationViewerIndexChangeMessage(ImageId, ImageRotationViewerBorderless.MaxIndex / 2));
+            : new ImageRotationViewerIndexChangeMessage(ImageId, (ImageRotationViewerBorderless.MaxIndex + 1) / 2));
 
         _logger.LogInformation("load roi module " + selectedRegion.Id);
     }
