@@ -7,6 +7,7 @@ using Rentenia.Models.Data;
 using Rentenia.Properties;
 using Rentenia.Utility;
 using Rentenia.Utility.DependencyInjection;
+using Rentenia.ViewModels;
 
 namespace Rentenia.Tests;
 
@@ -45,6 +46,20 @@ public class SessionTests : IAsyncLifetime
         serverHandler.Processing = false;
         WeakReferenceMessenger.Default.Send(new IdleTimerTickMessage(idleTimer));
         Assert.Equal(1, idleTimer.Resets);
+    }
+
+    [Fact]
+    public async Task ReportWindowLetsTheSessionIdleAfterAReportCallWithNoDataBlockShown()
+    {
+        var window = ActivatorUtilities.CreateInstance<CheckReportWindowViewModel>(ServiceProviderFactory.ServiceProvider);
+        var idleTimer = new CountingIdleTimer();
+        foreach (var call in new Func<Task>[] { () => window.DeleteReport(1), () => window.DownloadReport(1, "report.pdf"), () => window.PushReport(1) })
+        {
+            await call();
+            WeakReferenceMessenger.Default.Send(new IdleTimerTickMessage(idleTimer));
+        }
+        window.Dispose();
+        Assert.Equal(0, idleTimer.Resets);
     }
 
     [Fact]

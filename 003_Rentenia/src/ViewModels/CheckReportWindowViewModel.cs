@@ -78,84 +78,97 @@ public class CheckReportWindowViewModel : ObservableObject, IRecipient<LogoutMes
         // Processing stays true while the server call runs, which holds off logout closing and
         // keeps the idle timer reset.
         Processing = true;
+        try
+        {
+            var j = _dataBlockLoader.CurrentDisplayingDataBlock?.Key;
 
-        var j = _dataBlockLoader.CurrentDisplayingDataBlock?.Key;
+            if (j is null)
+                return;
 
-        if (j is null)
-            return;
+            await _serverHandler.DeleteReport(j, dataId).ConfigureAwait(false);
 
-        await _serverHandler.DeleteReport(j, dataId).ConfigureAwait(false);
-
-        await Refresh();
-
-        Processing = false;
+            await Refresh();
+        }
+        finally
+        {
+            Processing = false;
+        }
     }
 
     public async Task DownloadReport(int dataId, string dialogSelectedPath)
     {
         Processing = true;
-        string? key = _dataBlockLoader.CurrentDisplayingDataBlock?.Key;
-        if (key is null)
+        try
         {
-            return;
-        }
-
-        _logger.LogInformation("Exporting report to {path}", dialogSelectedPath);
-        // Uses the token of the current source; a Refresh that starts before this call finishes
-        // swaps the source, and a later Cancel then no longer reaches this download.
-        var (success, errorKey) = await _serverHandler
-            .DownloadReport(key, dataId, dialogSelectedPath, _cancellationTokenSource.Token)
-            .ConfigureAwait(false);
-
-        if (success)
-        {
-            if (Settings.Default.OpenReportOnFinish)
+            string? key = _dataBlockLoader.CurrentDisplayingDataBlock?.Key;
+            if (key is null)
             {
-                try
-                {
-                    Process.Start("explorer.exe", dialogSelectedPath);
-                }
-                catch (Exception e)
-                {
-                    _logger.LogError(e, "Error opening {path}", dialogSelectedPath);
-                }
+                return;
             }
-        }
-        else
-        {
-            // A cancelled download also returns failure; only failures not caused by Cancel are
-            // shown to the user.
-            if (_cancellationTokenSource.Token.IsCancellationRequested)
+
+            _logger.LogInformation("Exporting report to {path}", dialogSelectedPath);
+            // Uses the token of the current source; a Refresh that starts before this call finishes
+            // swaps the source, and a later Cancel then no longer reaches this download.
+            var (success, errorKey) = await _serverHandler
+                .DownloadReport(key, dataId, dialogSelectedPath, _cancellationTokenSource.Token)
+                .ConfigureAwait(false);
+
+            if (success)
             {
-                _logger.LogInformation("Data processing canceled");
+                if (Settings.Default.OpenReportOnFinish)
+                {
+                    try
+                    {
+                        Process.Start("explorer.exe", dialogSelectedPath);
+                    }
+                    catch (Exception e)
+                    {
+                        _logger.LogError(e, "Error opening {path}", dialogSelectedPath);
+                    }
+                }
             }
             else
             {
-                _warningSystem.ShowDialog(WarningWindowKind.Warning, true, errorKey);
+                // A cancelled download also returns failure; only failures not caused by Cancel are
+                // shown to the user.
+                if (_cancellationTokenSource.Token.IsCancellationRequested)
+                {
+                    _logger.LogInformation("Data processing canceled");
+                }
+                else
+                {
+                    _warningSystem.ShowDialog(WarningWindowKind.Warning, true, errorKey);
+                }
             }
+
+            await Refresh();
         }
-
-        await Refresh();
-
-        Processing = false;
+        finally
+        {
+            Processing = false;
+        }
     }
 
     public async Task PushReport(int id)
     {
         Processing = true;
+        try
+        {
+            var j = _dataBlockLoader.CurrentDisplayingDataBlock?.Key;
 
-        var j = _dataBlockLoader.CurrentDisplayingDataBlock?.Key;
+            if (j is null)
+                return;
 
-        if (j is null)
-            return;
+            var (success, response) =
+                await _serverHandler.PushToPacs(j, id).ConfigureAwait(false);
 
-        var (success, response) =
-            await _serverHandler.PushToPacs(j, id).ConfigureAwait(false);
-
-        // The server response text is shown as-is in both cases, with the kind chosen by success.
-        _warningSystem.ShowDialog(success ? WarningWindowKind.Info : WarningWindowKind.Error, false, response);
-
-        Processing = false;
+            // The server response text is shown as-is in both cases, with the kind chosen by success.
+            _warningSystem.ShowDialog(success ? WarningWindowKind.Info : WarningWindowKind.Error, false, response);
+        }
+        finally
+        {
+            Processing = false;
+        }
     }
 
     public void Cancel()
