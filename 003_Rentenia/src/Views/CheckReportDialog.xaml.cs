@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Rentenia.Utility.DependencyInjection;
 using System.Windows;
 using System.Windows.Input;
@@ -77,7 +78,7 @@ namespace Rentenia.Views
                 CheckFileExists = false,
                 CheckPathExists = true,
                 AddExtension = true,
-                FileName = $"{patientName}_{data.Title}",
+                FileName = string.Concat($"{patientName}_{data.Title}".Split(Path.GetInvalidFileNameChars())),
                 Filter = "pdf|*.pdf",
                 DefaultExt = ".pdf"
             };
@@ -101,7 +102,14 @@ namespace Rentenia.Views
             var data = GetDataFromSender(sender);
             if (data == null) return;
 
-            await _viewModel.PushReport(data.Id);
+            try
+            {
+                await _viewModel.PushReport(data.Id);
+            }
+            catch (Exception error)
+            {
+                _logger.LogError(error, $"Error PushReport, Id = {data.Id}");
+            }
         }
 
         /// <summary>

@@ -96,7 +96,7 @@ namespace Rentenia.Views
                 CheckFileExists = false,
                 CheckPathExists = true,
                 AddExtension = true,
-                FileName = this._viewModel.PatientInfoManager.PatientName + "_report",
+                FileName = string.Concat((this._viewModel.PatientInfoManager.PatientName + "_report").Split(Path.GetInvalidFileNameChars())),
                 Filter = "pdf|*.pdf",
                 DefaultExt = ".pdf",
                 OverwritePrompt = true

@@ -89,7 +89,7 @@ public partial class SelectReportModuleDialog
             CheckFileExists = false,
             CheckPathExists = true,
             AddExtension = true,
-            FileName = (name + "_" + _viewModel.ReportName).Trim(Path.GetInvalidFileNameChars()),
+            FileName = string.Concat((name + "_" + _viewModel.ReportName).Split(Path.GetInvalidFileNameChars())),
             Filter = FilterString,
             DefaultExt = ".pdf"
         };
