@@ -125,7 +125,6 @@ public partial class GenerateReportModuleControlViewModel(
     /// </summary>
     private ReportContentItem CreateReportInfo(Models.Report.Documents.ReportItemMeta itemMeta, string value)
     {
-        _logger.LogInformation($"Loading report item, key = {itemMeta.ItemKey}, value = {value}");
         // Only the PLD item gets a unit. A unit also makes the value have its commas replaced by
         // hyphens.
         string unitStr = itemMeta.ItemKey == "PLD" ? "ms" : "";
@@ -134,6 +133,8 @@ public partial class GenerateReportModuleControlViewModel(
         // gets parsed.
         if (_patientInfoManager.AnonymousMode)
             value = GetAnonymizedValue(itemMeta.ItemKey, value);
+        // Logged after anonymizing, so anonymous mode keeps patient data out of the log too.
+        _logger.LogInformation($"Loading report item, key = {itemMeta.ItemKey}, value = {value}");
 
         if (itemMeta.ItemKey.Contains("Age"))
         {
