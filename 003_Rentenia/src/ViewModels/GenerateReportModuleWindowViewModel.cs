@@ -114,7 +114,7 @@ public class GenerateReportModuleWindowViewModel(
 
                 // Cancellation is checked only after the PDF is written. A file can therefore
                 // exist even when the export was canceled. A token cancelled before the task
-                // starts skips the whole body and lands in the catch below.
+                // starts skips the whole body and is logged as a cancel below.
                 if (token.IsCancellationRequested)
                 {
                     _logger.LogInformation("Generate report canceled");
@@ -135,6 +135,10 @@ public class GenerateReportModuleWindowViewModel(
                     _logger.LogError(e, $"Error opening {path}");
                 }
             }, token);
+        }
+        catch (OperationCanceledException)
+        {
+            _logger.LogInformation("Generate report canceled");
         }
         catch (Exception e)
         {

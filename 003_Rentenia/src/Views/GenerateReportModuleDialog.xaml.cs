@@ -44,18 +44,25 @@ namespace Rentenia.Views
             // the dispatcher because they are UI-bound.
             Task.Run(async () =>
             {
-                await this._viewModel.LoadData(dataBlock);
-                Application.Current.Dispatcher.Invoke(() =>
+                try
                 {
-                    // If no preview PDF was produced, the progress bar stays visible and the
-                    // browser keeps no source.
-                    if (!File.Exists(this._viewModel.PreviewPdfPath))
+                    await this._viewModel.LoadData(dataBlock);
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
-                        return;
-                    }
-                    this.WebView.Source = new Uri(this._viewModel.PreviewPdfPath ?? "");
-                    this._viewModel.ShowProgressBar = false;
-                });
+                        // If no preview PDF was produced, the progress bar stays visible and the
+                        // browser keeps no source.
+                        if (!File.Exists(this._viewModel.PreviewPdfPath))
+                        {
+                            return;
+                        }
+                        this.WebView.Source = new Uri(this._viewModel.PreviewPdfPath ?? "");
+                        this._viewModel.ShowProgressBar = false;
+                    });
+                }
+                catch (Exception ex)
+                {
+                    this._logger.LogError(ex, "Generate report error");
+                }
             });
         }
 
