@@ -355,12 +355,11 @@ public partial class GuideLineAssist
         if (st == null || !st.IsActive)
             return;
 
-        // Assumes Source is set; a null Source throws here, outside the try.
-        ItemsControl items = GetSource(owner)!;
+        ItemsControl? items = GetSource(owner);
         var item = GetSelectedItem(owner);
-        // No realized container (virtualized or unselected) or zero width means there is nothing
-        // to place under, so the guide hides.
-        if (items.ItemContainerGenerator.ContainerFromItem(item) is not FrameworkElement container ||
+        // No Source, no realized container (virtualized or unselected) or zero width means there is
+        // nothing to place under, so the guide hides.
+        if (items?.ItemContainerGenerator.ContainerFromItem(item) is not FrameworkElement container ||
             container.ActualWidth <= 0)
         {
             Hide(owner, st);

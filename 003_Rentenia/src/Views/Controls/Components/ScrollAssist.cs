@@ -194,10 +194,10 @@ public static class ScrollAssist
 
         // 命令 CanExecute 也跟随刷新
         var state = GetState(sv);
-        // Refresh can run before Attach has finished or after Detach; null-conditional calls guard
-        // the commands, but state itself must be set.
-        state.Left?.RaiseCanExecuteChanged();
-        state.Right?.RaiseCanExecuteChanged();
+        // Refresh can run before Attach has finished or after Detach (the refresh OnLoaded queues);
+        // null-conditional calls guard both the state and the commands.
+        state?.Left?.RaiseCanExecuteChanged();
+        state?.Right?.RaiseCanExecuteChanged();
     }
 
     #endregion
