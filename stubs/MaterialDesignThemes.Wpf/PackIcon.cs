@@ -19,6 +19,7 @@ public class PackIcon : Control
     {
         [PackIconKind.Circle] = (Make("M12,4 A8,8 0 1 1 11.99,4 Z"), true),
         [PackIconKind.QuestionMarkCircleOutline] = (Make("M12,2 A10,10 0 1 1 11.99,2 Z M9,9 A3,3 0 1 1 12,12 L12,14 M12,16.5 L12,18"), false),
+        [PackIconKind.InformationOutline] = (Make("M12,2 A10,10 0 1 1 11.99,2 Z M12,10 L12,17 M12,6.5 L12,8.5"), false),
         [PackIconKind.WarningOutline] = (Make("M12,2 L22,20 L2,20 Z M12,9 L12,14 M12,16 L12,18"), false),
         [PackIconKind.ErrorOutline] = (Make("M12,2 A10,10 0 1 1 11.99,2 Z M12,7 L12,13 M12,15.5 L12,17.5"), false),
         [PackIconKind.ArrowBarLeft] = (Make("M21,12 L7,12 M12,7 L7,12 L12,17 M3,5 L3,19"), false),

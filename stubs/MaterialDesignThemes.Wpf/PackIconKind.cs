@@ -8,6 +8,7 @@ public enum PackIconKind
 {
     Circle,
     QuestionMarkCircleOutline,
+    InformationOutline,
     WarningOutline,
     ErrorOutline,
     ArrowBarLeft,

@@ -41,7 +41,7 @@ public partial class WarningDialog
                 break;
             case WarningWindowKind.Info:
                 title = (string) Application.Current.TryFindResource("Info");
-                DialogIcon.Kind = PackIconKind.QuestionMarkCircleOutline;
+                DialogIcon.Kind = PackIconKind.InformationOutline;
                 break;
             case WarningWindowKind.Warning:
                 title = (string) Application.Current.TryFindResource("Warning");

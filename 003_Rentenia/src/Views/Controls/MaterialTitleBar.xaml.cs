@@ -93,8 +93,8 @@ public partial class MaterialTitleBar
         // taskbar stays visible. WindowIsMaximized is the only record of the state.
         window.Width = SystemParameters.WorkArea.Width;
         window.Height = SystemParameters.WorkArea.Height;
-        window.Left = 0;
-        window.Top = 0;
+        window.Left = SystemParameters.WorkArea.Left;
+        window.Top = SystemParameters.WorkArea.Top;
     }
 
     private void RestoreWindow(Window window)
@@ -115,10 +115,10 @@ public partial class MaterialTitleBar
         {
             window.Width = window.DesiredSize.Width;
             window.Height = window.DesiredSize.Height;
-            // Centres the window in the work area. For example, a 1920x1040 work area and an
-            // 800x600 desired size give Left 560 and Top 220.
-            window.Left = (SystemParameters.WorkArea.Width - window.DesiredSize.Width) / 2;
-            window.Top = (SystemParameters.WorkArea.Height - window.DesiredSize.Height) / 2;
+            // Centres the window in the work area. For example, a 1920x1040 work area at the
+            // screen's corner and an 800x600 desired size give Left 560 and Top 220.
+            window.Left = SystemParameters.WorkArea.Left + (SystemParameters.WorkArea.Width - window.DesiredSize.Width) / 2;
+            window.Top = SystemParameters.WorkArea.Top + (SystemParameters.WorkArea.Height - window.DesiredSize.Height) / 2;
         }
     }
 
