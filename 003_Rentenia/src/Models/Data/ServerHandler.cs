@@ -100,6 +100,9 @@ namespace Rentenia.Models.Data {
                 var serverResponseJson = await renteniaHttpClient.DeleteReport(key, id).ConfigureAwait(false);
                 _logger.LogInformation($"DeleteReport response is {serverResponseJson}");
             } catch (Exception e) {
+                if (e is HttpRequestException { StatusCode: HttpStatusCode.Unauthorized }) {
+                    WeakReferenceMessenger.Default.Send(new LogoutMessage());
+                }
                 _logger.LogError(e, "Error DeleteReport {id}", id);
             }
         }
@@ -200,11 +203,12 @@ namespace Rentenia.Models.Data {
                         // job has consumed some; a failure there is only logged inside
                         // UpdateDongleInfo and never aborts the result handling.
                         await UpdateDongleInfo();
-                        dataBlock.ResultPath = Path.Combine(ServiceConfigurations.TempFolder, dataBlock.Key);
-                        // ExtractToDirectory throws if a file it would write already exists in
-                        // ResultPath. Unlike DownloadData, this path does not clear the folder
-                        // first.
-                        ZipFile.ExtractToDirectory(savePath, dataBlock.ResultPath);
+                        var outPath = Path.Combine(ServiceConfigurations.TempFolder, dataBlock.Key);
+                        // Files left by a failed earlier extraction are overwritten, and ResultPath
+                        // is set only after a complete extraction, so DownloadData's early return
+                        // never sees a half-extracted folder.
+                        ZipFile.ExtractToDirectory(savePath, outPath, true);
+                        dataBlock.ResultPath = outPath;
 
                         return (true, messageIndex);
                     } catch (ResultNotReadyException e) {
