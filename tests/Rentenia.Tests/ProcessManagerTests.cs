@@ -10,8 +10,8 @@ public class ProcessManagerTests
 {
     private static Process[] Running(string name) => Process.GetProcessesByName(name);
 
-    [Fact]
-    public async Task StartsRestartsAndEndsOnShutdown()
+    /// <summary>A server that waits until it is killed, in a folder of its own.</summary>
+    private static (string Folder, string Name, string Exe) WaitingServer()
     {
         var folder = Directory.CreateTempSubdirectory("rentenia-pm").FullName;
         var name = "rtpm" + Guid.NewGuid().ToString("N")[..6];
@@ -19,6 +19,13 @@ public class ProcessManagerTests
         var source = Path.Combine(folder, "wait.c");
         File.WriteAllText(source, "#include <unistd.h>\nint main(void) { for (;;) pause(); }\n");
         Process.Start("cc", ["-o", exe, source]).WaitForExit();
+        return (folder, name, exe);
+    }
+
+    [Fact]
+    public async Task StartsRestartsAndEndsOnShutdown()
+    {
+        var (folder, name, exe) = WaitingServer();
 
         var manager = new ProcessManager(NullLogger.Instance);
         Assert.True(manager.Start([new ServerFileLocation(exe, folder)]));
@@ -38,6 +45,20 @@ public class ProcessManagerTests
         Assert.True(second.HasExited);
         await Task.Delay(300);
         Assert.DoesNotContain(Running(name), p => !p.HasExited);
+        GC.KeepAlive(manager);
+    }
+
+    [Fact]
+    public void ShutdownAfterAFailedStartEndsTheStartedServer()
+    {
+        var (folder, name, exe) = WaitingServer();
+        var manager = new ProcessManager(NullLogger.Instance);
+        // The second server's working folder is missing, so it fails to start.
+        Assert.False(manager.Start([new ServerFileLocation(exe, folder), new ServerFileLocation(exe, Path.Combine(folder, "missing"))]));
+        var started = Assert.Single(Running(name));
+
+        WeakReferenceMessenger.Default.Send(new ShutdownMessage());
+        Assert.True(started.WaitForExit(5000));
         GC.KeepAlive(manager);
     }
 }

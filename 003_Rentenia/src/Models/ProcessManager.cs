@@ -68,6 +68,7 @@ public class ProcessManager : ObservableRecipient, IProcessManager, IRecipient<S
             }
 
             _restartCount++;
+            _servers[i].Dispose();
             _servers[i] = StartProcess(_serverFileLocations[i]);
             return;
         }
@@ -77,9 +78,11 @@ public class ProcessManager : ObservableRecipient, IProcessManager, IRecipient<S
 
     private void CleanUp()
     {
+        // Slots after a server that failed to start stay null.
         foreach (var server in _servers)
         {
-            server.EnableRaisingEvents = false;
+            if (server != null)
+                server.EnableRaisingEvents = false;
         }
 
         KillExisting();
@@ -115,12 +118,16 @@ public class ProcessManager : ObservableRecipient, IProcessManager, IRecipient<S
         {
             try
             {
-                var p = Process.GetProcessesByName(fileLocation.FileNameNoExtension)
+                var processes = Process.GetProcessesByName(fileLocation.FileNameNoExtension);
+                var p = processes
                     .Where(process => process.MainModule?.FileName == fileLocation.FullPath)
                     .MaxBy(process => process.StartTime);
                 p?.Kill();
                 p?.WaitForExit();
-                p?.Dispose();
+                foreach (var process in processes)
+                {
+                    process.Dispose();
+                }
             }
             catch (Exception ex)
             {
