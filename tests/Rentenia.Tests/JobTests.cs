@@ -4,6 +4,7 @@ using System.Text.Json;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 using Rentenia.Models;
 using Rentenia.Models.Data;
 using Rentenia.Properties;
@@ -52,6 +53,46 @@ public class JobTests : IAsyncLifetime
         Assert.Equal((true, ""), await Get<IServerHandler>().ProcessData(dataBlock, CancellationToken.None));
         Assert.Equal(Path.Combine(ServiceConfigurations.TempFolder, dataBlock.Key), dataBlock.ResultPath);
         Assert.True(File.Exists(Path.Combine(dataBlock.ResultPath, "data", "1.dcm")));
+    }
+
+    [Fact]
+    public async Task CanceledLocalRunEndsItsTool()
+    {
+        // The local tool as SiemensLocalServerHandler finds it: it marks its start, then its end two seconds on.
+        var toolFolder = Path.Combine(Path.GetDirectoryName(typeof(DataBlock).Assembly.Location)!, "ixmezo_command_line");
+        var (started, ended) = (Path.Combine(_server.Folder, "started"), Path.Combine(_server.Folder, "ended"));
+        Directory.CreateDirectory(toolFolder);
+        var tool = Path.Combine(toolFolder, "command_line.exe");
+        File.WriteAllText(tool, $"#!/bin/sh\ntouch '{started}'\nsleep 2\ntouch '{ended}'\n");
+        File.SetUnixFileMode(tool, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        try
+        {
+            var dataBlock = new DataBlock(_server.Folder)
+                { ArgsDict = new() { ["input_dir"] = _server.Folder, ["post_label_delay"] = "1.8", ["label_duration"] = "1.5" } };
+            using var cancel = new CancellationTokenSource();
+            var run = new SiemensLocalServerHandler(NullLogger.Instance).ProcessData(dataBlock, cancel.Token);
+            for (var i = 0; i < 50 && !File.Exists(started); i++)
+                await Task.Delay(100);
+            cancel.Cancel();
+            Assert.Equal((false, "ServerErrorUnknown"), await run);
+            await Task.Delay(3000);
+            Assert.False(File.Exists(ended));
+        }
+        finally
+        {
+            Directory.Delete(toolFolder, true);
+        }
+    }
+
+    [Fact]
+    public void CanceledRunningJobShowsItsDeleteButton()
+    {
+        var job = new ServerJobData { HistoryList = [new DataHistory { Key = "k", Status = 2 }] };
+        var changed = new List<string?>();
+        job.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+        job.SetJobCanceled();
+        Assert.True(job.DeleteButtonVisible);
+        Assert.Contains(nameof(ServerJobData.DeleteButtonVisible), changed);
     }
 
     [Fact]

@@ -80,6 +80,7 @@ public class ServerJobData : ObservableObject
         _canceled = true;
         OnPropertyChanged(nameof(Status));
         OnPropertyChanged(nameof(CancelButtonVisible));
+        OnPropertyChanged(nameof(DeleteButtonVisible));
         OnPropertyChanged(nameof(Tooltip));
         OnPropertyChanged(nameof(StatusString));
     }

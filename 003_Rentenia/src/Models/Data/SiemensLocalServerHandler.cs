@@ -60,7 +60,7 @@ internal class SiemensLocalServerHandler : IServerHandler
             // The executable is named without a path, so the working directory is switched to the
             // tool folder; the finally block restores it even on failure.
             Environment.CurrentDirectory = exeDir;
-            var process = new Process();
+            using var process = new Process();
             process.StartInfo.FileName = "command_line.exe";
             var args = $"--input_dir {inputDir} --post_label_delay {dataBlock.ArgsDict["post_label_delay"]} --label_duration {dataBlock.ArgsDict["label_duration"]} --tmp_dir {outputPath} --output_pdf_path {Path.Join(outputPath, "output.pdf")}";
             _logger.LogInformation("Args is :{args}", args);
@@ -80,9 +80,17 @@ internal class SiemensLocalServerHandler : IServerHandler
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
 
-            // When the token is cancelled this throws, and the catch reports ServerErrorUnknown;
-            // the process is not killed here.
-            await process.WaitForExitAsync(token);
+            // When the token is cancelled the tool is killed and this throws, and the catch reports
+            // ServerErrorUnknown.
+            try
+            {
+                await process.WaitForExitAsync(token);
+            }
+            catch (OperationCanceledException)
+            {
+                process.Kill(true);
+                throw;
+            }
             // A nonzero exit code is treated as failure and reported through the same catch path.
             if (process.ExitCode != 0) throw new Exception($"Exit code is {process.ExitCode}");
             process.Close();
