@@ -110,10 +110,17 @@ public class RemovableDriveEventListener : IRemovableDriveEventListener, IDispos
             }
         }
 
+        // New drives found once processing has started stay unrecorded, so a later pass reports
+        // them.
+        if (newDrives.Count > 0 && _serverHandler.Processing)
+        {
+            return Task.CompletedTask;
+        }
+
         // Replacing the list means a drive that was removed and put back counts as new again.
         _currentDrives = drivesFound;
 
-        if (newDrives.Count > 0 && !_serverHandler.Processing)
+        if (newDrives.Count > 0)
         {
             _logger.LogInformation("send removable drive detected message");
 
