@@ -103,7 +103,8 @@ namespace Rentenia.Views
                 CheckFileExists = false,
                 CheckPathExists = true,
                 AddExtension = true,
-                FileName = string.Concat((this._viewModel.PatientInfoManager.PatientName + "_report").Split(Path.GetInvalidFileNameChars())),
+                FileName = string.Concat(((this._viewModel.PatientInfoManager.AnonymousMode ? "Anonymous"
+                    : this._viewModel.PatientInfoManager.PatientName) + "_report").Split(Path.GetInvalidFileNameChars())),
                 Filter = "pdf|*.pdf",
                 DefaultExt = ".pdf",
                 OverwritePrompt = true
