@@ -97,6 +97,11 @@ namespace Rentenia.Utility
         }
 
         /// <summary>
+        /// name without the characters a file name can't hold, e.g. "Li/Wei_report" gives "LiWei_report".
+        /// </summary>
+        public static string ToFileName(string name) => string.Concat(name.Split(Path.GetInvalidFileNameChars()));
+
+        /// <summary>
         /// The string resource named key from the application resources (the table AppHelper.LoadStrings
         /// loads), or the key itself when there is none.
         /// </summary>

@@ -1,5 +1,5 @@
 using System;
-using System.IO;
+using Rentenia.Utility;
 using Rentenia.Utility.DependencyInjection;
 using System.Windows;
 using System.Windows.Input;
@@ -78,7 +78,7 @@ namespace Rentenia.Views
                 CheckFileExists = false,
                 CheckPathExists = true,
                 AddExtension = true,
-                FileName = string.Concat($"{patientName}_{data.Title}".Split(Path.GetInvalidFileNameChars())),
+                FileName = RenteniaUtility.ToFileName($"{patientName}_{data.Title}"),
                 Filter = "pdf|*.pdf",
                 DefaultExt = ".pdf"
             };

@@ -98,13 +98,14 @@ namespace Rentenia.Views
         private async void OnGenerateReport(object sender, RoutedEventArgs e)
         {
             if (this._viewModel.DataBlockLoader.CurrentDisplayingDataBlock?.Key == null) return;
+            // In anonymous mode the patient name never reaches the suggested file name.
+            var name = this._viewModel.PatientInfoManager.AnonymousMode ? "Anonymous" : this._viewModel.PatientInfoManager.PatientName;
             var vista = new VistaSaveFileDialog
             {
                 CheckFileExists = false,
                 CheckPathExists = true,
                 AddExtension = true,
-                FileName = string.Concat(((this._viewModel.PatientInfoManager.AnonymousMode ? "Anonymous"
-                    : this._viewModel.PatientInfoManager.PatientName) + "_report").Split(Path.GetInvalidFileNameChars())),
+                FileName = RenteniaUtility.ToFileName(name + "_report"),
                 Filter = "pdf|*.pdf",
                 DefaultExt = ".pdf",
                 OverwritePrompt = true

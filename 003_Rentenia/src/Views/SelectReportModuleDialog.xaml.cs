@@ -1,9 +1,9 @@
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
-using System.IO;
 using System.Windows;
 using System.Windows.Input;
 using Rentenia.ViewModels;
+using Rentenia.Utility;
 using Rentenia.Utility.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -89,7 +89,7 @@ public partial class SelectReportModuleDialog
             CheckFileExists = false,
             CheckPathExists = true,
             AddExtension = true,
-            FileName = string.Concat((name + "_" + _viewModel.ReportName).Split(Path.GetInvalidFileNameChars())),
+            FileName = RenteniaUtility.ToFileName(name + "_" + _viewModel.ReportName),
             Filter = FilterString,
             DefaultExt = ".pdf"
         };
