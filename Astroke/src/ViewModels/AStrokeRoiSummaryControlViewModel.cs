@@ -43,10 +43,10 @@ namespace Astroke.ViewModels
         protected override void UpdateDiagnosis()
         {
             var healthSideVolume = SelectedIsCRoiExpanderGroupViewModel?.SelectedVolume ?? 0.0f;
-            var pathologicalSideVoluem = SelectedIsPRoiExpanderGroupViewModel?.SelectedVolume ?? 0.0f;
+            var pathologicalSideVolume = SelectedIsPRoiExpanderGroupViewModel?.SelectedVolume ?? 0.0f;
 
-            Ratio1 = pathologicalSideVoluem / healthSideVolume;
-            Ratio2 = 100.0f * pathologicalSideVoluem / (pathologicalSideVoluem + healthSideVolume);
+            Ratio1 = pathologicalSideVolume / healthSideVolume;
+            Ratio2 = 100.0f * pathologicalSideVolume / (pathologicalSideVolume + healthSideVolume);
             // Always false here, whatever the ratios.
             ShowDiagnosis = false;
         }
