@@ -12,7 +12,7 @@ namespace Rentenia.Models;
 /// 影像數據服務實現
 /// 根據 moduleId 快取掩碼影像，避免切換模組時重複載入
 /// </summary>
-public class ImageDataService: IMageDataService {
+public class ImageDataService: IImageDataService {
     // key 為 moduleId，value 存放該模組的影像字典
     private readonly Dictionary<string, ConcurrentDictionary<string, MaskImageData>> _moduleImages = new();
     /// <summary>

@@ -6,7 +6,7 @@ namespace Rentenia.Models
     /// Mask images are held per moduleId. Update and unload calls act on the images loaded for that
     /// id.
     /// </summary>
-    public interface IMageDataService
+    public interface IImageDataService
     {
         Task LoadModuleImages(string moduleId, string folderPath);
         IReadOnlyList<MaskImageData> GetAllImages(string moduleId);
