@@ -25,7 +25,7 @@ public interface IServerHandler : INotifyPropertyChanged, INotifyPropertyChangin
     Task Cancel(string key);
     Task DeleteReport(string key, int id);
     Task<(bool, string)> DownloadArchive(string key, string savePath, CancellationToken token);
-    Task<(bool, string)> DownloadSorted(string key, string savePath, CancellationToken none);
+    Task<(bool, string)> DownloadSorted(string key, string savePath, CancellationToken token);
     /// <summary>
     /// Takes int?, which differs from the string id of IRenteniaHttpClient.DeleteData.
     /// </summary>

@@ -195,7 +195,7 @@ internal class SiemensLocalServerHandler : IServerHandler
         return Task.FromResult((false, "ServerErrorUnknown"));
     }
 
-    public Task<(bool, string)> DownloadSorted(string key, string savePath, CancellationToken none)
+    public Task<(bool, string)> DownloadSorted(string key, string savePath, CancellationToken token)
     {
         return Task.FromResult((false, "ServerErrorUnknown"));
     }
