@@ -116,7 +116,7 @@ namespace Rentenia.Models.Report.Documents
             return keys;
         }
 
-        public Dictionary<string, string> GenerateReportItems(ModuleConfigBase additionalInfoJson, string resultPath)
+        public Dictionary<string, string> GenerateReportItems(ModuleConfigBase moduleConfig, string resultPath)
         {
             return [];
         }

@@ -29,7 +29,7 @@ namespace Rentenia.Models.Report.Documents
         /**
          * ReportDocument에 표시할 ReportContentItem을 생성하는 메서드.
          */
-        Dictionary<string,string> GenerateReportItems(ModuleConfigBase configService, string resultPath);
+        Dictionary<string,string> GenerateReportItems(ModuleConfigBase moduleConfig, string resultPath);
 
         /**
          * Summary를 다시 계산해서 갱신하는 메서드

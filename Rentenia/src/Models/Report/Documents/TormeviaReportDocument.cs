@@ -132,7 +132,7 @@ public class TormeviaReportDocument : IReportDocument
         return [];
     }
 
-    public Dictionary<string, string> GenerateReportItems(ModuleConfigBase additionalInfoJson, string resultPath)
+    public Dictionary<string, string> GenerateReportItems(ModuleConfigBase moduleConfig, string resultPath)
     {
         return new Dictionary<string, string>();
     }

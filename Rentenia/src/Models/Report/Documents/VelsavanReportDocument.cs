@@ -126,7 +126,7 @@ public class VelsavanReportDocument : IReportDocument, IDocument
         return [];
     }
 
-    public Dictionary<string, string> GenerateReportItems(ModuleConfigBase additionalInfoJson, string resultPath)
+    public Dictionary<string, string> GenerateReportItems(ModuleConfigBase moduleConfig, string resultPath)
     {
         return new Dictionary<string, string>();
     }

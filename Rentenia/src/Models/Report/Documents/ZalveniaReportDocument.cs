@@ -100,7 +100,7 @@ public class ZalveniaReportDocument : IReportDocument
         ];
     }
 
-    public Dictionary<string, string> GenerateReportItems(ModuleConfigBase additionalInfo, string resultPath)
+    public Dictionary<string, string> GenerateReportItems(ModuleConfigBase moduleConfig, string resultPath)
     {
         var reportItemMap = new Dictionary<string, string>
         {
@@ -109,7 +109,7 @@ public class ZalveniaReportDocument : IReportDocument
             { "StudySubItems", "MR颅脑" }
         };
 
-        if (additionalInfo is not AtlasModuleConfig perfusionDataConfigs ||
+        if (moduleConfig is not AtlasModuleConfig perfusionDataConfigs ||
             perfusionDataConfigs.PerfusionTables == null)
         {
             return reportItemMap;
