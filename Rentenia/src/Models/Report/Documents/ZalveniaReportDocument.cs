@@ -121,8 +121,8 @@ public class ZalveniaReportDocument : IReportDocument
 
         foreach (var perfusionTable in perfusionDataConfigs.PerfusionTables)
         {
-            var leftLesionRegions = new List<string>();
-            var rightLesionRegions = new List<string>();
+            var reducedRegions = new List<string>();
+            var lrDiffRegions = new List<string>();
 
             string jsonPath =
                 Path.Combine(resultPath, perfusionDataConfigs.ValueJson.ReplaceServerString(perfusionTable));
@@ -148,12 +148,12 @@ public class ZalveniaReportDocument : IReportDocument
                 // set reduced regions
                 if (region.Colors[1] == 2)
                 {
-                    leftLesionRegions.Add($"{region.DisplayName}右侧");
+                    reducedRegions.Add($"{region.DisplayName}右侧");
                 }
 
                 if (region.Colors[0] == 2)
                 {
-                    leftLesionRegions.Add($"{region.DisplayName}左侧");
+                    reducedRegions.Add($"{region.DisplayName}左侧");
                 }
 
                 // set lr diff regions
@@ -161,14 +161,14 @@ public class ZalveniaReportDocument : IReportDocument
                 {
                     // The lower of the two values names the side. For example, Values 30 and 45
                     // for region "X" give "X左侧".
-                    rightLesionRegions.Add(
+                    lrDiffRegions.Add(
                         $"{region.DisplayName}{(region.Values[0] < region.Values[1] ? "左侧" : "右侧")}");
                 }
             }
 
             // An empty list joins to "", which GetSummaryString turns into "/".
-            reportItemMap[absKey] = GetSummaryString(string.Join("，", leftLesionRegions));
-            reportItemMap[lrDiffKey] = GetSummaryString(string.Join("，", rightLesionRegions));
+            reportItemMap[absKey] = GetSummaryString(string.Join("，", reducedRegions));
+            reportItemMap[lrDiffKey] = GetSummaryString(string.Join("，", lrDiffRegions));
         }
 
         // Add throws on a duplicate key. "Summary" cannot collide with the generated keys because
@@ -192,12 +192,12 @@ public class ZalveniaReportDocument : IReportDocument
         if (param.IsChecked)
         {
             // The prefix match picks up both the "Abs" and "LrDiff" items of the chosen table.
-            var masks = _reportContent.ReportContentItems.Where(n => n.Key.StartsWith(param.Value)).ToDictionary();
-            foreach (var mask in masks.Keys)
+            var tableItems = _reportContent.ReportContentItems.Where(n => n.Key.StartsWith(param.Value)).ToDictionary();
+            foreach (var key in tableItems.Keys)
             {
                 // Each item is inserted at the header's current index, so the new items land
                 // before "Summary" in dictionary order and "Summary" stays last.
-                reportContentItems.Insert(reportContentItems.IndexOf(header), masks[mask]);
+                reportContentItems.Insert(reportContentItems.IndexOf(header), tableItems[key]);
             }
         }
         else
