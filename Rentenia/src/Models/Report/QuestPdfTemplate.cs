@@ -190,7 +190,7 @@ namespace Rentenia.Models.Report
         /// </summary>
         public static IContainer ComposeAspectsTable(this IContainer container, string title, string[] jsonPaths)
         {
-            string[] anImageAspects = ["尾状核", "内囊", "豆状核", "脑岛", "M1", "M2", "M3", "M4", "M5", "M6"];
+            string[] anteriorCirculationAspects = ["尾状核", "内囊", "豆状核", "脑岛", "M1", "M2", "M3", "M4", "M5", "M6"];
             string[] posteriorCirculationAspects = ["桥脑", "中脑", "小脑_左", "小脑_右", "丘脑_左", "丘脑_右", "大脑后动脉供血区_左", "大脑后动脉供血区_右"];
             var anteriorL = GetDeductScoreRegion(jsonPaths[0]);
             var anteriorR = GetDeductScoreRegion(jsonPaths[1]);
@@ -272,7 +272,7 @@ namespace Rentenia.Models.Report
                     // Rows 1 to 3 hold the group header, the CBF/ADC header and the score row, so
                     // region names start at row 4.
                     uint startRow = 4;
-                    foreach (string name in anImageAspects)
+                    foreach (string name in anteriorCirculationAspects)
                     {
                         // Anterior names are stored without a side, so the side suffix is added
                         // before the lookup. A name found in the map is drawn in
@@ -304,7 +304,7 @@ namespace Rentenia.Models.Report
                     // This pads columns 5 and 6 with empty cells until they reach the length of
                     // the anterior list: 10 minus 8 gives 2 rows. Without the padding, the bottom
                     // rows of the grid would be left open.
-                    for (int i = 0; i < anImageAspects.Length - posteriorCirculationAspects.Length; i++)
+                    for (int i = 0; i < anteriorCirculationAspects.Length - posteriorCirculationAspects.Length; i++)
                     {
                         table.Cell().Row(startRow).Column(5).Element(CellStyle).AlignMiddle().AlignCenter().Text("");
                         table.Cell().Row(startRow).Column(6).Element(CellStyle).AlignMiddle().AlignCenter().Text("");
