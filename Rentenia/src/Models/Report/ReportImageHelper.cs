@@ -36,7 +36,7 @@ public static class ReportImageHelper
     // 判断异常是否是由于文件被占用导致的
     private static bool IsFileLocked(IOException ex)
     {
-        static bool ResourceIndex(int hr)
+        static bool IsLockViolation(int hr)
         {
             switch (hr)
             {
@@ -53,6 +53,6 @@ public static class ReportImageHelper
         // The low 16 bits hold the Win32 code: 0x80070020 & 0xFFFF = 0x20.
         int hr = Marshal.GetHRForException(ex) & 0xFFFF;
 
-        return ResourceIndex(hr);
+        return IsLockViolation(hr);
     }
 }
