@@ -94,15 +94,15 @@ public class ImageDataService: IImageDataService {
         
         foreach (var key in dict.Keys)
         {
-            var mildData = dict[key];
+            var maskImage = dict[key];
             // File names match case-sensitively; a name with no entry in the module still sets
             // OtherIsBlinking on every image and never calls updateAction.
             if (key == fileName) {
-                mildData.IsChecked = true;
-                updateAction(mildData);
-                mildData.IsBlinking = true;
+                maskImage.IsChecked = true;
+                updateAction(maskImage);
+                maskImage.IsBlinking = true;
             } else {
-                mildData.OtherIsBlinking = true;
+                maskImage.OtherIsBlinking = true;
             }
         }
 
@@ -113,11 +113,11 @@ public class ImageDataService: IImageDataService {
             // a second update within that window is cleared by the first one's reset.
             foreach (var key in dict.Keys)
             {
-                var mildData = dict[key];
+                var maskImage = dict[key];
                 if (key == fileName) {
-                    mildData.IsBlinking = false;
+                    maskImage.IsBlinking = false;
                 } else {
-                    mildData.OtherIsBlinking = false;
+                    maskImage.OtherIsBlinking = false;
                 }
             }
         });
@@ -128,8 +128,8 @@ public class ImageDataService: IImageDataService {
     /// </summary>
     public void UpdateAllImages(string moduleId, Action<MaskImageData> updateAction) {
         if (_moduleImages.TryGetValue(moduleId, out var images)) {
-            foreach (var mildData in images.Values) {
-                updateAction(mildData);
+            foreach (var maskImage in images.Values) {
+                updateAction(maskImage);
             }
         }
     }
