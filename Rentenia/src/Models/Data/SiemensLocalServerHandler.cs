@@ -54,8 +54,8 @@ internal class SiemensLocalServerHandler : IServerHandler
                 return (false, "InvalidInputDirectoryError");
             }
             LogDirInfo(inputDirInfo);
-            var solutionDir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            var exeDir = Path.Join(solutionDir, "ixmezo_command_line");
+            var appDir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            var exeDir = Path.Join(appDir, "ixmezo_command_line");
             _logger.LogInformation("Attempting to find exe in {path}", exeDir);
             // The executable is named without a path, so the working directory is switched to the
             // tool folder; the finally block restores it even on failure.
