@@ -90,8 +90,7 @@ internal class Dicom3DImageSeries : ObservableObject, IImageSeries, IDisposable
             return;
         }
 
-        BitmapSource maskTransparency = RenteniaUtility.CreateTransparency(frame, ShowBoundary);
-        CurrentBitmapImage = maskTransparency;
+        CurrentBitmapImage = RenteniaUtility.CreateTransparency(frame, ShowBoundary);
     }
 
     public async Task LoadData(string loadPath)
@@ -131,8 +130,7 @@ internal class Dicom3DImageSeries : ObservableObject, IImageSeries, IDisposable
 
             // Counts nonzero bytes, not pixels. One byte per pixel is taken off, as an opaque
             // alpha byte would add.
-            int numWhite = pixelData.Count(b => b > 0) - linePixels;
-            whiteCount[i] = numWhite;
+            whiteCount[i] = pixelData.Count(b => b > 0) - linePixels;
         });
 
         int maxWhite = whiteCount.Max();

@@ -68,10 +68,9 @@ public class RemovableDriveEventListener : IRemovableDriveEventListener, IDispos
         {
             try
             {
-                var serverHandler = _serverHandler;
                 // Drives are checked only while logged in and idle, so a drive inserted during
                 // processing is reported on a later pass.
-                if (serverHandler is not null && !serverHandler.Processing && serverHandler.IsLoggedIn)
+                if (_serverHandler is not null && !_serverHandler.Processing && _serverHandler.IsLoggedIn)
                 {
                     await CheckDrivesAsync(cancellationToken);
                 }
@@ -125,7 +124,7 @@ public class RemovableDriveEventListener : IRemovableDriveEventListener, IDispos
             _logger.LogInformation("send removable drive detected message");
 
             // Only the first new drive is announced even when several appear in the same pass.
-            WeakReferenceMessenger.Default.Send(new RemovableDriveDetectedMessage(Path.Combine(new[] { newDrives[0] })));
+            WeakReferenceMessenger.Default.Send(new RemovableDriveDetectedMessage(newDrives[0]));
         }
 
         return Task.CompletedTask;

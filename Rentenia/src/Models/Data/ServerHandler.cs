@@ -277,8 +277,7 @@ namespace Rentenia.Models.Data {
                 return (false, messageIndex);
             } catch (Exception exception) {
                 _logger.LogError(exception, nameof(DownloadReport));
-                var messageIndex = "ExportFailed";
-                return (false, messageIndex);
+                return (false, "ExportFailed");
             } finally {
                 Processing = false;
             }
@@ -400,8 +399,7 @@ namespace Rentenia.Models.Data {
                 return (false, messageIndex);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error DeleteData");
-                var messageIndex = "ProcessingError";
-                return (false, messageIndex);
+                return (false, "ProcessingError");
             } finally {
                 Processing = false;
             }
@@ -437,8 +435,7 @@ namespace Rentenia.Models.Data {
                 return (false, messageIndex);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error DeleteData");
-                var messageIndex = "ProcessingError";
-                return (false, messageIndex);
+                return (false, "ProcessingError");
             } finally {
                 Processing = false;
             }
@@ -467,8 +464,7 @@ namespace Rentenia.Models.Data {
                 return (false, messageIndex);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error processing data");
-                var messageIndex = "ProcessingError";
-                return (false, messageIndex);
+                return (false, "ProcessingError");
             } finally {
                 Processing = false;
             }
@@ -660,8 +656,7 @@ namespace Rentenia.Models.Data {
                 return (false, messageIndex);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error SelectSeries");
-                var messageIndex = "ProcessingError";
-                return (false, messageIndex);
+                return (false, "ProcessingError");
             }
         }
 
@@ -696,8 +691,7 @@ namespace Rentenia.Models.Data {
                 return (false, messageIndex);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error ReportModule");
-                var messageIndex = "ExportFailed";
-                return (false, messageIndex);
+                return (false, "ExportFailed");
             }
         }
 
@@ -723,8 +717,7 @@ namespace Rentenia.Models.Data {
                 return (false, messageIndex);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error PushToPacs");
-                var messageIndex = "ProcessingError";
-                return (false, messageIndex);
+                return (false, "ProcessingError");
             }
         }
 

@@ -48,7 +48,7 @@ public class ServerJobData : ObservableObject
     /// </summary>
     [JsonPropertyName("history")] public List<DataHistory> HistoryList { get; init; } = null!;
 
-    public DateTime? ImportTime => FirstHistory?.ImportTime ?? null;
+    public DateTime? ImportTime => FirstHistory?.ImportTime;
     public bool JobSuccess => HistoryList?.Any(item => item.Status == 4) ?? false;
 
     /// <summary>

@@ -63,10 +63,8 @@ public class VelsavanReportDocument : IReportDocument, IDocument
                     });
             });
 
-        ModuleConfigBase moduleConfig = _reportContent.ModuleConfigBase;
-
         // Any other config type yields a single-page report.
-        if (moduleConfig is AtlasModuleConfig atlasModuleConfig)
+        if (_reportContent.ModuleConfigBase is AtlasModuleConfig atlasModuleConfig)
         {
             container
                 .Page(page =>
