@@ -53,7 +53,7 @@ namespace Rentenia.Utility.DependencyInjection
 
         public static T Create<T>(params object[] parameters) => ServiceProvider.CreateInstance<T>(parameters);
 
-        private static IServiceProvider ConfigureDependencyInjection(Action<ServiceCollection> addRenteniaControlViewModel)
+        private static IServiceProvider ConfigureDependencyInjection(Action<ServiceCollection> injectionActions)
         {
             var services = new ServiceCollection();
 
@@ -121,7 +121,7 @@ namespace Rentenia.Utility.DependencyInjection
             // One axial overview for every selection of its menu item (ContentViewModel).
             services.AddSingleton<AxialOverviewControlViewModel>();
             
-            addRenteniaControlViewModel.Invoke(services);
+            injectionActions.Invoke(services);
 
             return services.BuildServiceProvider();
         }
