@@ -121,7 +121,7 @@ public class ZalveniaReportDocument : IReportDocument
 
         foreach (var perfusionTable in perfusionDataConfigs.PerfusionTables)
         {
-            var reducedRegions = new List<string>();
+            var absRegions = new List<string>();
             var lrDiffRegions = new List<string>();
 
             string jsonPath =
@@ -148,12 +148,12 @@ public class ZalveniaReportDocument : IReportDocument
                 // set reduced regions
                 if (region.Colors[1] == 2)
                 {
-                    reducedRegions.Add($"{region.DisplayName}右侧");
+                    absRegions.Add($"{region.DisplayName}右侧");
                 }
 
                 if (region.Colors[0] == 2)
                 {
-                    reducedRegions.Add($"{region.DisplayName}左侧");
+                    absRegions.Add($"{region.DisplayName}左侧");
                 }
 
                 // set lr diff regions
@@ -167,7 +167,7 @@ public class ZalveniaReportDocument : IReportDocument
             }
 
             // An empty list joins to "", which GetSummaryString turns into "/".
-            reportItemMap[absKey] = GetSummaryString(string.Join("，", reducedRegions));
+            reportItemMap[absKey] = GetSummaryString(string.Join("，", absRegions));
             reportItemMap[lrDiffKey] = GetSummaryString(string.Join("，", lrDiffRegions));
         }
 
