@@ -63,10 +63,8 @@ public class VelsavanReportDocument : IReportDocument, IDocument
                     });
             });
 
-        ModuleConfigBase moduleConfig = _reportContent.ModuleConfigBase;
-
         // Any other config type yields a single-page report.
-        if (moduleConfig is AtlasModuleConfig atlasModuleConfig)
+        if (_reportContent.ModuleConfigBase is AtlasModuleConfig atlasModuleConfig)
         {
             container
                 .Page(page =>
@@ -126,7 +124,7 @@ public class VelsavanReportDocument : IReportDocument, IDocument
         return [];
     }
 
-    public Dictionary<string, string> GenerateReportItems(ModuleConfigBase additionalInfoJson, string resultPath)
+    public Dictionary<string, string> GenerateReportItems(ModuleConfigBase moduleConfig, string resultPath)
     {
         return new Dictionary<string, string>();
     }
