@@ -129,7 +129,7 @@ public partial class MainWindow
     private void WindowAdjustmentButtonClick(object sender, RoutedEventArgs e)
     {
         WeakReferenceMessenger.Default.Send(new WindowAdjustmentChangedMessage(true));
-        new WindowsAdjustment { Owner = this }.ShowDialog();
+        new WindowAdjustment { Owner = this }.ShowDialog();
     }
 
     private void LogoutButtonClick(object sender, RoutedEventArgs e)
@@ -146,7 +146,7 @@ public partial class MainWindow
         if (!message.Value) return;
         TitleBar.WindowIsMaximized = false;
         ViewSettings.Default.MainWindowIsMaximized = false;
-        WindowsAdjustment.RefreshWindowPosition();
+        WindowAdjustment.RefreshWindowPosition();
     }
 
     /// <summary>

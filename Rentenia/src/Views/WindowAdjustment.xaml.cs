@@ -9,25 +9,25 @@ using System.Windows;
 
 namespace Rentenia.Views
 {
-    /// Interaction logic for WindowsAdjustment.xaml
-    public partial class WindowsAdjustment
+    /// Interaction logic for WindowAdjustment.xaml
+    public partial class WindowAdjustment
     {
         private readonly ILogger _logger;
 
         /// <summary>
         /// The window binds to itself; the sliders edit the delta settings directly.
         /// </summary>
-        public WindowsAdjustment()
+        public WindowAdjustment()
         {
             InitializeComponent();
-            Closing += WindowsAdjustment_Closing;
+            Closing += WindowAdjustment_Closing;
             this._logger = ServiceProviderFactory.ServiceProvider.GetServiceOrCreateInstance<ILogger>();
             DataContext = this;
         }
 
         private void SliderChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            WindowsAdjustment.RefreshWindowPosition();
+            WindowAdjustment.RefreshWindowPosition();
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace Rentenia.Views
         /// <summary>
         /// Tells listeners the adjustment mode has ended however the window is closed.
         /// </summary>
-        private static void WindowsAdjustment_Closing(object? sender, CancelEventArgs e)
+        private static void WindowAdjustment_Closing(object? sender, CancelEventArgs e)
         {
             WeakReferenceMessenger.Default.Send(new WindowAdjustmentChangedMessage(false));
         }
@@ -70,7 +70,7 @@ namespace Rentenia.Views
             ViewSettings.Default.MainWindowHeightDelta = 0;
             ViewSettings.Default.MainWindowLeftDelta = 0;
             ViewSettings.Default.MainWindowTopDelta = 0;
-            WindowsAdjustment.RefreshWindowPosition();
+            WindowAdjustment.RefreshWindowPosition();
         }
     }
 }
