@@ -16,15 +16,15 @@ namespace Rentenia.ViewModels
     public class MosaicImageGroupControlViewModel : ObservableObject, IRecipient<RoiTabChangedMessage>, IRenteniaModuleViewModel
     {
         public ImageRotationViewerGroupControlViewModel AxialOverviewViewModel { get; }
-        private bool _axialOverviewVisibleVisible;
+        private bool _axialOverviewVisible;
         public bool AxialOverviewVisible
         {
-            get => _axialOverviewVisibleVisible;
+            get => _axialOverviewVisible;
             set
             {
                 // Showing the overview forces the legend on and the colour bar off. Hiding it
                 // leaves both as they are.
-                SetProperty(ref _axialOverviewVisibleVisible, value);
+                SetProperty(ref _axialOverviewVisible, value);
                 if (!value) return;
                 RoiLegendVisible = true;
                 ColorBarVisible = false;

@@ -43,7 +43,7 @@ namespace Rentenia.ViewModels
             _recipient = recipient;
         }
 
-        private readonly DebounceHelper _updateServerJobListBounceHelper = new(TimeSpan.FromSeconds(0.5));
+        private readonly DebounceHelper _jumpDebounceHelper = new(TimeSpan.FromSeconds(0.5));
 
         /// <summary>
         /// Ceiling division, e.g. 17 items give 1 + 16 / 8 = 3 pages; 0 or fewer items still give
@@ -58,7 +58,7 @@ namespace Rentenia.ViewModels
         /// </summary>
         private async Task TryJumpTo(int n)
         {
-            if (!_updateServerJobListBounceHelper.TryFire())
+            if (!_jumpDebounceHelper.TryFire())
                 return;
 
             Processing = true;

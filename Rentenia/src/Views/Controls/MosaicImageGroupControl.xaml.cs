@@ -19,9 +19,9 @@ public partial class MosaicImageGroupControl
         var data = ViewUtility.GetDataContextFromSender<MosaicImageData>(sender);
         if (data == null) return;
 
-        if (DataContext is not MosaicImageGroupControlViewModel mosaicCvm) return;
+        if (DataContext is not MosaicImageGroupControlViewModel viewModel) return;
 
         // Select new mosaic image
-        mosaicCvm.SetSelectedMosaicImage(data);
+        viewModel.SetSelectedMosaicImage(data);
     }
 }

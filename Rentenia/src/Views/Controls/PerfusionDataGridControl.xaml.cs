@@ -25,7 +25,7 @@ public partial class PerfusionDataGridControl
         if (!(sender is DataGrid)) throw new NotImplementedException("IntelligentScroll is only implemented for DataGrids");
 
         var innerScrollViewer = GetFirstChildOfType<ScrollViewer>(grid);
-        var scrollInnerScrollViewer = false;
+        var scrollOuterScrollViewer = false;
 
         if (innerScrollViewer == null) return;
 
@@ -38,12 +38,12 @@ public partial class PerfusionDataGridControl
             case > 0 when innerScrollViewer.VerticalOffset == 0:
             // Offsets are doubles, so "at the bottom" means within 0.01 of ScrollableHeight.
             case < 0 when Math.Abs(innerScrollViewer.VerticalOffset - innerScrollViewer.ScrollableHeight) < 0.01:
-                scrollInnerScrollViewer = true;
+                scrollOuterScrollViewer = true;
                 break;
         }
 
         // The grid can still scroll in this direction, so the event is left to it.
-        if (!scrollInnerScrollViewer) return;
+        if (!scrollOuterScrollViewer) return;
 
         var outerScrollViewer = GetParentOfType<ScrollViewer>(innerScrollViewer);
 

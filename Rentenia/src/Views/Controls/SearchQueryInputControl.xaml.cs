@@ -17,13 +17,13 @@ public partial class SearchQueryInputControl
     /// Instance-level debounce helper for the Search button; each
     /// SearchQueryInputControl gets its own gate.
     /// </summary>
-    private readonly DebounceHelper _searchButtonBounceHelper;
+    private readonly DebounceHelper _searchButtonDebounceHelper;
 
     public SearchQueryInputControl()
     {
         InitializeComponent();
         // Clicks within 0.5 s of an accepted search are dropped. Clear is not gated.
-        _searchButtonBounceHelper = new DebounceHelper(TimeSpan.FromSeconds(0.5));
+        _searchButtonDebounceHelper = new DebounceHelper(TimeSpan.FromSeconds(0.5));
     }
 
     private void AgeInputPreview(object sender, TextCompositionEventArgs e)
@@ -35,7 +35,7 @@ public partial class SearchQueryInputControl
 
     private void SearchButtonClick(object sender, RoutedEventArgs e)
     {
-        if (!_searchButtonBounceHelper.TryFire()) return;
+        if (!_searchButtonDebounceHelper.TryFire()) return;
         var dataContext = (SearchQueryInputControlViewModel)DataContext;
         dataContext.Search();
     }
