@@ -12,10 +12,10 @@ public partial class AtlasModuleViewModel : ModuleViewModelBase
     private readonly ILogger _logger;
     private readonly IDataBlockLoader _dataBlockLoader;
 
-    public AtlasModuleViewModel(ILogger logger, IDataBlockLoader dataBlock)
+    public AtlasModuleViewModel(ILogger logger, IDataBlockLoader dataBlockLoader)
     {
         _logger = logger;
-        _dataBlockLoader = dataBlock;
+        _dataBlockLoader = dataBlockLoader;
     }
 
     [ObservableProperty] private string _subTitle;

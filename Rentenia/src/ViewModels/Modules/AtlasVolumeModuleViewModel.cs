@@ -15,10 +15,10 @@ public class AtlasVolumeModuleViewModel : ModuleViewModelBase
     private readonly ILogger logger;
     private readonly IDataBlockLoader dataBlockLoader;
 
-    public AtlasVolumeModuleViewModel(ILogger logger, IDataBlockLoader dataBlock)
+    public AtlasVolumeModuleViewModel(ILogger logger, IDataBlockLoader dataBlockLoader)
     {
         this.logger = logger;
-        dataBlockLoader = dataBlock;
+        this.dataBlockLoader = dataBlockLoader;
         ControlViewModels = [];
     }
 

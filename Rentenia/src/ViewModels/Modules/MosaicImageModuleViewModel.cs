@@ -12,9 +12,9 @@ public partial class MosaicImageModuleViewModel : ModuleViewModelBase
 {
     private readonly IDataBlockLoader _dataBlockLoader;
 
-    public MosaicImageModuleViewModel(IDataBlockLoader dataBlock)
+    public MosaicImageModuleViewModel(IDataBlockLoader dataBlockLoader)
     {
-        _dataBlockLoader = dataBlock;
+        _dataBlockLoader = dataBlockLoader;
     }
 
     public ColorBarControlViewModel ColorBarControlViewModel { get; set; }

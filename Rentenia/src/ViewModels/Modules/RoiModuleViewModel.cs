@@ -24,11 +24,11 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
     private string _backgroundPngFilePath;
     private Task _regionLoad = Task.CompletedTask;
 
-    public RoiModuleViewModel(ILogger logger, IDataBlockLoader dataBlock, IRoiLegendManager roiLegendViewModel,
+    public RoiModuleViewModel(ILogger logger, IDataBlockLoader dataBlockLoader, IRoiLegendManager roiLegendViewModel,
         IConfigService configService)
     {
         _logger = logger;
-        _dataBlockLoader = dataBlock;
+        _dataBlockLoader = dataBlockLoader;
         _configService = configService;
         RoiLegendViewModel = roiLegendViewModel;
     }
