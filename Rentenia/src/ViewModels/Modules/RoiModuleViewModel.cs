@@ -34,7 +34,7 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
     }
 
     public ImageRotationViewerBorderlessControlViewModel ImageRotationViewerBorderless { get; private set; }
-    public ImageRotationViewerBorderlessControlViewModel ImageRotationViewerBorderless1 { get; set; }
+    public ImageRotationViewerBorderlessControlViewModel AxialImageRotationViewerBorderless { get; set; }
     public MosaicImageControlViewModel MosaicImageControlViewModel { get; set; }
     public IRoiLegendManager RoiLegendViewModel { get; set; }
     public ScrollChipBarControlViewModel ScrollChipBarControlViewModel { get; set; }
@@ -88,7 +88,7 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
         // selected region, the second shows the axial image.
         ImageRotationViewerBorderless =
             ServiceProviderFactory.Create<ImageRotationViewerBorderlessControlViewModel>(resultPath, ImageId);
-        ImageRotationViewerBorderless1 =
+        AxialImageRotationViewerBorderless =
             ServiceProviderFactory.Create<ImageRotationViewerBorderlessControlViewModel>(resultPath, ImageId);
 
         MosaicImageControlViewModel = ServiceProviderFactory.Create<MosaicImageControlViewModel>(resultPath);
@@ -116,10 +116,10 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
 
 
         // The axial image loads only when a region is selected and a config exists for the key.
-        var cc = _configService.GetAxialConfigByKey(roiDataJson.AxialImageKey);
-        if (cc != null)
+        var axialConfig = _configService.GetAxialConfigByKey(roiDataJson.AxialImageKey);
+        if (axialConfig != null)
         {
-            await ImageRotationViewerBorderless1.LoadDataAsync(cc);
+            await AxialImageRotationViewerBorderless.LoadDataAsync(axialConfig);
         }
     }
 
@@ -176,7 +176,7 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
     {
         base.Dispose();
         ImageRotationViewerBorderless?.Dispose();
-        ImageRotationViewerBorderless1?.Dispose();
+        AxialImageRotationViewerBorderless?.Dispose();
         RoiAnalysisControlViewModel?.Dispose();
         // Unregistering stops region messages from reaching a disposed module.
         WeakReferenceMessenger.Default.UnregisterAll(this);
