@@ -80,12 +80,12 @@ public class CheckReportWindowViewModel : ObservableObject, IRecipient<LogoutMes
         Processing = true;
         try
         {
-            var j = _dataBlockLoader.CurrentDisplayingDataBlock?.Key;
+            var key = _dataBlockLoader.CurrentDisplayingDataBlock?.Key;
 
-            if (j is null)
+            if (key is null)
                 return;
 
-            await _serverHandler.DeleteReport(j, dataId).ConfigureAwait(false);
+            await _serverHandler.DeleteReport(key, dataId).ConfigureAwait(false);
 
             await Refresh();
         }
@@ -154,13 +154,13 @@ public class CheckReportWindowViewModel : ObservableObject, IRecipient<LogoutMes
         Processing = true;
         try
         {
-            var j = _dataBlockLoader.CurrentDisplayingDataBlock?.Key;
+            var key = _dataBlockLoader.CurrentDisplayingDataBlock?.Key;
 
-            if (j is null)
+            if (key is null)
                 return;
 
             var (success, response) =
-                await _serverHandler.PushToPacs(j, id).ConfigureAwait(false);
+                await _serverHandler.PushToPacs(key, id).ConfigureAwait(false);
 
             // The server response text is shown as-is in both cases, with the kind chosen by success.
             _warningSystem.ShowDialog(success ? WarningWindowKind.Info : WarningWindowKind.Error, false, response);

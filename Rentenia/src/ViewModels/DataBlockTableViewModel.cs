@@ -92,34 +92,34 @@ public sealed class DataBlockTableViewModel : ObservableRecipient, IRecipient<Lo
         // Kept so Refresh can repeat the same search.
         _currentSearch = condition;
 
-        var (equipments, itemNum) = await ServerHandler.SearchData(cond).ConfigureAwait(false);
+        var (jobs, itemNum) = await ServerHandler.SearchData(cond).ConfigureAwait(false);
         DataBlockPagingViewModel.SetItemNumber(itemNum);
 
         // DefaultIfEmpty gives 0 for an empty page instead of Max throwing.
-        var max = equipments.Select(data => data.Sequence?.Count ?? 0).DefaultIfEmpty().Max();
+        var max = jobs.Select(data => data.Sequence?.Count ?? 0).DefaultIfEmpty().Max();
         // Two sequences per column, rounded up: 5 sequences give 3 columns, 0 give 0.
         SequenceColumnNum = (1 + max) / 2;
 
         Application.Current.Dispatcher.Invoke(new Action(() =>
         {
             ServerJobList.Clear();
-            ServerJobList.AddRange(equipments);
+            ServerJobList.AddRange(jobs);
         }));
         return true;
     }
 
     public async Task<bool> UpdateServerJobList()
     {
-        var (equipments, itemNum) = await ServerHandler.CheckServerJobList(8, DataBlockPagingViewModel.Offset).ConfigureAwait(false);
+        var (jobs, itemNum) = await ServerHandler.CheckServerJobList(8, DataBlockPagingViewModel.Offset).ConfigureAwait(false);
         DataBlockPagingViewModel.SetItemNumber(itemNum);
 
-        var max = equipments.Select(data => data.Sequence?.Count ?? 0).DefaultIfEmpty().Max();
+        var max = jobs.Select(data => data.Sequence?.Count ?? 0).DefaultIfEmpty().Max();
         SequenceColumnNum = (1 + max) / 2;
 
         Application.Current.Dispatcher.Invoke(new Action(() =>
         {
             ServerJobList.Clear();
-            ServerJobList.AddRange(equipments);
+            ServerJobList.AddRange(jobs);
         }));
 
         // Runs after the list is shown, so a slow dongle query does not hold back the table.

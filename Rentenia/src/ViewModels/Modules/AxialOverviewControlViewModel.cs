@@ -39,7 +39,7 @@ namespace Rentenia.ViewModels.Modules
         /// Staging list for view models created during a load. Only LoadDataAsync fills it, and it
         /// is emptied on the dispatcher after their data has loaded.
         /// </summary>
-        private readonly List<ImageRotationViewerBorderlessControlViewModel> _list = [];
+        private readonly List<ImageRotationViewerBorderlessControlViewModel> _stagedViewModels = [];
 
         private readonly SemaphoreSlim _loading = new(1, 1);
 
@@ -120,7 +120,7 @@ namespace Rentenia.ViewModels.Modules
                     {
                         var viewModel = CreateAxialViewModel(axial.ImgId);
                         tasks.Add(viewModel.LoadDataAsync(axial));
-                        _list.Add(viewModel);
+                        _stagedViewModels.Add(viewModel);
                     }
                 }
 
@@ -131,7 +131,7 @@ namespace Rentenia.ViewModels.Modules
                 {
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        var loaded = _list.Where((_, i) => !tasks[i].IsFaulted).ToList();
+                        var loaded = _stagedViewModels.Where((_, i) => !tasks[i].IsFaulted).ToList();
                         Items.AddRange(loaded);
                         if (loaded.Count > 0)
                         {
@@ -140,7 +140,7 @@ namespace Rentenia.ViewModels.Modules
                             WeakReferenceMessenger.Default.Send(new ImageRotationViewerIndexChangeMessage("All", (Items[0].MaxIndex + 1) / 2));
                         }
                         UpdateItemsRows();
-                        _list.Clear();
+                        _stagedViewModels.Clear();
                     });
                     if (loading.IsFaulted)
                     {

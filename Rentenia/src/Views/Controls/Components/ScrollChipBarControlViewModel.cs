@@ -58,9 +58,9 @@ public partial class ScrollChipBarControlViewModel : ObservableObject
     }
 
     [RelayCommand]
-    public void SelectTagItem(object selectRegion)
+    public void SelectTagItem(object selectTag)
     {
-        if (selectRegion is not NavigationBarData navigationBarData) return;
+        if (selectTag is not NavigationBarData navigationBarData) return;
 
         foreach (var item in Items)
         {
