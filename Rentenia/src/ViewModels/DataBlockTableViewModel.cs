@@ -86,7 +86,7 @@ public sealed class DataBlockTableViewModel : ObservableRecipient, IRecipient<Lo
         var cond = new SearchQueryJson
         {
             Conditions = condition,
-            Limit = 8,
+            Limit = PagingControlViewModel.ItemPerPage,
             Offset = DataBlockPagingViewModel.Offset
         };
         // Kept so Refresh can repeat the same search.
@@ -110,7 +110,7 @@ public sealed class DataBlockTableViewModel : ObservableRecipient, IRecipient<Lo
 
     public async Task<bool> UpdateServerJobList()
     {
-        var (jobs, itemNum) = await ServerHandler.CheckServerJobList(8, DataBlockPagingViewModel.Offset).ConfigureAwait(false);
+        var (jobs, itemNum) = await ServerHandler.CheckServerJobList(PagingControlViewModel.ItemPerPage, DataBlockPagingViewModel.Offset).ConfigureAwait(false);
         DataBlockPagingViewModel.SetItemNumber(itemNum);
 
         var max = jobs.Select(data => data.Sequence?.Count ?? 0).DefaultIfEmpty().Max();

@@ -96,7 +96,7 @@ namespace Rentenia.ViewModels
             // Without the tab index map no overlays are built, and the dictionary stays empty
             // after the Clear above.
             if (RoiSummaryControlViewModel.RoiTabIdToTabIndexDictionary == null) return;
-            var dictionary = _dataBlockLoader.GetSharedData<Dictionary<string, System.Collections.Concurrent.ConcurrentBag<RoiExpanderControlViewModel>>>("roiCollection")!;
+            var dictionary = _dataBlockLoader.GetSharedData<Dictionary<string, System.Collections.Concurrent.ConcurrentBag<RoiExpanderControlViewModel>>>(RoiSummaryControlViewModel.RoiCollectionKey)!;
             foreach (var mosaicInfo in additionalInfo.MosaicRoiOverlayInfoList)
             {
                 // An overlay entry is used only when its tab id appears both in the shared ROI
@@ -139,7 +139,7 @@ namespace Rentenia.ViewModels
             ColorBarControlViewModel.ColorBarRangeMin = data.MosaicImageInfo.Range[0];
             ColorBarControlViewModel.ColorBarRangeMax = data.MosaicImageInfo.Range[1];
             ColorBarControlViewModel.ColorBarUnit = data.MosaicImageInfo.Unit;
-            ColorBarControlViewModel.ImagePath = data.MosaicImageInfo.IsGray ? "pack://application:,,,/Rentenia;Component/Resources/Images/black-white.png" : "pack://application:,,,/Rentenia;Component/Resources/Images/orange-green.png";
+            ColorBarControlViewModel.ImagePath = data.MosaicImageInfo.IsGray ? ColorBarControlViewModel.BlackWhiteColorBarImage : ColorBarControlViewModel.PerfusionColorBarImage;
         }
         
         private void UpdateRoi()
