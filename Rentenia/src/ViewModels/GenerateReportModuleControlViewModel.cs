@@ -74,14 +74,12 @@ public partial class GenerateReportModuleControlViewModel(
 
     public ReportContent GetReportData()
     {
-        var result = new ReportContent
+        return new ReportContent
         {
             ResultPath = _resultPath,
             ModuleConfigBase = _configService.GetCbfAtlasInfo(),
             ReportContentItems = _reportContentItemDictionary
         };
-
-        return result;
     }
 
     [RelayCommand]
@@ -147,7 +145,7 @@ public partial class GenerateReportModuleControlViewModel(
 
         if (itemMeta.ItemKey.Contains("Date"))
         {
-            var reportContentItemDate = new ReportContentItemDate()
+            return new ReportContentItemDate()
             {
                 Key = itemMeta.ItemKey,
                 Name = Application.Current.TryFindResource("ReportItem" + itemMeta.ItemKey) as string ??
@@ -156,10 +154,8 @@ public partial class GenerateReportModuleControlViewModel(
                     System.Globalization.CultureInfo.InvariantCulture,
                     System.Globalization.DateTimeStyles.None, out var dt)
                     ? dt
-                    : (DateTime?)null
+                    : null
             };
-
-            return reportContentItemDate;
         }
 
         if (itemMeta.ItemKey.Contains("Sex"))
@@ -211,7 +207,7 @@ public partial class GenerateReportModuleControlViewModel(
             return reportContentItemOption;
         }
 
-        var reportContentItem = new ReportContentItem
+        return new ReportContentItem
         {
             Key = itemMeta.ItemKey, Name =
                 Application.Current.TryFindResource("ReportItem" + itemMeta.ItemKey) as string ?? itemMeta.ItemKey,
@@ -219,7 +215,6 @@ public partial class GenerateReportModuleControlViewModel(
             Unit = unitStr,
             MaxTextLength = itemMeta.MaxTextLength
         };
-        return reportContentItem;
     }
 
     private string GetAnonymizedValue(string itemKey, string originalValue)
@@ -228,7 +223,7 @@ public partial class GenerateReportModuleControlViewModel(
         // listed keep their original value.
         if (originalValue == "") return string.Empty;
 
-        string result = itemKey switch
+        return itemKey switch
         {
             "PatientID" => "",
             "PatientSex" => "O",
@@ -237,7 +232,5 @@ public partial class GenerateReportModuleControlViewModel(
             "PatientBirthDate" => "19000101",
             _ => originalValue
         };
-
-        return result;
     }
 }

@@ -86,8 +86,7 @@ namespace Rentenia.ViewModels
                 // When ROI display is off, images without a range are skipped, so only colour bar
                 // images are listed.
                 if (!RoiEnabled && info.Range == null) continue;
-                string displayName = info.ImgId;
-                MosaicImageData mosaicImageData = new MosaicImageData(await RenteniaUtility.LoadBitmapAsync(Path.Combine(dataBlock.ResultPath, info.FilePath)), displayName, info);
+                MosaicImageData mosaicImageData = new MosaicImageData(await RenteniaUtility.LoadBitmapAsync(Path.Combine(dataBlock.ResultPath, info.FilePath)), info.ImgId, info);
                 MosaicImageCollection.Add(mosaicImageData);
             }
             await AxialOverviewViewModel.LoadData(dataBlock);

@@ -45,8 +45,7 @@ public class PerfusionDataGridGroupControlViewModel : ObservableRecipient, IRent
         {
             // Only the atlas matching the shared static LoadAtlasName starts checked; other
             // entries start unchecked.
-            var perfusionParametertemp = new PerfusionParameter { Name = kvp.Key, IsChecked = kvp.Key == PerfusionDataGridControlViewModel.LoadAtlasName};
-            this.Parameters.Add(perfusionParametertemp);
+            this.Parameters.Add(new PerfusionParameter { Name = kvp.Key, IsChecked = kvp.Key == PerfusionDataGridControlViewModel.LoadAtlasName});
         }
 
         await Task.WhenAll(PerfusionDataGridViewModelCollection.Select(perfusionDataGridControlViewModel => perfusionDataGridControlViewModel.LoadData(dataBlock)).ToArray());

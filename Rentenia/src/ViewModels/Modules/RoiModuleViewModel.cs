@@ -125,9 +125,7 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
 
     public void Receive(RoiTabChangedRegionMessage message)
     {
-        var selectedItemObj = message.Value;
-
-        if (selectedItemObj is NavigationBarData selectedRegion)
+        if (message.Value is NavigationBarData selectedRegion)
         {
             // Runs off the UI thread after the previous region's load, so the last region selected
             // is the one shown; a failed load is logged.

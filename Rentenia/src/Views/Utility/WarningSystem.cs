@@ -27,7 +27,7 @@ public class WarningSystem : IWarningSystem
             }
 
             dialog.Show();
-            return (bool?)null;
+            return null;
         });
     }
 

@@ -8,7 +8,7 @@ public class LeftMarginConverter : IValueConverter
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
         // Anything other than a double becomes a zero left margin.
-        var indentValue = value is double ? (double)value : 0;
+        var indentValue = value is double indent ? indent : 0;
         return new Thickness(indentValue, 0, 0, 0);
     }
 
