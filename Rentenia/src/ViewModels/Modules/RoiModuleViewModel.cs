@@ -24,19 +24,19 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
     private string _backgroundPngFilePath;
     private Task _regionLoad = Task.CompletedTask;
 
-    public RoiModuleViewModel(ILogger logger, IDataBlockLoader dataBlockLoader, IRoiLegendManager roiLegendViewModel,
+    public RoiModuleViewModel(ILogger logger, IDataBlockLoader dataBlockLoader, IRoiLegendManager roiLegendManager,
         IConfigService configService)
     {
         _logger = logger;
         _dataBlockLoader = dataBlockLoader;
         _configService = configService;
-        RoiLegendViewModel = roiLegendViewModel;
+        RoiLegendManager = roiLegendManager;
     }
 
     public ImageRotationViewerBorderlessControlViewModel ImageRotationViewerBorderless { get; private set; }
     public ImageRotationViewerBorderlessControlViewModel AxialImageRotationViewerBorderless { get; set; }
     public MosaicImageControlViewModel MosaicImageControlViewModel { get; set; }
-    public IRoiLegendManager RoiLegendViewModel { get; set; }
+    public IRoiLegendManager RoiLegendManager { get; set; }
     public ScrollChipBarControlViewModel ScrollChipBarControlViewModel { get; set; }
     public RoiAnalysisControlViewModel RoiAnalysisControlViewModel { get; set; }
     [ObservableProperty] private int _groupColumns;
@@ -102,7 +102,7 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
 
         foreach (var legendData in roiDataJson.Legend)
         {
-            RoiLegendViewModel.AddItem(ImageId, legendData.Id, legendData.Name, legendData.Condition,
+            RoiLegendManager.AddItem(ImageId, legendData.Id, legendData.Name, legendData.Condition,
                 legendData.Color);
         }
 
