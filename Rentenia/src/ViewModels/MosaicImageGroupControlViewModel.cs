@@ -16,15 +16,15 @@ namespace Rentenia.ViewModels
     public class MosaicImageGroupControlViewModel : ObservableObject, IRecipient<RoiTabChangedMessage>, IRenteniaModuleViewModel
     {
         public ImageRotationViewerGroupControlViewModel AxialOverviewViewModel { get; }
-        private bool _axialOverviewVisibleVisible;
+        private bool _axialOverviewVisible;
         public bool AxialOverviewVisible
         {
-            get => _axialOverviewVisibleVisible;
+            get => _axialOverviewVisible;
             set
             {
                 // Showing the overview forces the legend on and the colour bar off. Hiding it
                 // leaves both as they are.
-                SetProperty(ref _axialOverviewVisibleVisible, value);
+                SetProperty(ref _axialOverviewVisible, value);
                 if (!value) return;
                 RoiLegendVisible = true;
                 ColorBarVisible = false;
@@ -86,8 +86,7 @@ namespace Rentenia.ViewModels
                 // When ROI display is off, images without a range are skipped, so only colour bar
                 // images are listed.
                 if (!RoiEnabled && info.Range == null) continue;
-                string displayName = info.ImgId;
-                MosaicImageData mosaicImageData = new MosaicImageData(await RenteniaUtility.LoadBitmapAsync(Path.Combine(dataBlock.ResultPath, info.FilePath)), displayName, info);
+                MosaicImageData mosaicImageData = new MosaicImageData(await RenteniaUtility.LoadBitmapAsync(Path.Combine(dataBlock.ResultPath, info.FilePath)), info.ImgId, info);
                 MosaicImageCollection.Add(mosaicImageData);
             }
             await AxialOverviewViewModel.LoadData(dataBlock);
@@ -96,7 +95,7 @@ namespace Rentenia.ViewModels
             // Without the tab index map no overlays are built, and the dictionary stays empty
             // after the Clear above.
             if (RoiSummaryControlViewModel.RoiTabIdToTabIndexDictionary == null) return;
-            var dictionary = _dataBlockLoader.GetSharedData<Dictionary<string, System.Collections.Concurrent.ConcurrentBag<RoiExpanderControlViewModel>>>("roiCollection")!;
+            var dictionary = _dataBlockLoader.GetSharedData<Dictionary<string, System.Collections.Concurrent.ConcurrentBag<RoiExpanderControlViewModel>>>(RoiSummaryControlViewModel.RoiCollectionKey)!;
             foreach (var mosaicInfo in additionalInfo.MosaicRoiOverlayInfoList)
             {
                 // An overlay entry is used only when its tab id appears both in the shared ROI
@@ -139,7 +138,7 @@ namespace Rentenia.ViewModels
             ColorBarControlViewModel.ColorBarRangeMin = data.MosaicImageInfo.Range[0];
             ColorBarControlViewModel.ColorBarRangeMax = data.MosaicImageInfo.Range[1];
             ColorBarControlViewModel.ColorBarUnit = data.MosaicImageInfo.Unit;
-            ColorBarControlViewModel.ImagePath = data.MosaicImageInfo.IsGray ? "pack://application:,,,/Rentenia;Component/Resources/Images/black-white.png" : "pack://application:,,,/Rentenia;Component/Resources/Images/orange-green.png";
+            ColorBarControlViewModel.ImagePath = data.MosaicImageInfo.IsGray ? ColorBarControlViewModel.BlackWhiteColorBarImage : ColorBarControlViewModel.PerfusionColorBarImage;
         }
         
         private void UpdateRoi()

@@ -24,19 +24,19 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
     private string _backgroundPngFilePath;
     private Task _regionLoad = Task.CompletedTask;
 
-    public RoiModuleViewModel(ILogger logger, IDataBlockLoader dataBlock, IRoiLegendManager roiLegendViewModel,
+    public RoiModuleViewModel(ILogger logger, IDataBlockLoader dataBlockLoader, IRoiLegendManager roiLegendManager,
         IConfigService configService)
     {
         _logger = logger;
-        _dataBlockLoader = dataBlock;
+        _dataBlockLoader = dataBlockLoader;
         _configService = configService;
-        RoiLegendViewModel = roiLegendViewModel;
+        RoiLegendManager = roiLegendManager;
     }
 
     public ImageRotationViewerBorderlessControlViewModel ImageRotationViewerBorderless { get; private set; }
-    public ImageRotationViewerBorderlessControlViewModel ImageRotationViewerBorderless1 { get; set; }
+    public ImageRotationViewerBorderlessControlViewModel AxialImageRotationViewerBorderless { get; set; }
     public MosaicImageControlViewModel MosaicImageControlViewModel { get; set; }
-    public IRoiLegendManager RoiLegendViewModel { get; set; }
+    public IRoiLegendManager RoiLegendManager { get; set; }
     public ScrollChipBarControlViewModel ScrollChipBarControlViewModel { get; set; }
     public RoiAnalysisControlViewModel RoiAnalysisControlViewModel { get; set; }
     [ObservableProperty] private int _groupColumns;
@@ -88,7 +88,7 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
         // selected region, the second shows the axial image.
         ImageRotationViewerBorderless =
             ServiceProviderFactory.Create<ImageRotationViewerBorderlessControlViewModel>(resultPath, ImageId);
-        ImageRotationViewerBorderless1 =
+        AxialImageRotationViewerBorderless =
             ServiceProviderFactory.Create<ImageRotationViewerBorderlessControlViewModel>(resultPath, ImageId);
 
         MosaicImageControlViewModel = ServiceProviderFactory.Create<MosaicImageControlViewModel>(resultPath);
@@ -102,7 +102,7 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
 
         foreach (var legendData in roiDataJson.Legend)
         {
-            RoiLegendViewModel.AddItem(ImageId, legendData.Id, legendData.Name, legendData.Condition,
+            RoiLegendManager.AddItem(ImageId, legendData.Id, legendData.Name, legendData.Condition,
                 legendData.Color);
         }
 
@@ -116,18 +116,16 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
 
 
         // The axial image loads only when a region is selected and a config exists for the key.
-        var cc = _configService.GetAxialConfigByKey(roiDataJson.AxialImageKey);
-        if (cc != null)
+        var axialConfig = _configService.GetAxialConfigByKey(roiDataJson.AxialImageKey);
+        if (axialConfig != null)
         {
-            await ImageRotationViewerBorderless1.LoadDataAsync(cc);
+            await AxialImageRotationViewerBorderless.LoadDataAsync(axialConfig);
         }
     }
 
     public void Receive(RoiTabChangedRegionMessage message)
     {
-        var selectedItemObj = message.Value;
-
-        if (selectedItemObj is NavigationBarData selectedRegion)
+        if (message.Value is NavigationBarData selectedRegion)
         {
             // Runs off the UI thread after the previous region's load, so the last region selected
             // is the one shown; a failed load is logged.
@@ -176,7 +174,7 @@ public partial class RoiModuleViewModel : ModuleViewModelBase, IRecipient<RoiTab
     {
         base.Dispose();
         ImageRotationViewerBorderless?.Dispose();
-        ImageRotationViewerBorderless1?.Dispose();
+        AxialImageRotationViewerBorderless?.Dispose();
         RoiAnalysisControlViewModel?.Dispose();
         // Unregistering stops region messages from reaching a disposed module.
         WeakReferenceMessenger.Default.UnregisterAll(this);
