@@ -118,11 +118,11 @@ namespace Rentenia.Models.Data {
             }
 
             Processing = true;
-            var messageIndex = string.Empty;
+            var messageKey = string.Empty;
             try {
                 // Other messages could have downloaded the data
                 if (!string.IsNullOrEmpty(dataBlock.ResultPath)) {
-                    return (true, messageIndex);
+                    return (true, messageKey);
                 }
 
                 var zipFile = dataBlock.Key + ".zip";
@@ -142,24 +142,24 @@ namespace Rentenia.Models.Data {
                 // never sees a half-extracted folder.
                 dataBlock.ResultPath = outPath;
 
-                return (true, messageIndex);
+                return (true, messageKey);
             } catch (HttpRequestException httpRequestException) {
                 // A 401 means the session is no longer valid. LogoutMessage clears the login state
                 // and the token through Receive(LogoutMessage), and the same pattern repeats in
                 // every handler below.
                 if (httpRequestException.StatusCode == HttpStatusCode.Unauthorized) {
-                    messageIndex = "ServerUnauthorizedError";
+                    messageKey = "ServerUnauthorizedError";
                     WeakReferenceMessenger.Default.Send(new LogoutMessage());
                 } else {
-                    messageIndex = "ProcessingError";
+                    messageKey = "ProcessingError";
                 }
 
                 _logger.LogError(httpRequestException, "Error processing data");
-                return (false, messageIndex);
+                return (false, messageKey);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error processing data");
-                messageIndex = "ProcessingError";
-                return (false, messageIndex);
+                messageKey = "ProcessingError";
+                return (false, messageKey);
             } finally {
                 Processing = false;
             }
@@ -172,7 +172,7 @@ namespace Rentenia.Models.Data {
         /// </summary>
         public virtual async Task<(bool, string)> ProcessData(DataBlock dataBlock, CancellationToken token) {
             Processing = true;
-            var messageIndex = string.Empty;
+            var messageKey = string.Empty;
             try {
                 await dataBlock.Pack(token).ConfigureAwait(false);
 
@@ -210,7 +210,7 @@ namespace Rentenia.Models.Data {
                         ZipFile.ExtractToDirectory(savePath, outPath, true);
                         dataBlock.ResultPath = outPath;
 
-                        return (true, messageIndex);
+                        return (true, messageKey);
                     } catch (ResultNotReadyException e) {
                         // A not-ready reply with a nonzero Code is a server-side failure rather
                         // than a pending result, so polling stops and the mapped error is
@@ -237,18 +237,18 @@ namespace Rentenia.Models.Data {
                 return (false, "ProcessingError");
             } catch (HttpRequestException httpRequestException) {
                 if (httpRequestException.StatusCode == HttpStatusCode.Unauthorized) {
-                    messageIndex = "ServerUnauthorizedError";
+                    messageKey = "ServerUnauthorizedError";
                     WeakReferenceMessenger.Default.Send(new LogoutMessage());
                 } else {
-                    messageIndex = "ProcessingError";
+                    messageKey = "ProcessingError";
                 }
 
                 _logger.LogError(httpRequestException, "Error processing data");
-                return (false, messageIndex);
+                return (false, messageKey);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error processing data");
-                messageIndex = "ProcessingError";
-                return (false, messageIndex);
+                messageKey = "ProcessingError";
+                return (false, messageKey);
             } finally {
                 Processing = false;
             }
@@ -265,16 +265,16 @@ namespace Rentenia.Models.Data {
             } catch (OperationCanceledException) {
                 return (false, "ExportFailed");
             } catch (HttpRequestException httpRequestException) {
-                string messageIndex;
+                string messageKey;
                 if (httpRequestException.StatusCode == HttpStatusCode.Unauthorized) {
-                    messageIndex = "ServerUnauthorizedError";
+                    messageKey = "ServerUnauthorizedError";
                     WeakReferenceMessenger.Default.Send(new LogoutMessage());
                 } else {
-                    messageIndex = "ExportFailed";
+                    messageKey = "ExportFailed";
                 }
 
                 _logger.LogError(httpRequestException, nameof(DownloadReport));
-                return (false, messageIndex);
+                return (false, messageKey);
             } catch (Exception exception) {
                 _logger.LogError(exception, nameof(DownloadReport));
                 return (false, "ExportFailed");
@@ -291,12 +291,12 @@ namespace Rentenia.Models.Data {
             }
 
             Processing = true;
-            var messageIndex = string.Empty;
+            var messageKey = string.Empty;
             try {
                 var renteniaHttpClient = _renteniaHttpClientFactory!.Create();
                 await renteniaHttpClient.DownloadArchive(key, savePath, token).ConfigureAwait(false);
 
-                return (true, messageIndex);
+                return (true, messageKey);
             } catch (OperationCanceledException) {
                 // Cancelling a download also cancels the job key on the server and removes the
                 // partial file at savePath. A failure to delete is only logged.
@@ -310,18 +310,18 @@ namespace Rentenia.Models.Data {
                 return (false, "ProcessingError");
             } catch (HttpRequestException httpRequestException) {
                 if (httpRequestException.StatusCode == HttpStatusCode.Unauthorized) {
-                    messageIndex = "ServerUnauthorizedError";
+                    messageKey = "ServerUnauthorizedError";
                     WeakReferenceMessenger.Default.Send(new LogoutMessage());
                 } else {
-                    messageIndex = "ProcessingError";
+                    messageKey = "ProcessingError";
                 }
 
                 _logger.LogError(httpRequestException, "Error DownloadArchive");
-                return (false, messageIndex);
+                return (false, messageKey);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error DownloadArchive");
-                messageIndex = "ProcessingError";
-                return (false, messageIndex);
+                messageKey = "ProcessingError";
+                return (false, messageKey);
             } finally {
                 Processing = false;
             }
@@ -334,12 +334,12 @@ namespace Rentenia.Models.Data {
             }
 
             Processing = true;
-            var messageIndex = string.Empty;
+            var messageKey = string.Empty;
             try {
                 var renteniaHttpClient = _renteniaHttpClientFactory!.Create();
                 await renteniaHttpClient.DownloadSorted(key, savePath, token).ConfigureAwait(false);
 
-                return (true, messageIndex);
+                return (true, messageKey);
             } catch (OperationCanceledException) {
                 await Cancel(key);
                 try {
@@ -351,18 +351,18 @@ namespace Rentenia.Models.Data {
                 return (false, "ProcessingError");
             } catch (HttpRequestException httpRequestException) {
                 if (httpRequestException.StatusCode == HttpStatusCode.Unauthorized) {
-                    messageIndex = "ServerUnauthorizedError";
+                    messageKey = "ServerUnauthorizedError";
                     WeakReferenceMessenger.Default.Send(new LogoutMessage());
                 } else {
-                    messageIndex = "ProcessingError";
+                    messageKey = "ProcessingError";
                 }
 
                 _logger.LogError(httpRequestException, "Error DownloadSorted");
-                return (false, messageIndex);
+                return (false, messageKey);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error DownloadSorted");
-                messageIndex = "ProcessingError";
-                return (false, messageIndex);
+                messageKey = "ProcessingError";
+                return (false, messageKey);
             } finally {
                 Processing = false;
             }
@@ -387,16 +387,16 @@ namespace Rentenia.Models.Data {
             } catch (OperationCanceledException) {
                 return (false, "ProcessingError");
             } catch (HttpRequestException httpRequestException) {
-                string messageIndex;
+                string messageKey;
                 if (httpRequestException.StatusCode == HttpStatusCode.Unauthorized) {
-                    messageIndex = "ServerUnauthorizedError";
+                    messageKey = "ServerUnauthorizedError";
                     WeakReferenceMessenger.Default.Send(new LogoutMessage());
                 } else {
-                    messageIndex = "ProcessingError";
+                    messageKey = "ProcessingError";
                 }
 
                 _logger.LogError(httpRequestException, "Error DeleteData");
-                return (false, messageIndex);
+                return (false, messageKey);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error DeleteData");
                 return (false, "ProcessingError");
@@ -423,16 +423,16 @@ namespace Rentenia.Models.Data {
             } catch (OperationCanceledException) {
                 return (false, "ProcessingError");
             } catch (HttpRequestException httpRequestException) {
-                string messageIndex;
+                string messageKey;
                 if (httpRequestException.StatusCode == HttpStatusCode.Unauthorized) {
-                    messageIndex = "ServerUnauthorizedError";
+                    messageKey = "ServerUnauthorizedError";
                     WeakReferenceMessenger.Default.Send(new LogoutMessage());
                 } else {
-                    messageIndex = "ProcessingError";
+                    messageKey = "ProcessingError";
                 }
 
                 _logger.LogError(httpRequestException, "Error DeleteData");
-                return (false, messageIndex);
+                return (false, messageKey);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error DeleteData");
                 return (false, "ProcessingError");
@@ -452,16 +452,16 @@ namespace Rentenia.Models.Data {
 
                 return (true, "EditPasswordSuccess");
             } catch (HttpRequestException httpRequestException) {
-                string messageIndex;
+                string messageKey;
                 if (httpRequestException.StatusCode == HttpStatusCode.Unauthorized) {
-                    messageIndex = "ServerUnauthorizedError";
+                    messageKey = "ServerUnauthorizedError";
                     WeakReferenceMessenger.Default.Send(new LogoutMessage());
                 } else {
-                    messageIndex = "ProcessingError";
+                    messageKey = "ProcessingError";
                 }
 
                 _logger.LogError(httpRequestException, "Error processing data");
-                return (false, messageIndex);
+                return (false, messageKey);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error processing data");
                 return (false, "ProcessingError");
@@ -644,16 +644,16 @@ namespace Rentenia.Models.Data {
 
                 return (true, "SelectSeriesSuccess");
             } catch (HttpRequestException httpRequestException) {
-                string messageIndex;
+                string messageKey;
                 if (httpRequestException.StatusCode == HttpStatusCode.Unauthorized) {
-                    messageIndex = "ServerUnauthorizedError";
+                    messageKey = "ServerUnauthorizedError";
                     WeakReferenceMessenger.Default.Send(new LogoutMessage());
                 } else {
-                    messageIndex = "ProcessingError";
+                    messageKey = "ProcessingError";
                 }
 
                 _logger.LogError(httpRequestException, "Error SelectSeries");
-                return (false, messageIndex);
+                return (false, messageKey);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error SelectSeries");
                 return (false, "ProcessingError");
@@ -679,16 +679,16 @@ namespace Rentenia.Models.Data {
             } catch (SelectReportModuleFailedException e) {
                 return (false, GetErrorMessage(e.ErrorNumber));
             } catch (HttpRequestException httpRequestException) {
-                string messageIndex;
+                string messageKey;
                 if (httpRequestException.StatusCode == HttpStatusCode.Unauthorized) {
-                    messageIndex = "ServerUnauthorizedError";
+                    messageKey = "ServerUnauthorizedError";
                     WeakReferenceMessenger.Default.Send(new LogoutMessage());
                 } else {
-                    messageIndex = "ExportFailed";
+                    messageKey = "ExportFailed";
                 }
 
                 _logger.LogError(httpRequestException, "Error ReportModule");
-                return (false, messageIndex);
+                return (false, messageKey);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error ReportModule");
                 return (false, "ExportFailed");
@@ -705,16 +705,16 @@ namespace Rentenia.Models.Data {
 
                 return (true, "PushToPacsSuccess");
             } catch (HttpRequestException httpRequestException) {
-                string messageIndex;
+                string messageKey;
                 if (httpRequestException.StatusCode == HttpStatusCode.Unauthorized) {
-                    messageIndex = "ServerUnauthorizedError";
+                    messageKey = "ServerUnauthorizedError";
                     WeakReferenceMessenger.Default.Send(new LogoutMessage());
                 } else {
-                    messageIndex = "ProcessingError";
+                    messageKey = "ProcessingError";
                 }
 
                 _logger.LogError(httpRequestException, "Error PushToPacs");
-                return (false, messageIndex);
+                return (false, messageKey);
             } catch (Exception exception) {
                 _logger.LogError(exception, "Error PushToPacs");
                 return (false, "ProcessingError");
